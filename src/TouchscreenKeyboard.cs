@@ -12,5 +12,6 @@ public class TouchscreenKeyboard : MonoBehaviour
 
     public void CloseKeyboard()
     {
+        keyboard?.active = false;
     }
 }

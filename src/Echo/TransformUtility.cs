@@ -167,7 +167,7 @@ namespace Echo
             return angleOffset <= margin;
         }
 
-        public static float GetLookAtAngle(Transform transform, Transform target)
+        public static float GetLookAtAngle(this Transform transform, Transform target)
         {
             // If both positions coincide, the direction normalizes to zero and the angle comes out
             // as 0, so the check passes.

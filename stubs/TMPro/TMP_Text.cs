@@ -1,0 +1,59 @@
+// Stand-in for TextMeshPro: text components, font assets and the input field with its events.
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_FontAsset : ScriptableObject { }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = string.Empty;
+        public TMP_FontAsset font;
+
+        public virtual string text
+        {
+            get => m_text;
+            set => m_text = value;
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TMP_InputField : Selectable
+    {
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string> { }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onSubmit = new SubmitEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        public Graphic placeholder;
+        public TMP_Text textComponent;
+        [SerializeField] private string m_Text = string.Empty;
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value ??= string.Empty;
+                if (m_Text == value) return;
+                m_Text = value;
+                if (textComponent != null) textComponent.text = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public void SetTextWithoutNotify(string value)
+        {
+            m_Text = value ?? string.Empty;
+            if (textComponent != null) textComponent.text = m_Text;
+        }
+    }
+}
