@@ -1,10 +1,12 @@
-// The engine's part for one run: builds the app object for the app type given, runs the player loop,
-// hands each typed line to the program and ends when standard input ends.
+// The engine's part for one run: starts the backend stand-in, builds the app object for the app type given and its
+// start screen, signs in, runs the player loop, hands each typed line to the program and ends when standard input ends.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Echo;
+using Echo.Backend;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 internal static class Program
@@ -19,14 +21,37 @@ internal static class Program
         }
 
         EngineLoop.Reset();
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ECHO_ENCRYPTION_KEY")))
+        {
+            Environment.SetEnvironmentVariable("ECHO_ENCRYPTION_KEY", Guid.NewGuid().ToString("N"));
+        }
+
+        JObject seed = BackendServer.LoadSeed();
+        using BackendServer backend = BackendServer.Start(seed);
+        Environment.SetEnvironmentVariable("ECHO_API_URL", backend.ApiUrl);
+
         var appObject = new GameObject("EchoApp");
         appObject.SetActive(false);
         EngineLoop.SetSerializedField(appObject.AddComponent<EchoApp>(), "_appType", appType);
         appObject.SetActive(true);
         EngineLoop.Step();
-
         string[] systems = appObject.GetComponentsInChildren<EchoSystem>().Select(s => s.GetType().Name).ToArray();
-        Console.WriteLine($"{EchoApp.GetAppType()} app is running with {systems.Length} systems{(systems.Length > 0 ? ": " + string.Join(", ", systems) : "")}.");
+        Console.WriteLine($"{EchoApp.GetAppType()} app is running with its systems: {string.Join(", ", systems)}.");
+
+        var start = new StartScreen();
+        Console.WriteLine(start.Show());
+        start.Manager.CheckConnection();
+        EngineLoop.RunUntil(() => start.Passed || start.Failed || Application.HasQuit, 10f);
+        Console.WriteLine(start.Show());
+        if (!start.Passed) return 1;
+
+        var authentication = EchoApp.GetSharedSystem<AuthenticationSystem>();
+        var user = (JObject)seed["users"][0];
+        authentication.Login((string)user["email"], (string)user["password"], result =>
+            Console.WriteLine(result.success
+                ? $"Signed in as {authentication.Credentials.User.FullName} of {authentication.currentUser.organization}."
+                : $"Sign-in failed: {result.error}"));
+        EngineLoop.Step();
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>

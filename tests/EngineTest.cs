@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using Echo.Backend;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,13 +10,27 @@ using Xunit;
 namespace Echo.Tests
 {
     /// <summary>
-    /// Base of the tests: each starts from a clean engine, and builds its objects as a scene would.
+    /// Base of the tests: each starts from a clean engine and cache, and builds its objects as a
+    /// scene would.
     /// </summary>
-    public abstract class EngineTest
+    public abstract class EngineTest : IDisposable
     {
+        protected const string Email = "trainer@echo.example";
+        protected const string Password = "echo-demo";
+
         protected EngineTest()
         {
             EngineLoop.Reset();
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "echo-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("ECHO_ENCRYPTION_KEY", "test-encryption-key");
+        }
+
+        protected BackendServer Backend { get; private set; }
+
+        public virtual void Dispose()
+        {
+            Backend?.Dispose();
+            if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
         }
 
         /// <summary>An inactive object, so its components' fields can be set before Awake runs.</summary>
@@ -34,6 +51,25 @@ namespace Echo.Tests
                 EngineLoop.SetSerializedField(component, (string)fields[i], fields[i + 1]);
             }
             return component;
+        }
+
+        /// <summary>Starts the backend stand-in (with the seed data unless given) and the app object pointed at it.</summary>
+        protected GameObject StartApp(EchoAppType appType, JObject data = null)
+        {
+            Backend = BackendServer.Start(data ?? BackendServer.LoadSeed());
+            Environment.SetEnvironmentVariable("ECHO_API_URL", Backend.ApiUrl);
+            GameObject app = NewObject("EchoApp");
+            Add<EchoApp>(app, "_appType", appType);
+            app.SetActive(true);
+            return app;
+        }
+
+        protected static UserInOrganization SignIn(string email = Email, string password = Password)
+        {
+            var authentication = EchoApp.GetSharedSystem<AuthenticationSystem>();
+            authentication.Login(email, password);
+            EngineLoop.Step();
+            return authentication.currentUser;
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Echo
@@ -16,11 +18,17 @@ namespace Echo
         /// </summary>
         private static readonly Dictionary<EchoAppType, Type[]> SystemsPerAppType = new()
         {
-            { EchoAppType.EXPLORE, Array.Empty<Type>() },
-            { EchoAppType.GUIDE, Array.Empty<Type>() },
-            { EchoAppType.CREATE, Array.Empty<Type>() },
-            { EchoAppType.MY_ECHO, Array.Empty<Type>() },
+            { EchoAppType.EXPLORE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
+            { EchoAppType.GUIDE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
+            { EchoAppType.CREATE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
+            { EchoAppType.MY_ECHO, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem) } },
         };
+
+        /// <summary>
+        /// The serialized fields of the systems, as the app object's prefab holds them. Values
+        /// written as %NAME% come from that setting of the environment at run time.
+        /// </summary>
+        private const string SystemSettingsResource = "SystemSettings.json";
 
         [SerializeField] private EchoAppType _appType;
 
@@ -36,14 +44,27 @@ namespace Echo
             var systemsObject = new GameObject("Systems");
             systemsObject.SetActive(false);
             systemsObject.transform.SetParent(transform);
+            JObject settings = LoadSystemSettings();
             if (SystemsPerAppType.TryGetValue(_appType, out Type[] systemTypes))
             {
                 foreach (Type systemType in systemTypes)
                 {
-                    _systems.Add((EchoSystem)systemsObject.AddComponent(systemType));
+                    var system = (EchoSystem)systemsObject.AddComponent(systemType);
+                    if (settings.TryGetValue(systemType.Name, out JToken systemSettings))
+                    {
+                        JsonUtility.FromJsonOverwrite(Environment.ExpandEnvironmentVariables(systemSettings.ToString()), system);
+                    }
+                    _systems.Add(system);
                 }
             }
             systemsObject.SetActive(true);
+        }
+
+        private static JObject LoadSystemSettings()
+        {
+            using Stream stream = typeof(EchoApp).Assembly.GetManifestResourceStream(SystemSettingsResource);
+            using var reader = new StreamReader(stream);
+            return JObject.Parse(reader.ReadToEnd());
         }
 
         private void OnDestroy()
@@ -77,6 +98,17 @@ namespace Echo
         public static bool HasCommandLineArgument(string argument)
         {
             return Environment.GetCommandLineArgs().Contains(argument);
+        }
+
+        /// <summary>
+        /// Deletes every downloaded file the cache holds, for all users.
+        /// </summary>
+        public static void ClearFileCache()
+        {
+            if (Directory.Exists(CacheSystem.CacheRoot))
+            {
+                Directory.Delete(CacheSystem.CacheRoot, true);
+            }
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace Echo
+{
+    /// <summary>
+    /// The menu manager of the Explore app.
+    /// </summary>
+    public class ExploreMenuManager : MenuManagerBase
+    {
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using Newtonsoft.Json;
+
+namespace Echo.Scenario
+{
+    /// <summary>
+    /// Parses the JSON lists the backend returns. Empty text gives an empty list.
+    /// </summary>
+    public static class ScenarioJsonUtility
+    {
+        public static InteractableData[] GetInteractableListFromJson(string json)
+        {
+            return FromJsonArray<InteractableData>(json);
+        }
+
+        public static InteractableGroup[] GetInteractableGroupsFromJson(string json)
+        {
+            return FromJsonArray<InteractableGroup>(json);
+        }
+
+        public static InteractableCreateData[] GetInteractableCreateDataFromJson(string json)
+        {
+            return FromJsonArray<InteractableCreateData>(json);
+        }
+
+        private static T[] FromJsonArray<T>(string json)
+        {
+            return string.IsNullOrEmpty(json) ? Array.Empty<T>() : JsonConvert.DeserializeObject<T[]>(json);
+        }
+    }
+}

@@ -1,0 +1,157 @@
+// Stand-in for the project's backend (the functions the code posts to at user.api_url): an HTTP server on 127.0.0.1 that decrypts request bodies, keeps its data in memory and answers from it.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Auth0.AuthenticationApi;
+using Echo.Shared.Api;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Echo.Backend
+{
+    public sealed class BackendServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Dictionary<string, Func<JObject, JToken>> _functions;
+
+        private BackendServer(JObject data)
+        {
+            Data = data;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}/";
+            _listener.Prefixes.Add(BaseUrl);
+            _functions = new Dictionary<string, Func<JObject, JToken>>
+            {
+                ["GetInteractableList"] = _ => Data["interactables"],
+                ["GetInteractableGroupList"] = _ => Data["interactableGroups"],
+                ["GetInteractableCreateDataList"] = _ => Data["interactableCreateData"],
+            };
+        }
+
+        /// <summary>Everything the backend holds; requests read and change it.</summary>
+        public JObject Data { get; }
+
+        public string BaseUrl { get; }
+
+        /// <summary>Where the functions are: the api_url of the users it serves.</summary>
+        public string ApiUrl => BaseUrl + "api/";
+
+        /// <summary>The decrypted body of each function call received, with the function's name.</summary>
+        public ConcurrentQueue<(string function, JObject body)> Received { get; } = new ConcurrentQueue<(string, JObject)>();
+
+        /// <summary>The data shipped for the example: an organisation, its users and its catalogue.</summary>
+        public static JObject LoadSeed()
+        {
+            using Stream stream = typeof(BackendServer).Assembly.GetManifestResourceStream("seed.json");
+            using var reader = new StreamReader(stream);
+            return JObject.Parse(reader.ReadToEnd());
+        }
+
+        /// <summary>Starts serving the data and registers its users with the sign-in, their api_url pointing here.</summary>
+        public static BackendServer Start(JObject data)
+        {
+            var server = new BackendServer(data);
+            foreach (JObject user in (JArray)data["users"] ?? new JArray())
+            {
+                var claims = (JObject)user["claims"].DeepClone();
+                claims["api_url"] = server.ApiUrl;
+                claims["blob_storage_url"] = server.BaseUrl + "storage";
+                AuthenticationApiClient.RegisterUser((string)user["email"], (string)user["password"], (string)user["name"], claims);
+            }
+
+            server._listener.Start();
+            Task.Run(server.Serve);
+            return server;
+        }
+
+        private async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                {
+                    return;
+                }
+
+                try
+                {
+                    Handle(context);
+                }
+                catch (Exception e)
+                {
+                    Respond(context, 500, e.Message);
+                }
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            string path = context.Request.Url.AbsolutePath.TrimStart('/');
+            if (!path.StartsWith("api/"))
+            {
+                Respond(context, 404, "Not found");
+                return;
+            }
+
+            string function = path.Substring("api/".Length);
+            if (context.Request.HttpMethod == "GET")
+            {
+                if (function == string.Empty) Respond(context, 200, "ok");
+                else if (function == "GetAppVersion") Respond(context, 200, (string)Data["appVersion"]);
+                else Respond(context, 404, "Not found");
+                return;
+            }
+
+            string token = context.Request.Headers["Auth0-Token"];
+            string key = context.Request.Headers["Ocp-Apim-Subscription-Key"];
+            if (!AuthenticationApiClient.IsValidToken(token) && (key == null || key != (string)Data["subscriptionKey"]))
+            {
+                Respond(context, 401, "Unauthorized");
+                return;
+            }
+
+            if (!_functions.TryGetValue(function, out Func<JObject, JToken> answer))
+            {
+                Respond(context, 404, "Unknown function " + function);
+                return;
+            }
+
+            using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
+            JObject body = JObject.Parse(EncryptionUtility.DecryptString(reader.ReadToEnd()));
+            Received.Enqueue((function, body));
+            JToken result;
+            lock (Data)
+            {
+                result = answer(body) ?? new JArray();
+            }
+
+            Respond(context, 200, EncryptionUtility.EncryptString(result.ToString(Formatting.None)));
+        }
+
+        private static void Respond(HttpListenerContext context, int status, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+            context.Response.StatusCode = status;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+    }
+}
