@@ -1,0 +1,235 @@
+// Stand-in for Photon.Pun.PhotonNetwork (Photon's game server client): one client alone in a local room, as in offline mode; it is the master client.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using Photon.Realtime;
+using UnityEngine;
+
+namespace Photon.Pun
+{
+    public static class PhotonNetwork
+    {
+        private static readonly List<object> s_Targets = new List<object>();
+        private static readonly List<GameObject> s_Instantiated = new List<GameObject>();
+        private static bool s_Offline, s_Connected, s_InLobby;
+        private static int s_ViewCount;
+
+        static PhotonNetwork() => EngineLoop.Resetting += Reset;
+
+        public static LoadBalancingClient NetworkingClient { get; private set; } = new LoadBalancingClient();
+
+        /// <summary>Makes and removes the objects of Instantiate and Destroy.</summary>
+        public static IPunPrefabPool PrefabPool { get; set; }
+
+        public static Player LocalPlayer { get; private set; } = new Player(-1, null, true);
+
+        public static Room CurrentRoom { get; private set; }
+
+        public static string NickName
+        {
+            get => LocalPlayer.NickName;
+            set => LocalPlayer.NickName = value;
+        }
+
+        public static bool IsConnected => s_Connected;
+
+        public static bool IsConnectedAndReady => s_Connected;
+
+        public static bool InRoom => CurrentRoom != null;
+
+        public static bool InLobby => s_InLobby;
+
+        public static Player MasterClient => CurrentRoom != null ? CurrentRoom.Players[CurrentRoom.MasterClientId] : s_Offline ? LocalPlayer : null;
+
+        public static bool IsMasterClient => s_Offline || LocalPlayer.IsMasterClient;
+
+        /// <summary>Setting it connects without a server (OnConnectedToMaster follows); clearing it disconnects.</summary>
+        public static bool OfflineMode
+        {
+            get => s_Offline;
+            set
+            {
+                if (value == s_Offline) return;
+                if (!value) LeaveRoomNow();
+                s_Offline = s_Connected = value;
+                if (value) Later<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+            }
+        }
+
+        public static void AddCallbackTarget(object target)
+        {
+            if (!s_Targets.Contains(target)) s_Targets.Add(target);
+        }
+
+        public static void RemoveCallbackTarget(object target) => s_Targets.Remove(target);
+
+        public static bool ConnectUsingSettings()
+        {
+            EngineLoop.Post(() =>
+            {
+                s_Connected = true;
+                Fire<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+            });
+            return true;
+        }
+
+        public static void Disconnect()
+        {
+            bool wasInRoom = LeaveRoomNow();
+            s_Connected = s_Offline = s_InLobby = false;
+            if (wasInRoom) Later<IMatchmakingCallbacks>(t => t.OnLeftRoom());
+            Later<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
+        }
+
+        /// <summary>The lobby lists the rooms of other clients: there are none.</summary>
+        public static bool JoinLobby()
+        {
+            EngineLoop.Post(() =>
+            {
+                s_InLobby = true;
+                Fire<ILobbyCallbacks>(t => t.OnJoinedLobby());
+                Fire<ILobbyCallbacks>(t => t.OnRoomListUpdate(new List<RoomInfo>()));
+            });
+            return true;
+        }
+
+        /// <summary>The room is made on the next frame (OnCreatedRoom, OnJoinedRoom) with the local player as actor 1 and master client.</summary>
+        public static bool CreateRoom(string roomName, RoomOptions roomOptions = null)
+        {
+            if (!s_Connected || InRoom)
+            {
+                Debug.LogError("CreateRoom failed: the client is not connected to the master server or is already in a room.");
+                return false;
+            }
+
+            EngineLoop.Post(() =>
+            {
+                var room = new Room(roomName ?? Guid.NewGuid().ToString());
+                room.CustomProperties.Merge(roomOptions?.CustomRoomProperties);
+                LocalPlayer.ActorNumber = 1;
+                room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
+                room.MasterClientId = LocalPlayer.ActorNumber;
+                CurrentRoom = room;
+                s_InLobby = false;
+                Fire<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
+                Fire<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
+            });
+            return true;
+        }
+
+        /// <summary>Offline, joining makes the room; online no room of another client exists, so the join fails.</summary>
+        public static bool JoinRoom(string roomName)
+        {
+            if (s_Offline) return CreateRoom(roomName);
+            Later<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(32758, "Game does not exist"));
+            return s_Connected;
+        }
+
+        /// <summary>Leaves at once (the network objects are destroyed); OnLeftRoom and OnConnectedToMaster follow on the next frame.</summary>
+        public static bool LeaveRoom()
+        {
+            if (!LeaveRoomNow()) return false;
+            Later<IMatchmakingCallbacks>(t => t.OnLeftRoom());
+            Later<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+            return true;
+        }
+
+        private static bool LeaveRoomNow()
+        {
+            if (CurrentRoom == null) return false;
+            foreach (GameObject go in s_Instantiated.ToArray())
+            {
+                if (go) PrefabPool.Destroy(go);
+            }
+
+            s_Instantiated.Clear();
+            CurrentRoom = null;
+            LocalPlayer.ActorNumber = -1;
+            return true;
+        }
+
+        /// <summary>The pool makes the object inactive; its views get ids and the local owner, then it is activated and told OnPhotonInstantiate.</summary>
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        {
+            if (!InRoom)
+            {
+                Debug.LogError($"PhotonNetwork.Instantiate of '{prefabName}' failed: the client is not in a room.");
+                return null;
+            }
+
+            GameObject go = PrefabPool.Instantiate(prefabName, position, rotation);
+            foreach (PhotonView view in go.GetComponentsInChildren<PhotonView>(true))
+            {
+                view.ViewID = LocalPlayer.ActorNumber * 1000 + ++s_ViewCount;
+                view.m_OwnerActorNr = LocalPlayer.ActorNumber;
+                view.InstantiationData = data;
+            }
+
+            s_Instantiated.Add(go);
+            go.SetActive(true);
+            var info = new PhotonMessageInfo(LocalPlayer, go.GetComponent<PhotonView>());
+            foreach (IPunInstantiateMagicCallback callback in go.GetComponents<IPunInstantiateMagicCallback>())
+            {
+                callback.OnPhotonInstantiate(info);
+            }
+
+            return go;
+        }
+
+        public static void Destroy(GameObject targetGo)
+        {
+            s_Instantiated.Remove(targetGo);
+            PrefabPool.Destroy(targetGo);
+        }
+
+        /// <summary>Delivered to the local client on the next frame when it is among the receivers (All, MasterClient or listed in TargetActors).</summary>
+        public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
+        {
+            if (!InRoom) return false;
+            RaiseEventOptions options = raiseEventOptions ?? RaiseEventOptions.Default;
+            bool toLocal = options.TargetActors != null
+                ? options.TargetActors.Contains(LocalPlayer.ActorNumber)
+                : options.Receivers != ReceiverGroup.Others;
+            if (toLocal)
+            {
+                var data = new EventData { Code = eventCode, CustomData = eventContent, Sender = LocalPlayer.ActorNumber };
+                EngineLoop.Post(() => NetworkingClient.OnEvent(data));
+            }
+
+            return true;
+        }
+
+        /// <summary>Calls the callback on every registered target of that kind; exceptions are logged, as Photon's dispatch does.</summary>
+        internal static void Fire<T>(Action<T> call)
+        {
+            foreach (T target in s_Targets.OfType<T>().ToArray())
+            {
+                try
+                {
+                    call(target);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        private static void Later<T>(Action<T> call) => EngineLoop.Post(() => Fire(call));
+
+        internal static Player GetPlayer(int actorNumber) => CurrentRoom != null && CurrentRoom.Players.TryGetValue(actorNumber, out Player player) ? player : null;
+
+        private static void Reset()
+        {
+            s_Targets.Clear();
+            s_Instantiated.Clear();
+            s_Offline = s_Connected = s_InLobby = false;
+            s_ViewCount = 0;
+            NetworkingClient = new LoadBalancingClient();
+            PrefabPool = null;
+            LocalPlayer = new Player(-1, null, true);
+            CurrentRoom = null;
+        }
+    }
+}
