@@ -1,13 +1,16 @@
 // The engine's part for one run: starts the backend stand-in, builds the app object for the app type given and its
-// start screen, signs in, runs the player loop, hands each typed line to the program and ends when standard input ends.
+// start screen, signs in, downloads the organisation's data, runs the player loop, hands each typed line to the program and ends when standard input ends.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Echo;
 using Echo.Backend;
+using Echo.Networking;
+using Echo.Platform.Systems;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Localization;
 
 internal static class Program
 {
@@ -52,6 +55,16 @@ internal static class Program
                 ? $"Signed in as {authentication.Credentials.User.FullName} of {authentication.currentUser.organization}."
                 : $"Sign-in failed: {result.error}"));
         EngineLoop.Step();
+        if (!authentication.IsLoggedIn) return 1;
+
+        ContentLoadOperation download = EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(authentication.currentUser);
+        download.OperationChanged += operation => Console.WriteLine($"[{operation}]");
+        download.OperationStatusChanged += status => Console.WriteLine($"  {status} ({download.PercentageComplete:P0})");
+        download.Failed += reason => Console.WriteLine($"Download failed: {reason}");
+        download.Finished += () => Console.WriteLine("Organisation data downloaded.");
+        download.Localize(new LocalizedStringTable("Content"));
+        download.Start();
+        EngineLoop.RunUntil(() => !download.keepWaiting, 60f);
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>

@@ -82,6 +82,7 @@ public class ExploreGuestContentUIManager : MonoBehaviour
         {
             Debug.LogError("Content catalogs should be loaded before loading content. Something went wrong in the loading process.");
             OnContentUpdateFailed("Missing content catalogs.");
+            return;
         }
 
         // When offline, the update check is skipped and the locally available content is loaded.
@@ -211,7 +212,7 @@ public class ExploreGuestContentUIManager : MonoBehaviour
         contentLoadStatusBar.SetActive(true);
 
         // get the selected scenario content
-        UserInOrganization organizationInfo = new UserInOrganization().SetProperties(_multiplayer.SharedFileInfo);
+        UserInOrganization organizationInfo = new UserInOrganization().SetProperties(_multiplayer.SharedAddressableInfo);
         ContentLoadOperation contentDownloadOperation = _contentSystem.DownloadAddressableContent(organizationInfo);
         // Handlers are attached before Start so no early event is missed.
         SubscribeDefaultOperationEvents(contentDownloadOperation);
@@ -227,7 +228,7 @@ public class ExploreGuestContentUIManager : MonoBehaviour
         contentLoadStatusBar.SetActive(true);
 
         // get the selected scenario content
-        UserInOrganization organizationInfo = new UserInOrganization().SetProperties(_multiplayer.SharedFileInfo);
+        UserInOrganization organizationInfo = new UserInOrganization().SetProperties(_multiplayer.SharedAddressableInfo);
         ContentLoadOperation operation = _contentSystem.LoadAddressableContent(organizationInfo);
         SubscribeDefaultOperationEvents(operation);
         operation.Finished += OnAddressableContentLoadFinished;

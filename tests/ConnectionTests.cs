@@ -13,28 +13,14 @@ namespace Echo.Tests
     {
         private TMP_Text _status;
         private Popup _popup;
-        private TMP_Text _popupTitle;
         private int _successes;
         private int _failures;
-
-        private static TMP_Text NewText(string name, Transform parent) => NewObject(name, parent).AddComponent<TextMeshProUGUI>();
-
-        private static Button NewButton(string name, Transform parent)
-        {
-            var button = NewObject(name, parent).AddComponent<Button>();
-            button.gameObject.SetActive(true);
-            return button;
-        }
 
         /// <summary>The start screen: a menu with its popup and the connection check under it.</summary>
         private T BuildScreen<T>(params object[] extraFields) where T : ConnectionUIManager
         {
             GameObject menu = NewObject("Menu");
-            GameObject popupObject = NewObject("Popup", menu.transform);
-            _popupTitle = NewText("Title", popupObject.transform);
-            _popupTitle.gameObject.SetActive(true);
-            _popup = Add<Popup>(popupObject, "_titleText", _popupTitle, "_bodyText", NewText("Body", popupObject.transform),
-                "_confirmButton", NewButton("Confirm", popupObject.transform), "_cancelButton", NewButton("Cancel", popupObject.transform));
+            _popup = NewPopup(menu.transform);
             Add<ExploreMenuManager>(menu, "defaultPopup", _popup);
 
             GameObject screen = NewObject("Connection", menu.transform);
@@ -58,7 +44,7 @@ namespace Echo.Tests
             return manager;
         }
 
-        private void ClickConfirm() => _popup.transform.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+        private void ClickConfirm() => Click(_popup, "Confirm");
 
         [Fact]
         public void F8_ConnectionCheckPassesWhenTheVersionMatches()
@@ -86,7 +72,7 @@ namespace Echo.Tests
             manager.CheckConnection();
 
             Assert.True(EngineLoop.RunUntil(() => _popup.gameObject.activeSelf, 5f));
-            Assert.Equal("new version", _popupTitle.text);
+            Assert.Equal("new version", PopupText(_popup, "Title"));
             Assert.False(Directory.Exists(CacheSystem.CacheRoot));
             ClickConfirm();
             Assert.Equal("https://www.downloads.example/download", Application.LastOpenedUrl);
@@ -107,7 +93,7 @@ namespace Echo.Tests
             manager.CheckConnection();
 
             Assert.True(EngineLoop.RunUntil(() => _popup.gameObject.activeSelf, 5f));
-            Assert.Equal(("offline", "no connection"), (_status.text, _popupTitle.text));
+            Assert.Equal(("offline", "no connection"), (_status.text, PopupText(_popup, "Title")));
             Assert.Equal(0, _failures);
             ClickConfirm();
             Assert.Equal(1, _failures);

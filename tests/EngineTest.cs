@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using Echo.Backend;
 using Newtonsoft.Json.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +25,7 @@ namespace Echo.Tests
             EngineLoop.Reset();
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "echo-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("ECHO_ENCRYPTION_KEY", "test-encryption-key");
+            EchoExplore.CurrentExploreMode = ExploreMode.DESKTOP;
         }
 
         protected BackendServer Backend { get; private set; }
@@ -63,6 +66,26 @@ namespace Echo.Tests
             app.SetActive(true);
             return app;
         }
+
+        protected static TMP_Text NewText(string name, Transform parent = null)
+        {
+            GameObject go = NewObject(name, parent);
+            go.SetActive(true);
+            return go.AddComponent<TextMeshProUGUI>();
+        }
+
+        /// <summary>A menu's popup (inactive, as a scene holds it) with its title, body and buttons.</summary>
+        protected static Popup NewPopup(Transform parent)
+        {
+            GameObject popupObject = NewObject("Popup", parent);
+            Button NewButton(string name) => NewObject(name, popupObject.transform).AddComponent<Button>();
+            return Add<Popup>(popupObject, "_titleText", NewText("Title", popupObject.transform), "_bodyText", NewText("Body", popupObject.transform),
+                "_confirmButton", NewButton("Confirm"), "_cancelButton", NewButton("Cancel"));
+        }
+
+        protected static string PopupText(Popup popup, string part) => popup.transform.Find(part).GetComponent<TMP_Text>().text;
+
+        protected static void Click(Popup popup, string button) => popup.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
         protected static UserInOrganization SignIn(string email = Email, string password = Password)
         {

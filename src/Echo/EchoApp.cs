@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Echo.AI;
+using Echo.Platform.Systems;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -18,10 +20,39 @@ namespace Echo
         /// </summary>
         private static readonly Dictionary<EchoAppType, Type[]> SystemsPerAppType = new()
         {
-            { EchoAppType.EXPLORE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
-            { EchoAppType.GUIDE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
-            { EchoAppType.CREATE, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem), typeof(InteractableSystem) } },
-            { EchoAppType.MY_ECHO, new[] { typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem) } },
+            {
+                EchoAppType.EXPLORE, new[]
+                {
+                    typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
+                    typeof(InteractableSystem), typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem),
+                    typeof(VideoFileSystem), typeof(AnalyticsSystem), typeof(AISystem), typeof(AddressableContentSystem),
+                    typeof(ExploreContentSystem), typeof(ExploreMultiplayerSystem), typeof(ScreenSystem),
+                }
+            },
+            {
+                EchoAppType.GUIDE, new[]
+                {
+                    typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
+                    typeof(InteractableSystem), typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem),
+                    typeof(VideoFileSystem), typeof(AISystem), typeof(AddressableContentSystem), typeof(GuideContentSystem),
+                }
+            },
+            {
+                EchoAppType.CREATE, new[]
+                {
+                    typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
+                    typeof(InteractableSystem), typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem),
+                    typeof(VideoFileSystem), typeof(AISystem), typeof(CreateContentSystem),
+                }
+            },
+            {
+                EchoAppType.MY_ECHO, new[]
+                {
+                    typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
+                    typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem), typeof(MyEchoAISystem),
+                    typeof(MyEchoContentSystem),
+                }
+            },
         };
 
         /// <summary>
@@ -98,6 +129,15 @@ namespace Echo
         public static bool HasCommandLineArgument(string argument)
         {
             return Environment.GetCommandLineArgs().Contains(argument);
+        }
+
+        /// <summary>
+        /// Whether the signed-in user's organisation has the AI features.
+        /// </summary>
+        public static bool CanUseAIFeatures()
+        {
+            UserInOrganization user = GetSharedSystem<AuthenticationSystem>(false)?.currentUser;
+            return !string.IsNullOrEmpty(user?.ai_chat_feature_key);
         }
 
         /// <summary>

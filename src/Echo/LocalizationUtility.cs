@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Text;
 using TMPro;
 using UnityEngine.Localization;
 
@@ -11,6 +13,15 @@ namespace Echo
         public static void SetLocalizedString(this TMP_Text text, LocalizedString localizedString)
         {
             text.text = localizedString.GetLocalizedString();
+        }
+
+        /// <summary>
+        /// Appends the localized string to the builder once it is available.
+        /// </summary>
+        public static IEnumerator AppendLocalizedString(StringBuilder builder, LocalizedString localizedString)
+        {
+            builder.Append(localizedString.GetLocalizedString());
+            yield break;
         }
     }
 }

@@ -62,6 +62,7 @@ namespace Echo
             // The operation is localized and subscribed before Start, so its first events already
             // reach the labels.
             _downloadOperation.Localize(_stringTable);
+            _contentLoadStatusBar.SetActive(true);
             _downloadOperation.Start();
         }
 
@@ -83,6 +84,7 @@ namespace Echo
 
         private void OnContentDownloadFailed(string reason)
         {
+            _contentLoadStatusBar.SetActive(false);
             _contentLoadStatusText.SetLocalizedString(_contentLoadFailText);
             _menuManager.defaultPopup.OpenWithLocalizedText(_contentLoadFailTitle, reason, false);
             // The fail event is raised only after the user confirms the popup, not when the
@@ -93,6 +95,7 @@ namespace Echo
         private void OnContentDownloadFinished()
         {
             _downloadOperation = null;
+            _contentLoadStatusBar.SetActive(false);
             _contentLoadStatusText.SetLocalizedString(_contentLoadSuccessText);
             onContentLoadSuccess?.Invoke();
         }

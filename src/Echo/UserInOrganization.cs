@@ -28,6 +28,12 @@ namespace Echo
         /// </summary>
         public string api_url;
         public string api_access_token;
+        /// <summary>
+        /// The organisation's keys to the AI chat and AI voice credentials; empty without AI
+        /// features.
+        /// </summary>
+        public string ai_chat_feature_key;
+        public string ai_voice_feature_key;
         public OrganizationContent organization_content = new();
 
         public bool UsesPublicStorage()

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,6 +12,7 @@ using Auth0.AuthenticationApi;
 using Echo.Shared.Api;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UnityEngine.Networking;
 
 namespace Echo.Backend
 {
@@ -18,6 +20,13 @@ namespace Echo.Backend
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, Func<JObject, JToken>> _functions;
+
+        /// <summary>Functions opened by a feature key (sent as the subscription key) instead of a sign-in.</summary>
+        private static readonly Dictionary<string, string> FeatureKeys = new Dictionary<string, string>
+        {
+            ["GetAIChatCredentials"] = "aiChatFeatureKey",
+            ["GetAIVoiceCredentials"] = "aiVoiceFeatureKey",
+        };
 
         private BackendServer(JObject data)
         {
@@ -33,6 +42,18 @@ namespace Echo.Backend
                 ["GetInteractableList"] = _ => Data["interactables"],
                 ["GetInteractableGroupList"] = _ => Data["interactableGroups"],
                 ["GetInteractableCreateDataList"] = _ => Data["interactableCreateData"],
+                ["GetModelList"] = _ => Data["models"],
+                ["GetScenarioList"] = body => new JArray(Data["scenarios"].Where(s => !(bool)body["onlyPublished"] || (bool)s["published"])),
+                ["GetTemplateList"] = _ => Data["templates"],
+                ["GetScenarioCreationDataList"] = _ => Data["scenarioCreationData"],
+                ["GetImageList"] = body => Data["images"][(string)body["type"]],
+                ["GetVideoList"] = body => Data["videos"][(string)body["type"]],
+                ["GetPlayThroughList"] = _ => Data["playThroughs"],
+                ["GetAIVoiceList"] = _ => Data["aiVoices"],
+                ["GetAIAssistantList"] = _ => Data["aiAssistants"],
+                ["GetAIAssistantFileList"] = body => new JObject(((JObject)Data["aiAssistantFiles"]).Properties().Where(p => body["characterIdentifiers"].Any(c => (string)c == p.Name))),
+                ["GetAIChatCredentials"] = _ => Data["aiChatCredentials"],
+                ["GetAIVoiceCredentials"] = _ => Data["aiVoiceCredentials"],
             };
         }
 
@@ -55,7 +76,7 @@ namespace Echo.Backend
             return JObject.Parse(reader.ReadToEnd());
         }
 
-        /// <summary>Starts serving the data and registers its users with the sign-in, their api_url pointing here.</summary>
+        /// <summary>Starts serving the data and registers its users with the sign-in, their api_url pointing here; requests to its storage URL come here too.</summary>
         public static BackendServer Start(JObject data)
         {
             var server = new BackendServer(data);
@@ -63,10 +84,11 @@ namespace Echo.Backend
             {
                 var claims = (JObject)user["claims"].DeepClone();
                 claims["api_url"] = server.ApiUrl;
-                claims["blob_storage_url"] = server.BaseUrl + "storage";
+                claims["blob_storage_sas_token"] = data["storageToken"];
                 AuthenticationApiClient.RegisterUser((string)user["email"], (string)user["password"], (string)user["name"], claims);
             }
 
+            UnityWebRequest.Redirect((string)data["storageUrl"] + "/", server.BaseUrl + "storage/");
             server._listener.Start();
             Task.Run(server.Serve);
             return server;
@@ -100,6 +122,12 @@ namespace Echo.Backend
         private void Handle(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath.TrimStart('/');
+            if (path.StartsWith("storage/"))
+            {
+                ServeFile(context, Uri.UnescapeDataString(path.Substring("storage/".Length)));
+                return;
+            }
+
             if (!path.StartsWith("api/"))
             {
                 Respond(context, 404, "Not found");
@@ -117,7 +145,10 @@ namespace Echo.Backend
 
             string token = context.Request.Headers["Auth0-Token"];
             string key = context.Request.Headers["Ocp-Apim-Subscription-Key"];
-            if (!AuthenticationApiClient.IsValidToken(token) && (key == null || key != (string)Data["subscriptionKey"]))
+            bool allowed = FeatureKeys.TryGetValue(function, out string featureKey)
+                ? key != null && key == (string)Data[featureKey]
+                : AuthenticationApiClient.IsValidToken(token) || key != null && key == (string)Data["subscriptionKey"];
+            if (!allowed)
             {
                 Respond(context, 401, "Unauthorized");
                 return;
@@ -141,9 +172,30 @@ namespace Echo.Backend
             Respond(context, 200, EncryptionUtility.EncryptString(result.ToString(Formatting.None)));
         }
 
-        private static void Respond(HttpListenerContext context, int status, string text)
+        /// <summary>The organisation's storage: files given as {"text": ...}, {"base64": ...} or {"size": n} (a blob of n bytes), opened by the storage token.</summary>
+        private void ServeFile(HttpListenerContext context, string path)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+            if (context.Request.Url.Query != (string)Data["storageToken"])
+            {
+                Respond(context, 403, "Forbidden");
+                return;
+            }
+
+            JToken file = Data["files"]?[path];
+            if (file == null)
+            {
+                Respond(context, 404, "Not found");
+                return;
+            }
+
+            Respond(context, 200, file["text"] != null ? Encoding.UTF8.GetBytes((string)file["text"])
+                : file["base64"] != null ? Convert.FromBase64String((string)file["base64"]) : new byte[(int)file["size"]]);
+        }
+
+        private static void Respond(HttpListenerContext context, int status, string text) => Respond(context, status, Encoding.UTF8.GetBytes(text ?? string.Empty));
+
+        private static void Respond(HttpListenerContext context, int status, byte[] bytes)
+        {
             context.Response.StatusCode = status;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();

@@ -58,8 +58,9 @@ namespace Echo.Networking {
         private void StartOperation(OperationBase operation) {
             _activeOperation = operation;
             _activeOperation.Localize(_stringTable);
-            // Subscribing only after Initialized means this class hears no events before the
-            // operation has built its sub-operations.
+            // Failures are heard from the start, so a string table that fails to load ends the
+            // run too; the other events only after Initialized, once the sub-operations are built.
+            _activeOperation.Failed += OnOperationFailed;
             _activeOperation.Initialized += () => {
                 SubscribeToActiveOperationEvents();
                 OperationChanged?.Invoke(_activeOperation.OperationName);
@@ -108,7 +109,6 @@ namespace Echo.Networking {
             _activeOperation.Finished += OnOperationFinished;
             _activeOperation.StatusChanged += OnOperationStatusChanged;
             _activeOperation.PercentageChanged += OnOperationPercentageChanged;
-            _activeOperation.Failed += OnOperationFailed;
         }
 
         private void UnSubscribeFromActiveOperationEvents() {

@@ -126,6 +126,27 @@ namespace Echo.Networking {
             }
         }
 
+        /// <summary>
+        /// Runs a step on a shared system: the step ends as the system reports, and fails with the
+        /// text of errorKey when the system is missing or reports an error.
+        /// </summary>
+        protected void RunOnSystem<T>(string errorKey, Action<T, Action<RequestResult>> run) where T : EchoSystem {
+            T system = EchoApp.GetSharedSystem<T>();
+            if (system == null) {
+                OnFailed(GetLocalizedString(errorKey));
+                return;
+            }
+
+            run(system, result => {
+                if (result.success) {
+                    OnSuccess();
+                }
+                else {
+                    OnFailed(GetLocalizedString(errorKey));
+                }
+            });
+        }
+
         protected void OnFailed(string reason) {
             _operationQueue.Clear();
             Failed?.Invoke(reason);

@@ -1,5 +1,7 @@
 // Stand-in for Unity Localization: a LocalizedString resolves to its entry key with its arguments formatted in; no table text exists here.
 using System;
+using UnityEngine.Localization.Tables;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.Localization
 {
@@ -33,5 +35,14 @@ namespace UnityEngine.Localization
         public LocalizedStringTable() { }
 
         public LocalizedStringTable(string tableReference) => TableReference = tableReference;
+
+        /// <summary>A table without a name fails to load.</summary>
+        public AsyncOperationHandle<StringTable> GetTableAsync()
+        {
+            var op = new AsyncOp();
+            if (string.IsNullOrEmpty(TableReference)) op.Fail("No table referenced.");
+            else op.Succeed(new StringTable { TableCollectionName = TableReference });
+            return new AsyncOperationHandle<StringTable>(op);
+        }
     }
 }

@@ -11,6 +11,9 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         private static readonly HttpClient Client = new HttpClient();
+        private static readonly Dictionary<string, string> s_Redirects = new Dictionary<string, string>();
+
+        static UnityWebRequest() => EngineLoop.Resetting += () => s_Redirects.Clear();
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
 
         public UnityWebRequest(string url, string method)
@@ -42,6 +45,9 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => _headers[name] = value;
 
+        /// <summary>Sends requests for URLs starting with one prefix to another (host side, like a hosts file).</summary>
+        public static void Redirect(string fromPrefix, string toPrefix) => s_Redirects[fromPrefix] = toPrefix;
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation(this);
@@ -58,7 +64,13 @@ namespace UnityEngine.Networking
             byte[] body = Array.Empty<byte>();
             try
             {
-                var message0 = new HttpRequestMessage(new HttpMethod(method), url);
+                string target = url;
+                foreach (KeyValuePair<string, string> redirect in s_Redirects)
+                {
+                    if (target.StartsWith(redirect.Key)) target = redirect.Value + target.Substring(redirect.Key.Length);
+                }
+
+                var message0 = new HttpRequestMessage(new HttpMethod(method), target);
                 if (uploadHandler != null) message0.Content = new ByteArrayContent(uploadHandler.data);
                 foreach (KeyValuePair<string, string> header in _headers)
                 {

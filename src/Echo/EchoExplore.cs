@@ -1,0 +1,57 @@
+using Echo.Networking;
+using Echo.Platform.Systems;
+using Echo.Scenario;
+
+namespace Echo
+{
+    /// <summary>
+    /// The Explore app's systems and state, for the scripts of that app.
+    /// </summary>
+    public static class EchoExplore
+    {
+        public static AuthenticationSystem authentication => EchoApp.GetSharedSystem<AuthenticationSystem>();
+        public static ExploreMultiplayerSystem multiplayer => EchoApp.GetSharedSystem<ExploreMultiplayerSystem>();
+        public static ScreenSystem screen => EchoApp.GetSharedSystem<ScreenSystem>();
+        public static ScenarioSystem scenario => EchoApp.GetSharedSystem<ScenarioSystem>();
+        public static ModelSystem models => EchoApp.GetSharedSystem<ModelSystem>();
+        public static AddressableContentSystem addressables => EchoApp.GetSharedSystem<AddressableContentSystem>();
+
+        /// <summary>
+        /// Desktop or VR, as the build is set up.
+        /// </summary>
+        public static ExploreMode CurrentExploreMode { get; set; }
+
+        public static ExploreUserType UserType
+        {
+            get
+            {
+                if (authentication.IsLoggedIn)
+                {
+                    return ExploreUserType.REGISTERED;
+                }
+                return multiplayer.SharedAddressableInfo.catalogStorageName != null ? ExploreUserType.GUEST : ExploreUserType.NONE;
+            }
+        }
+
+        /// <summary>
+        /// Starts loading the scenario the player selected.
+        /// </summary>
+        public static void PrepareScenarioForOrganization()
+        {
+            ScenarioData selected = scenario.SelectedScenario;
+            multiplayer.RequestScenarioLoad(new ScenarioLoadInfo
+            {
+                scenarioTitle = selected.scenarioContent.meta.title,
+                scenarioIntroText = selected.scenarioContent.meta.description,
+                interactionType = selected.scenarioContent.meta.interactionType,
+                model = models.GetLoadedModelByIdentifier(selected.modelIdentifier),
+                playMode = ScenarioPlayMode.INDIVIDUAL,
+            });
+        }
+
+        public static ScenarioSceneLoadOperation LoadScenarioForOrganization(ScenarioLoadInfo loadInfo)
+        {
+            return new ScenarioSceneLoadOperation(loadInfo.model);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Echo
+{
+    /// <summary>
+    /// The Guide app's systems and state, for the scripts of that app.
+    /// </summary>
+    public static class EchoGuide
+    {
+        public static AuthenticationSystem authentication => EchoApp.GetSharedSystem<AuthenticationSystem>();
+    }
+}

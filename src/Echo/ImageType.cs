@@ -1,0 +1,10 @@
+namespace Echo
+{
+    public enum ImageType
+    {
+        UserUploadedImage,
+        InteractableImage,
+        InteractableGroupImage,
+        ModelImage,
+    }
+}

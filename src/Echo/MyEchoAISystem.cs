@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Echo.AI;
+using Echo.Networking;
+using Echo.Scenario;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Echo
+{
+    /// <summary>
+    /// The AI services of My Echo, which also keeps the reference file each AI character's
+    /// assistant was given.
+    /// </summary>
+    public class MyEchoAISystem : AISystem
+    {
+        private readonly Dictionary<string, string> _referenceFiles = new();
+
+        /// <summary>
+        /// The name of the character's reference file; null when it has none.
+        /// </summary>
+        public string GetReferenceFileName(string characterIdentifier)
+        {
+            return _referenceFiles.TryGetValue(characterIdentifier, out string fileName) ? fileName : null;
+        }
+
+        /// <summary>
+        /// Fetches which reference file the AI characters of the scenarios have.
+        /// </summary>
+        public void DownloadFilesForAssistantsInScenarios(ScenarioData[] scenarios, Action<AIFileDownloadStatus> status)
+        {
+            string[] characters = scenarios.Where(scenario => scenario.scenarioContent != null)
+                .SelectMany(scenario => scenario.scenarioContent.aiCharacters)
+                .Select(character => character.characterIdentifier).ToArray();
+            status(new AIFileDownloadStatus { resultCount = 0, totalCount = characters.Length });
+
+            UserInOrganization user = EchoApp.GetSharedSystem<AuthenticationSystem>().currentUser;
+            var parameters = new JObject { ["characterIdentifiers"] = new JArray(characters) };
+            StartCoroutine(BackendRequest.Send(AzureFunctionsRequest.Post(user, parameters, "GetAIAssistantFileList"), result =>
+            {
+                if (result.success)
+                {
+                    foreach (KeyValuePair<string, string> file in JsonConvert.DeserializeObject<Dictionary<string, string>>(result.data))
+                    {
+                        _referenceFiles[file.Key] = file.Value;
+                    }
+                }
+                status(new AIFileDownloadStatus { IsDone = true, success = result.success, resultCount = characters.Length, totalCount = characters.Length });
+            }));
+        }
+    }
+}

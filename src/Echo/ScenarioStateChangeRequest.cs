@@ -1,0 +1,7 @@
+namespace Echo
+{
+    public enum ScenarioStateChangeRequest
+    {
+        SCENARIO_LOAD_STARTED,
+    }
+}

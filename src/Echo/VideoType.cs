@@ -1,0 +1,7 @@
+namespace Echo
+{
+    public enum VideoType
+    {
+        UserUploadedVideo,
+    }
+}
