@@ -27,6 +27,10 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+
+        public bool isTrigger;
+
+        private void Awake() => Physics.EnsureRunner();
     }
 
     public class SphereCollider : Collider
