@@ -1,4 +1,5 @@
 using System;
+using Echo.AI;
 
 namespace Echo.Scenario
 {
@@ -16,5 +17,12 @@ namespace Echo.Scenario
     public class AICharacterContent
     {
         public string name;
+        public AICharacterType type;
+        public AICharacterPreset preset;
+        public AICharacterPersonality personality = AICharacterPersonality.Default;
+        public string backstory;
+        public InteractableKnowledgeType knowledgeType;
+        public string voiceIdentifier;
+        public string language;
     }
 }

@@ -20,5 +20,6 @@ namespace Echo.Scenario
         /// "conversational" for scenarios played by talking to AI characters.
         /// </summary>
         public string interactionType;
+        public SubscriptionTier subscription;
     }
 }
