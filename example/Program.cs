@@ -66,6 +66,15 @@ internal static class Program
         download.Start();
         EngineLoop.RunUntil(() => !download.keepWaiting, 60f);
 
+        ExploreScene scene = null;
+        if (appType == EchoAppType.EXPLORE)
+        {
+            scene = EnterScenario();
+            Console.WriteLine(scene.Character == null
+                ? "No AI character came into the scenario."
+                : $"You stand before {scene.Character.CharacterData.characterContent.name}. Type a question, or end the input to leave.");
+        }
+
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
@@ -78,7 +87,17 @@ internal static class Program
         {
             if (lines.TryTake(out string line, 15))
             {
-                Console.WriteLine($"(no screen takes typed input yet: '{line}')");
+                if (scene?.Character == null)
+                {
+                    Console.WriteLine($"(no screen takes typed input here: '{line}')");
+                }
+                else
+                {
+                    int shown = scene.ChatLines.Length;
+                    scene.Type(line);
+                    EngineLoop.RunUntil(() => scene.Character.State == Echo.AI.AICharacterState.IN_CONVERSATION && !scene.Character.IsBusy && scene.ChatLines.Length >= shown + 2, 60f);
+                    foreach (string chatLine in scene.ChatLines.Skip(shown)) Console.WriteLine(System.Text.RegularExpressions.Regex.Replace(chatLine, "<[^>]+>", ""));
+                }
             }
 
             EngineLoop.Step();
@@ -88,5 +107,19 @@ internal static class Program
         EngineLoop.Step();
         Console.WriteLine($"Input ended after {Time.time:F2} s; the app closed.");
         return 0;
+    }
+
+    /// <summary>Selects the first scenario, loads its scene and starts playing it, as the lobby and loading screens do.</summary>
+    private static ExploreScene EnterScenario()
+    {
+        EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
+        EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
+        var scene = new ExploreScene(EchoExplore.aiChat);
+        EngineLoop.Step();
+        EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
+        EngineLoop.RunUntil(() => scene.Character != null && !scene.Character.IsInitializing, 10f);
+        EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
+        EngineLoop.RunUntil(() => scene.Character?.State == Echo.AI.AICharacterState.IN_CONVERSATION, 5f);
+        return scene;
     }
 }

@@ -87,6 +87,15 @@ namespace Echo.Tests
 
         protected static void Click(Popup popup, string button) => popup.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
+        /// <summary>Runs a content load to its end, as the app's loading screens do.</summary>
+        protected static void Load(Echo.Networking.ContentLoadOperation operation)
+        {
+            operation.Localize(new UnityEngine.Localization.LocalizedStringTable("Content"));
+            operation.Start();
+            Assert.True(EngineLoop.RunUntil(() => !operation.keepWaiting, 30f));
+            Assert.True(operation.IsDone);
+        }
+
         protected static UserInOrganization SignIn(string email = Email, string password = Password)
         {
             var authentication = EchoApp.GetSharedSystem<AuthenticationSystem>();

@@ -240,6 +240,8 @@ namespace Echo
             
             // Clear the message board from all current messages and start anew with the given AI user.
             StopAllCoroutines();
+            _chatLoadingRoutine = null;
+            _promisedMessageRoutine = null;
             DestroyAllChatMessages();
 
             FillChatWithMessages(AIUser);
@@ -353,7 +355,7 @@ namespace Echo
         /// <param name="postFrequency"></param>
         /// <param name="graceTime"></param>
         public void PromiseMessage(string speakerName, string text, Color color, float postFrequency,
-            float graceTime)
+            float graceTime = 0f)
         {
             // Coroutines cannot start on an inactive object, so the promise is dropped entirely.
             if (!gameObject.activeInHierarchy)
@@ -613,7 +615,7 @@ namespace Echo
 
             public void Destroy()
             {
-                Destroy(textComponent.gameObject);
+                UnityEngine.Object.Destroy(textComponent.gameObject);
                 
                 messageText = null;
                 textComponent = null;

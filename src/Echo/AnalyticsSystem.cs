@@ -12,6 +12,27 @@ namespace Echo
     {
         public JArray LoadedPlayThroughs { get; private set; } = new();
 
+        /// <summary>
+        /// Whether the user has used up today's AI interactions, as the backend last counted.
+        /// </summary>
+        public bool HasReachedDailyAIInteractionLimit { get; private set; }
+
+        /// <summary>
+        /// Counts one interaction with an AI character in the scenario.
+        /// </summary>
+        public void IncrementAICharacterInteraction(string scenarioId)
+        {
+            UserInOrganization user = EchoApp.GetSharedSystem<AuthenticationSystem>().currentUser;
+            var parameters = new JObject { ["scenarioIdentifier"] = scenarioId };
+            StartCoroutine(BackendRequest.Send(AzureFunctionsRequest.Post(user, parameters, "IncrementAIInteraction"), result =>
+            {
+                if (result.success)
+                {
+                    HasReachedDailyAIInteractionLimit = (bool)JObject.Parse(result.data)["hasReachedDailyLimit"];
+                }
+            }));
+        }
+
         public void DownloadPlayThroughs(UserInOrganization user, Action<RequestResult> callback)
         {
             StartCoroutine(BackendRequest.Send(AzureFunctionsRequest.Get(user, "GetPlayThroughList"), result =>

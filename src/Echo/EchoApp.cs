@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using Echo.AI;
 using Echo.Platform.Systems;
+using Echo.VoiceChat;
 using Newtonsoft.Json.Linq;
+using Photon.Pun;
 using UnityEngine;
 
 namespace Echo
@@ -26,7 +28,8 @@ namespace Echo
                     typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
                     typeof(InteractableSystem), typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem),
                     typeof(VideoFileSystem), typeof(AnalyticsSystem), typeof(AISystem), typeof(AddressableContentSystem),
-                    typeof(ExploreContentSystem), typeof(ExploreMultiplayerSystem), typeof(ScreenSystem),
+                    typeof(ExploreContentSystem), typeof(ExploreMultiplayerSystem), typeof(ScreenSystem), typeof(ExploreStateSystem),
+                    typeof(ScenarioPlayingSystem), typeof(AIChatSystem), typeof(VoiceChatSystem),
                 }
             },
             {
@@ -129,6 +132,35 @@ namespace Echo
         public static bool HasCommandLineArgument(string argument)
         {
             return Environment.GetCommandLineArgs().Contains(argument);
+        }
+
+        /// <summary>
+        /// Whether a scenario is being played.
+        /// </summary>
+        public static bool GetIsPlayingScenario()
+        {
+            return GetAppType() == EchoAppType.EXPLORE && EchoExplore.CurrentState == ExploreState.PLAYING_SCENARIO;
+        }
+
+        /// <summary>
+        /// Whether what the player does is shared with the other players of a session.
+        /// </summary>
+        public static bool ShouldSynchronizeClients()
+        {
+            return PhotonNetwork.InRoom && GetAppType() == EchoAppType.EXPLORE && EchoExplore.SessionType == ExploreSessionType.TEAM;
+        }
+
+        /// <summary>
+        /// The scenario being played, which AI interactions are counted for.
+        /// </summary>
+        public static string GetCurrentSessionId()
+        {
+            return EchoExplore.scenario.SelectedScenario.scenarioIdentifier;
+        }
+
+        public static bool GetHasReachedDailyAIInteractionLimit()
+        {
+            return GetSharedSystem<AnalyticsSystem>(false)?.HasReachedDailyAIInteractionLimit ?? false;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using Echo.AI;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Scenario;
@@ -15,6 +17,31 @@ namespace Echo
         public static ScenarioSystem scenario => EchoApp.GetSharedSystem<ScenarioSystem>();
         public static ModelSystem models => EchoApp.GetSharedSystem<ModelSystem>();
         public static AddressableContentSystem addressables => EchoApp.GetSharedSystem<AddressableContentSystem>();
+        public static AISystem ai => EchoApp.GetSharedSystem<AISystem>();
+        public static AIChatSystem aiChat => EchoApp.GetSharedSystem<AIChatSystem>();
+        public static ExploreStateSystem state => EchoApp.GetSharedSystem<ExploreStateSystem>();
+        public static ScenarioPlayingSystem scenarioPlaying => EchoApp.GetSharedSystem<ScenarioPlayingSystem>();
+
+        public static UserInOrganization CurrentUser => authentication.currentUser;
+
+        public static ExploreState CurrentState => state.CurrentState;
+
+        public static ExploreSessionType SessionType => state.SessionType;
+
+        /// <summary>
+        /// The handlers are kept by the running app's state system, so they end with it.
+        /// </summary>
+        public static event Action<ExploreState> ExploreStateChanged
+        {
+            add => state.StateChanged += value;
+            remove
+            {
+                if (state != null)
+                {
+                    state.StateChanged -= value;
+                }
+            }
+        }
 
         /// <summary>
         /// Desktop or VR, as the build is set up.

@@ -13,6 +13,7 @@ namespace Echo
         /// Asks the app to change the scenario's state, such as to start loading it.
         /// </summary>
         public event Action<ScenarioStateChangeRequest> ScenarioStateChangeRequested;
+        public event Action LeftRoom;
 
         /// <summary>
         /// The storage of the session's content, as the host shares it.

@@ -54,6 +54,16 @@ namespace Echo.Backend
                 ["GetAIAssistantFileList"] = body => new JObject(((JObject)Data["aiAssistantFiles"]).Properties().Where(p => body["characterIdentifiers"].Any(c => (string)c == p.Name))),
                 ["GetAIChatCredentials"] = _ => Data["aiChatCredentials"],
                 ["GetAIVoiceCredentials"] = _ => Data["aiVoiceCredentials"],
+                ["IncrementAIInteraction"] = _ =>
+                {
+                    Data["aiInteractionsToday"] = (int?)Data["aiInteractionsToday"] + 1 ?? 1;
+                    return new JObject { ["hasReachedDailyLimit"] = (int)Data["aiInteractionsToday"] >= (int)Data["dailyAIInteractionLimit"] };
+                },
+                ["ExportChatTranscript"] = body =>
+                {
+                    ((JArray)(Data["chatTranscripts"] ??= new JArray())).Add(body);
+                    return new JObject();
+                },
             };
         }
 

@@ -8,10 +8,14 @@ namespace TMPro
 {
     public class TMP_FontAsset : ScriptableObject { }
 
+    [Flags]
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
+
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = string.Empty;
         public TMP_FontAsset font;
+        public FontStyles fontStyle;
 
         public virtual string text
         {
@@ -49,6 +53,15 @@ namespace TMPro
                 onValueChanged.Invoke(value);
             }
         }
+
+        /// <summary>True while the field has the keyboard focus (it gets it when activated).</summary>
+        public bool isFocused { get; private set; }
+
+        public void ActivateInputField() => isFocused = interactable;
+
+        public void DeactivateInputField() => isFocused = false;
+
+        public void MoveTextEnd(bool shift) { }
 
         public void SetTextWithoutNotify(string value)
         {

@@ -71,10 +71,10 @@ namespace UnityEngine
             return true;
         }
 
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            static int Channel(float v) => (int)Math.Round(Mathf.Clamp01(v) * 255f);
-            return $"{Channel(color.r):X2}{Channel(color.g):X2}{Channel(color.b):X2}{Channel(color.a):X2}";
-        }
+        public static string ToHtmlStringRGBA(Color color) => ToHtmlStringRGB(color) + $"{Channel(color.a):X2}";
+
+        public static string ToHtmlStringRGB(Color color) => $"{Channel(color.r):X2}{Channel(color.g):X2}{Channel(color.b):X2}";
+
+        private static int Channel(float v) => (int)Math.Round(Mathf.Clamp01(v) * 255f);
     }
 }

@@ -60,7 +60,11 @@ namespace UnityEngine
             if (wasActive) OnDeactivated();
             if (m_Awoken) Messages.Send(this, "OnDestroy");
             m_Destroyed = true;
-            if (this is MonoBehaviour behaviour) EngineLoop.Unregister(behaviour);
+            if (this is MonoBehaviour behaviour)
+            {
+                EngineLoop.Unregister(behaviour);
+                behaviour.CancelDestroyToken();
+            }
         }
 
         internal override void DestroyNow()
@@ -127,6 +131,12 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_Started;
+        private System.Threading.CancellationTokenSource _destroyed;
+
+        /// <summary>Cancelled when the behaviour is destroyed.</summary>
+        public System.Threading.CancellationToken destroyCancellationToken => (_destroyed ??= new System.Threading.CancellationTokenSource()).Token;
+
+        internal void CancelDestroyToken() => _destroyed?.Cancel();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

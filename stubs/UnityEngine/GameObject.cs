@@ -37,6 +37,9 @@ namespace UnityEngine
 
         public bool CompareTag(string tagToCompare) => tag == tagToCompare;
 
+        /// <summary>The first active object with the tag, or null.</summary>
+        public static GameObject FindWithTag(string tag) => EngineLoop.AllGameObjects().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);
+
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value || m_Destroyed) return;

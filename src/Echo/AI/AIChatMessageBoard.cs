@@ -388,7 +388,7 @@ namespace Echo.AI
             Viewer.ClearChat();
             
             if (Viewer.IsOpened)
-                Viewer.Close(instant: false);
+                Viewer.Close();
         }
 
         public void ClearUsers(ChatUserType type)

@@ -467,7 +467,7 @@ namespace Echo.AI
             {
                 // Only the ElevenLabs processor cancels the pending late reaction on the first
                 // partial text.
-                if (Processor.ProcessType == ConversationProcessorType.ELEVEN_LABS && IsSendingLateReaction)
+                if (Processor.ProcessorType == ConversationProcessorType.ELEVEN_LABS && IsSendingLateReaction)
                 {
                     // Cancel send late reaction task and request, since we already got our full audio
                     // Only stop if processor is NOT OpenAI, because response won't be cached yet,
@@ -579,7 +579,7 @@ namespace Echo.AI
 
             // The message promise is completed here only for ElevenLabs. Other processors complete
             // it from the audio stream loop.
-            if (_responseTextProcessed && Processor.ProcessType == ConversationProcessorType.ELEVEN_LABS)
+            if (_responseTextProcessed && Processor.ProcessorType == ConversationProcessorType.ELEVEN_LABS)
             {
                 _messageBoard.CompleteMessagePromiseIfPossible();
             }

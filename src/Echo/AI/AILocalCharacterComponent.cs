@@ -16,7 +16,7 @@ namespace Echo.AI
         private IAICharacterBehaviour[] _behaviours;
 
         private AssistantResponse _assistantData = null;
-        private AICharacterSessionData _sessionData = null;
+        private AICharacterSessionData _sessionData = default;
         private AICharacterData _characterData = null;
 
         private Task _endConversationTask = null;

@@ -18,8 +18,8 @@ namespace Echo.AI
         }
 
         /// <summary>
-        /// Plays a canned reply, waits for it to finish, then pauses PostGenericResponseDelay
-        /// seconds, e.g. 0.5 gives a 500 ms delay.
+        /// Plays a canned reply, waits for it to finish, then pauses GENERIC_POST_RESPONSE_DELAY
+        /// seconds, e.g. 2 gives a 2000 ms delay.
         /// </summary>
         public override async Task PostGenericResponseAudioAsync(GenericAIResponseType type, CancellationToken cancellationToken)
         {
@@ -40,7 +40,7 @@ namespace Echo.AI
 
             try
             {
-                await Task.Delay(Mathf.RoundToInt(PostGenericResponseDelay * 1000f), cancellationToken);
+                await Task.Delay(Mathf.RoundToInt(GENERIC_POST_RESPONSE_DELAY * 1000f), cancellationToken);
             }
             catch (TaskCanceledException)
             {

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ElevenLabs;
+using Echo.Scenario;
 using Echo.Networking;
 using Echo.Shared.Api;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OpenAI;
+using OpenAI.Assistants;
+using OpenAI.Threads;
 using UnityEngine;
 
 namespace Echo.AI
@@ -114,6 +118,98 @@ namespace Echo.AI
                 }
                 callback(result.success ? RequestResult.CreateSuccess() : RequestResult.CreateError(result.error));
             }));
+        }
+    
+        /// <summary>
+        /// When the day's AI interactions are counted anew: the next midnight.
+        /// </summary>
+        public static DateTime GetInteractionRefreshTime()
+        {
+            return DateTime.Today.AddDays(1);
+        }
+
+        /// <summary>
+        /// The name an assistant gets, telling whose character in which scenario it is.
+        /// </summary>
+        public static string FormatAssistantName(string organization, string scenarioTitle, string characterIdentifier)
+        {
+            return $"{organization}_{scenarioTitle}_{characterIdentifier}";
+        }
+
+        public Task<ElevenLabs.Voices.Voice> LoadVoiceByIdAsync(string voiceId)
+        {
+            return ElevenLabsClient.VoicesEndpoint.GetVoiceAsync(voiceId);
+        }
+
+        public Task<AssistantResponse> CreateAssistantTask(CreateAssistantRequest request)
+        {
+            return OpenAIClient.AssistantsEndpoint.CreateAssistantAsync(request);
+        }
+
+        public Task<ThreadResponse> CreateThreadAsync(AssistantResponse assistant)
+        {
+            return OpenAIClient.ThreadsEndpoint.CreateThreadAsync();
+        }
+
+        public Task<bool> DeleteThreadAsync(string threadId)
+        {
+            return OpenAIClient.ThreadsEndpoint.DeleteThreadAsync(threadId);
+        }
+
+        public Task<bool> DeleteAssistantAsync(string assistantId)
+        {
+            return OpenAIClient.AssistantsEndpoint.DeleteAssistantAsync(assistantId);
+        }
+
+        /// <summary>
+        /// Creates the assistant of an AI character in a scenario, instructed with who the
+        /// character is and what it knows.
+        /// </summary>
+        public Task<AssistantResponse> CreateAssistantAsync(UserInOrganization user, ScenarioData scenario, AICharacterData character)
+        {
+            AICharacterContent content = character.characterContent;
+            InteractableData[] knownInteractables = content.knowledgeType == InteractableKnowledgeType.SCENARIO
+                ? scenario.scenarioContent.interactables.ToArray()
+                : EchoApp.GetSharedSystem<InteractableSystem>().GetLoadedInteractables();
+            CreateAssistantRequest request = new AssistantBuilder(FormatAssistantName(user.organization, scenario.scenarioContent.meta.title, character.characterIdentifier), _settings)
+                .SetName(content.name)
+                .SetBackstory(content.backstory, content.language)
+                .SetPersonality(content.personality)
+                .SetLanguage(content.language)
+                .SetAllActionTypes()
+                .SetScenarioKnowledge(scenario)
+                .SetInteractableKnowledge(content.knowledgeType, knownInteractables)
+                .Build();
+            return CreateAssistantTask(request);
+        }
+
+        /// <returns>Null while the clients are not set up.</returns>
+        public VoiceExchangeRunner GetRunner(UserInOrganization user, AssistantResponse assistant, AudioClip recording, AICharacterSessionData sessionData)
+        {
+            return InitializedOpenAI && InitializedElevenLabs ? new VoiceExchangeRunner(assistant, this, sessionData, recording) : null;
+        }
+
+        /// <returns>Null while the OpenAI client is not set up.</returns>
+        public TextExchangeRunner GetRunner(AssistantResponse assistant, string text, AICharacterSessionData sessionData)
+        {
+            return InitializedOpenAI ? new TextExchangeRunner(OpenAIClient, sessionData, text) : null;
+        }
+
+        /// <summary>
+        /// A runner that has the character explain an interactable, in the character's language.
+        /// </summary>
+        /// <returns>Null while the clients are not set up.</returns>
+        public ExplanationRunner GetRunner(AssistantResponse assistant, InteractableComponent interactable, AICharacterComponent character, ConversationType type)
+        {
+            if (!InitializedOpenAI || !InitializedElevenLabs)
+            {
+                return null;
+            }
+
+            InteractableInstance instance = interactable.Instance;
+            string systemMessage = $"You are {character.CharacterData.characterContent.name}. Answer in the language with the code '{character.SessionData.language}', in a few spoken sentences.";
+            string userMessage = $"Explain what the {instance.Title} is and how it is used. {instance.Description}";
+            return new ExplanationRunner(assistant, this, userMessage, systemMessage, type, character.SessionData);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Echo.AI
         public event Action ResponseAudioProcessed;
 
         public ConversationType ProcessType { get; set; }
+        public ConversationProcessorType ProcessorType { get; set; } = ConversationProcessorType.ELEVEN_LABS;
         public CancellationToken CancellationToken { get; set; } = CancellationToken.None;
 
         public ConversationProcessor(AISystem system)

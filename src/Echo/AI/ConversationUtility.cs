@@ -134,12 +134,12 @@ namespace Echo.AI
         }
 
         /// <summary>
-        /// The action follows the last '|'. For "Sure.\n|{...}" the result is "Sure.", and text
+        /// The action starts at the first '|'. For "Sure.\n|{...}|" the result is "Sure.", and text
         /// without '|' is left unchanged.
         /// </summary>
         public static void RemoveActionFromTextIfNecessary(ref string text)
         {
-            int actionIndex = text.LastIndexOf('|');
+            int actionIndex = text.IndexOf('|');
             if (actionIndex == -1)
             {
                 return;

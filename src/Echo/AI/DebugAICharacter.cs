@@ -264,7 +264,7 @@ namespace Echo.AI
                 _selectedSessionData = default;
                 
                 if (_chatViewer.IsOpened)
-                    _chatViewer.Close(instant: false);
+                    _chatViewer.Close();
                 
                 StopDebugConversation();
             }

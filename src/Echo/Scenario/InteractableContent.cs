@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Echo.AI;
 
 namespace Echo.Scenario
 {
@@ -9,5 +10,16 @@ namespace Echo.Scenario
         public string title;
         public string imageFileName;
         public List<ParameterData> parameters;
+        public InteractableMetaData meta;
+    }
+
+    [Serializable]
+    public struct InteractableMetaData
+    {
+        public string description;
+        /// <summary>
+        /// The actions AI characters may take on the interactable.
+        /// </summary>
+        public AICharacterActionType aiInteraction;
     }
 }

@@ -21,6 +21,16 @@ namespace UnityEngine.Localization
 
         public object[] Arguments { get; set; }
 
+        /// <summary>The locale to use instead of the selected one.</summary>
+        public Locale LocaleOverride { get; set; }
+
+        public AsyncOperationHandle<string> GetLocalizedStringAsync()
+        {
+            var op = new AsyncOp();
+            op.Succeed(GetLocalizedString());
+            return new AsyncOperationHandle<string>(op);
+        }
+
         public string GetLocalizedString() => GetLocalizedString(Arguments ?? Array.Empty<object>());
 
         public string GetLocalizedString(params object[] arguments)

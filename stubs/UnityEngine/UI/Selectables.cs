@@ -105,4 +105,10 @@ namespace UnityEngine.UI
             allowSwitchOff = oldAllowSwitchOff;
         }
     }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public float verticalNormalizedPosition;
+    }
 }

@@ -1,0 +1,115 @@
+// The Explore scenario scene as its scene file holds it: the event system, the chat panel, the AI
+// root with the character spawner and its character prefab, and the player.
+using System.Linq;
+using Echo;
+using Echo.AI;
+using Echo.VoiceChat;
+using CrazyMinnow.SALSA;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+
+public sealed class ExploreScene
+{
+    public ExploreScene(AIChatSystem chat)
+    {
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+
+        GameObject panel = Inactive("ChatViewer", null);
+        CanvasGroup canvasGroup = panel.AddComponent<CanvasGroup>();
+        canvasGroup.alpha = 0f;
+        Input = Child("Input", panel.transform).AddComponent<TMP_InputField>();
+        Input.placeholder = Child("Placeholder", Input.transform).AddComponent<TextMeshProUGUI>();
+        ChatScroll = Child("Scroll", panel.transform).AddComponent<ScrollRect>();
+        ChatScroll.content = (RectTransform)Child("Content", ChatScroll.transform).AddComponent<RectTransform>();
+        var chatEntry = new GameObject("ChatEntry", typeof(TextMeshProUGUI));
+        Viewer = panel.AddComponent<AIChatViewer>();
+        Set(Viewer, "inputField", Input, "_canvasGroup", canvasGroup, "chatEntryObject", chatEntry, "chatScrollView", ChatScroll,
+            "_messageBoard", chat.MessageBoard, "_chatInputHint", Text("Ask a question"), "_chatTypingMessage", Text("Typing..."),
+            "_chatRecordingMessage", Text("Listening..."), "_chatResponseBusy", Text("Thinking..."));
+        panel.SetActive(true);
+
+        // Prefabs are kept under an inactive holder, so they are assets that do not run themselves.
+        GameObject character = Child("Character", Inactive("Prefabs", null).transform);
+        GameObject skin = Child("Skin", character.transform);
+        skin.AddComponent<Animator>();
+        skin.AddComponent<Eyes>().affinityPercentage = 0.5f;
+        skin.AddComponent<Salsa>();
+        GameObject voice = Child("Voice", character.transform);
+        voice.AddComponent<AudioSource>();
+        voice.AddComponent<SalsaCustomAudioProcessor>();
+        Set(character.AddComponent<AILocalCharacterComponent>(), "_audioSource", voice.GetComponent<AudioSource>(), "_skin", skin);
+        Set(character.AddComponent<AILocalConversationBehaviour>(), "_lateResponseText", Text("Let me think."), "_timeoutResponseText", Text("Sorry, I lost you."),
+            "_interactionLimitReachedText", Text("We talked enough for today."), "_interactionWaitTimeText", Text("We can talk again in"));
+        Set(character.AddComponent<AILocalAudioSynchronizer>(), "_settings", ScriptableObject.CreateInstance<AICharacterVoiceSettings>());
+        CharacterPrefab = character.GetComponent<AILocalCharacterComponent>();
+
+        AIRoot = new GameObject("AI") { tag = Echo.Shared.TaggedGameObjects.AI.Tag };
+        Transform spawnPoint = Child("SpawnPoint", AIRoot.transform).transform;
+        spawnPoint.SetPositionAndRotation(new Vector3(0, 0, 2), Quaternion.Euler(0, 180, 0));
+        Spawner = AIRoot.AddComponent<AICharacterSpawner>();
+        Set(Spawner, "_characterPrefab", CharacterPrefab, "_spawnPoints", new[] { spawnPoint });
+
+        PlayerObject = Inactive("Player", null);
+        PlayerObject.tag = Echo.Shared.TaggedGameObjects.Player.Tag;
+        Transform eyes = Child("Eyes", PlayerObject.transform).transform;
+        eyes.localPosition = new Vector3(0, 1.6f, 0);
+        PlayerObject.AddComponent<PlayerSpeechRecognizer>();
+        Player = PlayerObject.AddComponent<PlayerConversationBehaviour>();
+        Set(Player, "_messageBoard", chat.MessageBoard, "_eyesTransform", eyes, "_checkTransform", PlayerObject.transform, "_recordAction", new InputAction());
+        PlayerObject.SetActive(true);
+    }
+
+    public AIChatViewer Viewer { get; }
+
+    public TMP_InputField Input { get; }
+
+    public ScrollRect ChatScroll { get; }
+
+    public GameObject AIRoot { get; }
+
+    public AICharacterSpawner Spawner { get; }
+
+    public AILocalCharacterComponent CharacterPrefab { get; }
+
+    public GameObject PlayerObject { get; }
+
+    public PlayerConversationBehaviour Player { get; }
+
+    /// <summary>The spawned character the player is with, if any.</summary>
+    public AILocalCharacterComponent Character => AIRoot.GetComponentInChildren<AILocalCharacterComponent>();
+
+    /// <summary>The lines the chat panel shows.</summary>
+    public string[] ChatLines => ChatScroll.content.GetComponentsInChildren<TMP_Text>().Select(line => line.text).ToArray();
+
+    /// <summary>The user types a line and presses the send button.</summary>
+    public void Type(string line)
+    {
+        Input.text = line;
+        Viewer.OnTextInputSubmitButtonPressed();
+    }
+
+    private static LocalizedString Text(string entry) => new LocalizedString("AI", entry);
+
+    private static GameObject Inactive(string name, Transform parent)
+    {
+        GameObject go = Child(name, parent);
+        go.SetActive(false);
+        return go;
+    }
+
+    private static GameObject Child(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static void Set(object target, params object[] fields)
+    {
+        for (int i = 0; i < fields.Length; i += 2) EngineLoop.SetSerializedField(target, (string)fields[i], fields[i + 1]);
+    }
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+
+namespace Echo.AI
+{
+    /// <summary>
+    /// The chat with AI characters: the message board all characters and the player post to, the
+    /// chat panel showing it (it registers itself with the board), and the player's chat user.
+    /// </summary>
+    public class AIChatSystem : EchoSystem
+    {
+        public static readonly Color DefaultPlayerTextColor = new(0.2f, 0.6f, 1f, 1f);
+        public static readonly Color DefaultAITextColor = new(1f, 0.55f, 0.1f, 1f);
+
+        private ChatUser _playerChatUser;
+
+        public AIChatMessageBoard MessageBoard { get; private set; }
+
+        public AIChatViewer ChatViewer => MessageBoard.Viewer;
+
+        /// <summary>
+        /// The player, by the signed-in user's name.
+        /// </summary>
+        public ChatUser PlayerChatUser => _playerChatUser ??= ChatUser.Player(EchoApp.GetSharedSystem<AuthenticationSystem>(false)?.Credentials.User?.FullName ?? "Player");
+
+        /// <summary>
+        /// Whether the panel the conversation is shown on is there.
+        /// </summary>
+        public bool CanDoConversation => ChatViewer != null;
+
+        private void Awake()
+        {
+            MessageBoard = ScriptableObject.CreateInstance<AIChatMessageBoard>();
+        }
+
+        private void Start()
+        {
+            var authentication = EchoApp.GetSharedSystem<AuthenticationSystem>();
+            authentication.OnAuthSuccess += _ => MessageBoard.EnableExport(authentication.currentUser, new ChatExporter());
+            authentication.LoggedOut += MessageBoard.DisableExport;
+            EchoExplore.ExploreStateChanged += OnExploreStateChanged;
+        }
+
+        /// <summary>
+        /// When a scenario stops, its conversations are exported and the board is cleaned for the
+        /// next one.
+        /// </summary>
+        private void OnExploreStateChanged(ExploreState state)
+        {
+            if (state != ExploreState.STOPPED_SCENARIO)
+            {
+                return;
+            }
+
+            if (EchoApp.GetSharedSystem<AuthenticationSystem>().IsLoggedIn)
+            {
+                MessageBoard.ExportChatMessages(EchoApp.GetCurrentSessionId());
+            }
+            MessageBoard.Clean();
+        }
+
+        private void Update()
+        {
+            // The panel posts the player's lines as the board's input user.
+            if (ChatViewer != null && ChatViewer.InputUser != PlayerChatUser)
+            {
+                MessageBoard.AddUser(PlayerChatUser);
+                ChatViewer.SetInputUser(PlayerChatUser);
+            }
+        }
+    }
+}

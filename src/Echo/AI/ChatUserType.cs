@@ -1,0 +1,8 @@
+namespace Echo.AI
+{
+    public enum ChatUserType
+    {
+        PLAYER,
+        AI,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Echo.AI
+{
+    /// <summary>
+    /// How the player asked: typed text or speech.
+    /// </summary>
+    public enum ConversationType
+    {
+        TEXT,
+        SPEECH,
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Echo.Scenario;
+
+namespace Echo
+{
+    /// <summary>
+    /// The state of the scenario being played.
+    /// </summary>
+    public class ScenarioPlayingSystem : EchoSystem
+    {
+        public event Action<ScenarioState> ScenarioStateChanged;
+
+        public ScenarioState CurrentState { get; private set; }
+
+        public void SetState(ScenarioState state)
+        {
+            CurrentState = state;
+            ScenarioStateChanged?.Invoke(state);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Utils
+{
+    // AIActionBehaviour imports this namespace; nothing of it is used yet.
+}
