@@ -38,5 +38,61 @@ namespace Echo.Tests
             Assert.Single(EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI), user => user.userName == "Sam");
             Assert.Equal(AICharacterState.IDLE, sam.State);
         }
+
+        [Fact]
+        public void A2_ConversationFollowsNearnessAndGaze()
+        {
+            ExploreScene scene = Play();
+            AILocalCharacterComponent sam = scene.Character;
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IN_CONVERSATION, 2f));
+            Assert.True(scene.Viewer.IsOpened);
+            Assert.Equal("Sam", scene.Viewer.AIUser.userName);
+
+            scene.PlayerObject.transform.rotation = Quaternion.Euler(0, 180, 0);
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IDLE, 2f));
+            Assert.False(scene.Viewer.IsOpened);
+            Assert.Null(scene.Viewer.AIUser);
+
+            scene.PlayerObject.transform.rotation = Quaternion.identity;
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IN_CONVERSATION, 2f));
+            scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IDLE, 2f));
+        }
+
+        [Fact]
+        public void A3_TypedQuestionIsAnsweredOnThePanelAndSpoken()
+        {
+            ExploreScene scene = Play();
+            AILocalCharacterComponent sam = scene.Character;
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IN_CONVERSATION, 2f));
+            const string question = "Where is the valve? It is next to the door.";
+
+            scene.Type(question);
+
+            Assert.True(EngineLoop.RunUntil(() => sam.LocalAudioSource.isPlaying, 10f));
+            Assert.True(scene.Character.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("Talk")));
+            Assert.True(EngineLoop.RunUntil(() => !sam.IsBusy && scene.Input.interactable, 20f));
+            Assert.Equal(new[] { "Demo Trainer: " + question, "Sam: " + question }, scene.ChatLines.Select(Plain));
+            ChatUser samUser = EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI)[0];
+            Assert.Equal(new[] { question, question }, EchoExplore.aiChat.MessageBoard.GetAIMessages(samUser).Select(m => m.text));
+            Assert.False(scene.Character.GetComponentInChildren<Animator>().GetBool(Animator.StringToHash("Talk")));
+            Assert.Equal("Ask a question", scene.Input.placeholder.GetComponent<TMPro.TMP_Text>().text);
+        }
+
+        private static string Plain(string line) => System.Text.RegularExpressions.Regex.Replace(line, "<[^>]+>", "");
+
+        [Fact]
+        public void A19_ConversationsEndWhenTheScenarioStopsOrThePlayerLeavesTheRoom()
+        {
+            ExploreScene scene = Play();
+            AILocalCharacterComponent sam = scene.Character;
+            Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IN_CONVERSATION, 2f));
+
+            EchoExplore.state.ChangeState(ExploreState.STOPPED_SCENARIO);
+
+            Assert.Equal(AICharacterState.STOPPED, sam.State);
+            Assert.False(scene.Viewer.IsOpened);
+            Assert.Single(Backend.Data["chatTranscripts"] ?? new Newtonsoft.Json.Linq.JArray());
+        }
     }
 }

@@ -25,12 +25,15 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
 
-        /// <summary>Host side: a mono clip speaking the text, SecondsPerWord for each word.</summary>
+        /// <summary>Host side: a mono clip speaking the text (a tone), SecondsPerWord for each word.</summary>
         public static AudioClip FromText(string name, string text, int frequency)
         {
             int words = (text ?? string.Empty).Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
             AudioClip clip = Create(name, (int)Math.Round(words * SecondsPerWord * frequency), 1, frequency, false);
             clip.SourceText = text;
+            var voice = new float[clip.samples];
+            for (int i = 0; i < voice.Length; i++) voice[i] = 0.5f * (float)Math.Sin(2 * Math.PI * 220 * i / frequency);
+            clip.SetData(voice, 0);
             return clip;
         }
 
@@ -53,9 +56,11 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Plays clips on virtual time: isPlaying holds for the length of what was started.</summary>
-    public sealed class AudioSource : Behaviour
+    /// <summary>Plays clips on virtual time: isPlaying holds for the length of what was started; each frame, scripts on the object get the samples played (OnAudioFilterRead).</summary>
+    public sealed class AudioSource : MonoBehaviour
     {
+        private AudioClip _playing;
+        private double _playingStart;
         [SerializeField] private AudioClip m_Clip;
         [SerializeField] private float m_Volume = 1f;
         private double _clipEnd;
@@ -80,6 +85,7 @@ namespace UnityEngine
         {
             if (m_Clip == null || !isActiveAndEnabled) return;
             _clipEnd = EngineLoop.s_Time + m_Clip.length;
+            (_playing, _playingStart) = (m_Clip, EngineLoop.s_Time);
         }
 
         /// <summary>Plays the clip alongside whatever is playing, without changing clip.</summary>
@@ -93,6 +99,7 @@ namespace UnityEngine
 
             if (!isActiveAndEnabled) return;
             _oneShotsEnd = Math.Max(_oneShotsEnd, EngineLoop.s_Time + clip.length);
+            (_playing, _playingStart) = (clip, EngineLoop.s_Time);
         }
 
         /// <summary>Stops the clip and every one-shot.</summary>
@@ -103,6 +110,19 @@ namespace UnityEngine
         }
 
         private void OnDisable() => Stop();
+
+        private void Update()
+        {
+            if (!isPlaying || _playing == null) return;
+            int frames = (int)(Time.deltaTime * _playing.frequency);
+            var data = new float[frames * _playing.channels];
+            _playing.GetData(data, (int)((EngineLoop.s_Time - _playingStart) * _playing.frequency));
+            foreach (Component component in gameObject.m_Components.ToArray())
+            {
+                System.Reflection.MethodInfo filter = component.GetType().GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                filter?.Invoke(component, new object[] { data, _playing.channels });
+            }
+        }
     }
 
     /// <summary>The microphones: a recording clip carries the text the host says is being spoken.</summary>

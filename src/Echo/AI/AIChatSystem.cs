@@ -30,10 +30,6 @@ namespace Echo.AI
         private void Awake()
         {
             MessageBoard = ScriptableObject.CreateInstance<AIChatMessageBoard>();
-        }
-
-        private void Start()
-        {
             var authentication = EchoApp.GetSharedSystem<AuthenticationSystem>();
             authentication.OnAuthSuccess += _ => MessageBoard.EnableExport(authentication.currentUser, new ChatExporter());
             authentication.LoggedOut += MessageBoard.DisableExport;
