@@ -66,6 +66,9 @@ internal static class Program
         download.Start();
         EngineLoop.RunUntil(() => !download.keepWaiting, 60f);
 
+        CreateScreen create = appType == EchoAppType.CREATE ? new CreateScreen() : null;
+        if (create != null) Console.WriteLine(create.OpenLibrary());
+
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
@@ -78,7 +81,7 @@ internal static class Program
         {
             if (lines.TryTake(out string line, 15))
             {
-                Console.WriteLine($"(no screen takes typed input yet: '{line}')");
+                Console.WriteLine(create != null ? create.Type(line) : $"(no screen takes typed input yet: '{line}')");
             }
 
             EngineLoop.Step();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using Echo.Networking;
 using Echo.Shared.Api;
 using Newtonsoft.Json;
@@ -34,7 +35,18 @@ namespace Echo
             StartCoroutine(DownloadFilesRoutine(user, typeName, status));
         }
 
-        private IEnumerator DownloadFilesRoutine(UserInOrganization user, string typeName, Action<FileDownloadStatus> status)
+        protected static UserInOrganization CurrentUser => EchoApp.GetSharedSystem<AuthenticationSystem>().currentUser;
+
+        /// <summary>
+        /// The names of the files of a type in the signed-in user's cache, in name order.
+        /// </summary>
+        protected string[] GetCachedNames(string typeName)
+        {
+            string folder = GetCachePath(CurrentUser, typeName, string.Empty);
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name).ToArray() : Array.Empty<string>();
+        }
+
+        protected IEnumerator DownloadFilesRoutine(UserInOrganization user, string typeName, Action<FileDownloadStatus> status)
         {
             var parameters = new DatabaseConnectionParameters(user).ToJObject();
             parameters["type"] = typeName;

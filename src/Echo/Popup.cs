@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -38,8 +39,26 @@ namespace Echo
             onButtonCancel = null;
             _titleText.SetLocalizedString(title);
             _bodyText.text = text;
+            _confirmButton.gameObject.SetActive(true);
             _cancelButton.gameObject.SetActive(closeable);
             gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Shows the texts without buttons while the popup runs the routine, then hands itself to
+        /// onComplete. A routine that throws ends there, without onComplete.
+        /// </summary>
+        public void OpenForRoutineLocalized(LocalizedString title, LocalizedString text, IEnumerator routine, Action<Popup> onComplete)
+        {
+            OpenWithLocalizedText(title, text, false);
+            _confirmButton.gameObject.SetActive(false);
+            StartCoroutine(RunRoutine(routine, onComplete));
+        }
+
+        private IEnumerator RunRoutine(IEnumerator routine, Action<Popup> onComplete)
+        {
+            yield return routine;
+            onComplete(this);
         }
 
         public void Close()

@@ -15,5 +15,10 @@ namespace Echo
         {
             DownloadFiles(user, type.ToString(), status);
         }
+
+        public string[] GetCachedFileNames(VideoType type)
+        {
+            return GetCachedNames(type.ToString());
+        }
     }
 }

@@ -54,7 +54,53 @@ namespace Echo.Backend
                 ["GetAIAssistantFileList"] = body => new JObject(((JObject)Data["aiAssistantFiles"]).Properties().Where(p => body["characterIdentifiers"].Any(c => (string)c == p.Name))),
                 ["GetAIChatCredentials"] = _ => Data["aiChatCredentials"],
                 ["GetAIVoiceCredentials"] = _ => Data["aiVoiceCredentials"],
+                ["UploadScenario"] = body => Put("scenarios", body["scenario"]),
+                ["UploadTemplate"] = body => Put("templates", body["scenario"]),
+                ["UploadScenarioCreationData"] = body => Put("scenarioCreationData", body["creationData"]),
+                ["PublishScenario"] = body => Find("scenarios", body)["published"] = true,
+                ["UnPublishScenario"] = body => Find("scenarios", body)["published"] = false,
+                ["DeleteScenario"] = body => Remove("scenarios", body),
+                ["DeleteTemplate"] = body => Remove("templates", body),
+                ["DeleteScenarioCreationData"] = body => Remove("scenarioCreationData", body),
+                ["UploadUserImage"] = body => PutFile(body, "UserUploadedImage"),
+                ["UploadUserImageThumbnail"] = body => PutFile(body, "UserUploadedImage/Thumbnails"),
+                ["DeleteUserImage"] = body => new JArray(DeleteFile(body, "UserUploadedImage"), DeleteFile(body, "UserUploadedImage/Thumbnails")),
             };
+        }
+
+        /// <summary>Adds the item to the list, in place of the one with its scenarioIdentifier.</summary>
+        private JToken Put(string list, JToken item)
+        {
+            Remove(list, (JObject)item);
+            ((JArray)Data[list]).Add(item.DeepClone());
+            return item;
+        }
+
+        private JObject Find(string list, JObject body) => (JObject)Data[list].First(i => (string)i["scenarioIdentifier"] == (string)body["scenarioIdentifier"]);
+
+        private JToken Remove(string list, JObject body)
+        {
+            foreach (JToken item in Data[list].Where(i => (string)i["scenarioIdentifier"] == (string)body["scenarioIdentifier"]).ToArray()) item.Remove();
+            return body["scenarioIdentifier"];
+        }
+
+        /// <summary>Keeps an uploaded file in the organisation's storage and lists it under its image type.</summary>
+        private JToken PutFile(JObject body, string type)
+        {
+            Data["files"][$"{body["storage"]}/images/{type}/{body["fileName"]}"] = new JObject { ["base64"] = body["data"] };
+            var names = (JArray)(Data["images"][type] ??= new JArray());
+            if (!names.Any(n => (string)n == (string)body["fileName"])) names.Add(body["fileName"]);
+            return body["fileName"];
+        }
+
+        /// <summary>Deletes the file of that name before its extension (an image and its thumbnail differ in it).</summary>
+        private JToken DeleteFile(JObject body, string type)
+        {
+            string baseName = Path.GetFileNameWithoutExtension((string)body["fileName"]);
+            JToken name = Data["images"][type]?.FirstOrDefault(n => Path.GetFileNameWithoutExtension((string)n) == baseName);
+            name?.Remove();
+            ((JObject)Data["files"]).Remove($"{body["storage"]}/images/{type}/{name}");
+            return name;
         }
 
         /// <summary>Everything the backend holds; requests read and change it.</summary>

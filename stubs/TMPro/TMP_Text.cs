@@ -33,8 +33,15 @@ namespace TMPro
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
+        public enum ContentType { Standard, IntegerNumber, DecimalNumber, Custom }
+
+        public enum CharacterValidation { None, Integer, Decimal }
+
         public Graphic placeholder;
         public TMP_Text textComponent;
+        public ContentType contentType;
+        public CharacterValidation characterValidation;
+        public TMP_InputValidator inputValidator;
         [SerializeField] private string m_Text = string.Empty;
 
         public string text
@@ -56,4 +63,7 @@ namespace TMPro
             if (textComponent != null) textComponent.text = m_Text;
         }
     }
+
+    /// <summary>A custom check of typed characters; the stand-in field keeps it without typing.</summary>
+    public abstract class TMP_InputValidator : ScriptableObject { }
 }

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine's script attributes (serialization and inspector hints).
 using System;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -67,5 +69,40 @@ namespace UnityEngine
         public string fileName { get; set; }
         public string menuName { get; set; }
         public int order { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class ContextMenu : Attribute
+    {
+        public ContextMenu(string itemName) { }
+    }
+
+    public enum RuntimeInitializeLoadType { AfterSceneLoad }
+
+    /// <summary>EngineLoop calls the static methods so marked once the host's first scene is up: on the first frame, before any Start.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        private readonly RuntimeInitializeLoadType _loadType;
+
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) => _loadType = loadType;
+
+        /// <summary>Runs the marked methods of the assemblies built on the engine.</summary>
+        internal static void RunAll(RuntimeInitializeLoadType loadType)
+        {
+            string engine = typeof(EngineLoop).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (!assembly.GetReferencedAssemblies().Any(a => a.Name == engine)) continue;
+                foreach (Type type in assembly.GetTypes())
+                {
+                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                        if (attribute != null && attribute._loadType == loadType) method.Invoke(null, null);
+                    }
+                }
+            }
+        }
     }
 }

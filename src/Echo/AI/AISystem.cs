@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ElevenLabs;
 using Echo.Networking;
+using Echo.Scenario;
 using Echo.Shared.Api;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -114,6 +116,20 @@ namespace Echo.AI
                 }
                 callback(result.success ? RequestResult.CreateSuccess() : RequestResult.CreateError(result.error));
             }));
+        }
+
+        /// <summary>
+        /// Deletes the assistants made for the characters, as their scenario is deleted.
+        /// </summary>
+        public IEnumerator DeleteAssistantsOfAICharacters(List<AICharacterData> characters)
+        {
+            foreach (AICharacterData character in characters)
+            {
+                if (!TryGetAssistantId(character.characterIdentifier, out string assistantId)) continue;
+                Task<bool> deletion = OpenAIClient.AssistantsEndpoint.DeleteAssistantAsync(assistantId);
+                yield return new WaitUntil(() => deletion.IsCompleted);
+                _assistantIds.Remove(character.characterIdentifier);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Echo.Scenario
 {
@@ -10,6 +11,10 @@ namespace Echo.Scenario
     public struct InteractableData
     {
         public string interactableIdentifier;
+        /// <summary>
+        /// The model the interactable belongs to; empty when it can be placed in any model.
+        /// </summary>
+        public string modelIdentifier;
         public InteractableContent interactableContent;
 
         public bool IsValid()
@@ -20,6 +25,14 @@ namespace Echo.Scenario
         public bool HasParameters()
         {
             return interactableContent?.parameters != null && interactableContent.parameters.Count > 0;
+        }
+
+        /// <summary>
+        /// True when at least one of its parameters can be set in the editor.
+        /// </summary>
+        public bool IsConfigurable()
+        {
+            return HasParameters() && interactableContent.parameters.Any(ParameterUtility.GetConfigurable);
         }
     }
 }

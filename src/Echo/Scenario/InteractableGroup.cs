@@ -10,6 +10,13 @@ namespace Echo.Scenario
     {
         public int id;
         public InteractableGroupContent groupContent;
+
+        /// <summary>
+        /// The built-in folders of the editor's library, before the loaded groups.
+        /// </summary>
+        public static InteractableGroup ScenarioToolsGroup => new() { id = -2, groupContent = new InteractableGroupContent { name = "Scenario Tools" } };
+
+        public static InteractableGroup AICharactersGroup => new() { id = -3, groupContent = new InteractableGroupContent { name = "AI Characters" } };
     }
 
     [Serializable]

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json.Linq;
 
 namespace Echo.Scenario
 {
@@ -9,5 +10,10 @@ namespace Echo.Scenario
     public class ParameterData
     {
         public string title;
+        /// <summary>
+        /// The parameter's settings for the editor: "type", "configurable", "enumvalues",
+        /// "wildcards", "keyvaluepairs", "mediausage".
+        /// </summary>
+        public JObject fields = new();
     }
 }

@@ -10,5 +10,9 @@ namespace Echo.Scenario
     {
         public string parentIdentifier;
         public string childIdentifier;
+        /// <summary>
+        /// The side of the parent node the link leaves from (a ConnectorSide).
+        /// </summary>
+        public int parentConnector;
     }
 }

@@ -16,5 +16,24 @@ namespace Echo.Scenario
         /// </summary>
         public string lastUpdated;
         public ScenarioContent scenarioContent;
+
+        /// <summary>
+        /// Whether the scenario can be opened in the editor; the error code tells what is missing.
+        /// </summary>
+        public bool CheckContentValidity(out string errorCode)
+        {
+            errorCode = scenarioContent == null ? "SCENARIO_CONTENT_MISSING"
+                : scenarioContent.interactables == null || scenarioContent.aiCharacters == null ? "SCENARIO_LISTS_MISSING"
+                : string.IsNullOrEmpty(modelIdentifier) ? "SCENARIO_MODEL_MISSING" : null;
+            return errorCode == null;
+        }
+
+        /// <summary>
+        /// True when the scenario has neither interactables nor AI characters to interact with.
+        /// </summary>
+        public bool IsWithoutInteractiveElements()
+        {
+            return scenarioContent.interactables.Count == 0 && scenarioContent.aiCharacters.Count == 0;
+        }
     }
 }

@@ -25,6 +25,21 @@ namespace UnityEngine.Localization
 
         public string GetLocalizedString(params object[] arguments)
             => arguments == null || arguments.Length == 0 ? TableEntryReference : string.Format(TableEntryReference, arguments);
+
+        /// <summary>Completes at once: no table has to load here.</summary>
+        public AsyncOperationHandle<string> GetLocalizedStringAsync()
+        {
+            var op = new AsyncOp();
+            op.Succeed(GetLocalizedString());
+            return new AsyncOperationHandle<string>(op);
+        }
+    }
+
+    public class Locale
+    {
+        public string Identifier { get; private set; }
+
+        public static Locale CreateLocale(string code) => new Locale { Identifier = code };
     }
 
     [Serializable]

@@ -218,7 +218,7 @@ namespace Echo.Create.UI
         {
             createDataEntries.Clear();
             
-            var relationLinkEntry = _scenarioEditorUIManager.DataEntries.GetScenarioToolDataEntry(ScenarioTool.RelationLink);
+            var relationLinkEntry = _scenarioEditorUIManager.DataEntries.GetScenarioToolDataEntry(ScenarioTool.ADD_RELATION_LINK);
             createDataEntries.Add(relationLinkEntry);
         }
 
@@ -313,6 +313,9 @@ namespace Echo.Create.UI
         /// </summary>
         private void CreateLeftoverEmptyTilesFromSorting(List<CreateDataEntry> dataEntries)
         {
+            // The padding of the previous view or search is replaced.
+            _emptyListEntryObjects.ForEach(Destroy);
+            _emptyListEntryObjects.Clear();
             // fill entries with empty object
             for (int i = 0; i < _fullListCount - dataEntries.Count; i++)
             {
@@ -348,6 +351,8 @@ namespace Echo.Create.UI
         
         private void CreateLeftoverEmptyTilesFromSorting(List<InteractableGroupEntry> dataEntries)
         {
+            _emptyListEntryObjects.ForEach(Destroy);
+            _emptyListEntryObjects.Clear();
             // fill entries with empty object
             for (int i = 0; i < _fullListCount - dataEntries.Count; i++)
             {

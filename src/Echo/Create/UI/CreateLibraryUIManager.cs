@@ -79,6 +79,11 @@ namespace Echo.Create.UI
 
             if (_InteractablePage.gameObject.activeInHierarchy & selected)
                 _InteractablePage.gameObject.SetActive(false);
+            if (selected)
+            {
+                _characterPage.gameObject.SetActive(false);
+                _relationLinkPage.gameObject.SetActive(false);
+            }
 
             _browser.gameObject.SetActive(selected);
             ReloadInteractableGroupEntries();

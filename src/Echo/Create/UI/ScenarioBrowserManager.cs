@@ -736,6 +736,13 @@ namespace Echo.Create.UI
         private void OnScenarioDeleted(Popup popup)
         {
             popup.Close();
+
+            // The deleted scenario's row and info are gone with it.
+            if (_selectedScenarioEntry.HasValue)
+            {
+                ResetSelectedScenarioEntry();
+            }
+            ResetSelectedScenarioDisplay();
             
             var scenarios = EchoCreate.scenarios.GetLoadedScenarios();
             var templates = EchoCreate.scenarios.GetLoadedScenarioTemplates();

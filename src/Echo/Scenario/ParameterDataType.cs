@@ -1,0 +1,13 @@
+namespace Echo.Scenario
+{
+    /// <summary>
+    /// The kind of value a parameter holds.
+    /// </summary>
+    public enum ParameterDataType
+    {
+        FLOAT,
+        INT,
+        BOOLEAN,
+        STRING,
+    }
+}
