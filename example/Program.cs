@@ -67,6 +67,8 @@ internal static class Program
         EngineLoop.RunUntil(() => !download.keepWaiting, 60f);
 
         ExploreScene scene = null;
+        CreateScreen create = appType == EchoAppType.CREATE ? new CreateScreen() : null;
+        if (create != null) Console.WriteLine(create.OpenLibrary());
         if (appType == EchoAppType.EXPLORE)
         {
             scene = EnterScenario();
@@ -87,7 +89,11 @@ internal static class Program
         {
             if (lines.TryTake(out string line, 15))
             {
-                if (scene?.Character == null)
+                if (create != null)
+                {
+                    Console.WriteLine(create.Type(line));
+                }
+                else if (scene?.Character == null)
                 {
                     Console.WriteLine($"(no screen takes typed input here: '{line}')");
                 }

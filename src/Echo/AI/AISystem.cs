@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -210,6 +211,20 @@ namespace Echo.AI
             string systemMessage = $"You are {character.CharacterData.characterContent.name}. Answer in the language with the code '{character.SessionData.language}', in a few spoken sentences.";
             string userMessage = $"Explain what the {instance.Title} is and how it is used. {instance.Description}";
             return new ExplanationRunner(assistant, this, userMessage, systemMessage, type, character.SessionData);
+        }
+
+        /// <summary>
+        /// Deletes the assistants made for the characters, as their scenario is deleted.
+        /// </summary>
+        public IEnumerator DeleteAssistantsOfAICharacters(List<AICharacterData> characters)
+        {
+            foreach (AICharacterData character in characters)
+            {
+                if (!TryGetAssistantId(character.characterIdentifier, out string assistantId)) continue;
+                Task<bool> deletion = OpenAIClient.AssistantsEndpoint.DeleteAssistantAsync(assistantId);
+                yield return new WaitUntil(() => deletion.IsCompleted);
+                _assistantIds.Remove(character.characterIdentifier);
+            }
         }
     }
 }

@@ -35,6 +35,7 @@ namespace UnityEngine.Localization
 
         public string GetLocalizedString(params object[] arguments)
             => arguments == null || arguments.Length == 0 ? TableEntryReference : string.Format(TableEntryReference, arguments);
+
     }
 
     [Serializable]

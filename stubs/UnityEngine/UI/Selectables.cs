@@ -105,10 +105,4 @@ namespace UnityEngine.UI
             allowSwitchOff = oldAllowSwitchOff;
         }
     }
-
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content;
-        public float verticalNormalizedPosition;
-    }
 }
