@@ -9,7 +9,7 @@ namespace Echo.Tests
     public class AIConversationTests : EngineTest
     {
         /// <summary>A signed-in player in the loaded scenario, its AI character spawned and the scenario playing.</summary>
-        private ExploreScene Play()
+        private ExploreScene Play(System.Action<ExploreScene> beforeSpawn = null)
         {
             StartApp(EchoAppType.EXPLORE);
             UserInOrganization user = SignIn();
@@ -18,6 +18,7 @@ namespace Echo.Tests
             EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
             var scene = new ExploreScene(EchoExplore.aiChat);
             EngineLoop.Step();
+            beforeSpawn?.Invoke(scene);
             EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
             Assert.True(EngineLoop.RunUntil(() => scene.Character != null && !scene.Character.IsInitializing, 10f));
             EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
@@ -93,6 +94,26 @@ namespace Echo.Tests
             Assert.Equal(AICharacterState.STOPPED, sam.State);
             Assert.False(scene.Viewer.IsOpened);
             Assert.Single(Backend.Data["chatTranscripts"] ?? new Newtonsoft.Json.Linq.JArray());
+        }
+
+        [Fact]
+        public void A16_LipSyncFollowsTheVoiceWithItsSettings()
+        {
+            var settings = ScriptableObject.CreateInstance<AICharacterVoiceSettings>();
+            EngineLoop.SetSerializedField(settings, "_voices", new[] { new AICharacterVoiceSettings.VoiceSetting { voiceIdentifier = "voice-sam", volume = 0.8f, speechBoost = 1f } });
+            ExploreScene scene = Play(s => EngineLoop.SetSerializedField(s.CharacterPrefab.GetComponent<AILocalAudioSynchronizer>(), "_settings", settings));
+            AILocalCharacterComponent sam = scene.Character;
+            var salsa = sam.GetComponentInChildren<CrazyMinnow.SALSA.Salsa>();
+
+            Assert.True(salsa.useExternalAnalysis);
+            Assert.Equal(0.8f, sam.LocalAudioSource.volume);
+            Assert.True(sam.GetComponentInChildren<CrazyMinnow.SALSA.Eyes>().useAffinity);
+            Assert.Equal(0f, salsa.getExternalAnalysis());
+
+            _ = sam.RequestGenericResponseAsync(GenericAIResponseType.TIMEOUT);
+            EngineLoop.Step(2);
+            float speaking = salsa.getExternalAnalysis();
+            Assert.True(speaking > 0.5f, $"analysis {speaking}");
         }
     }
 }
