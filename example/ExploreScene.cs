@@ -14,7 +14,7 @@ using UnityEngine.UI;
 
 public sealed class ExploreScene
 {
-    public ExploreScene(AIChatSystem chat)
+    public ExploreScene(AIChatSystem chat, bool speechRecognizer = true)
     {
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
@@ -57,9 +57,10 @@ public sealed class ExploreScene
         PlayerObject.tag = Echo.Shared.TaggedGameObjects.Player.Tag;
         Transform eyes = Child("Eyes", PlayerObject.transform).transform;
         eyes.localPosition = new Vector3(0, 1.6f, 0);
-        PlayerObject.AddComponent<PlayerSpeechRecognizer>();
+        if (speechRecognizer) PlayerObject.AddComponent<PlayerSpeechRecognizer>();
         Player = PlayerObject.AddComponent<PlayerConversationBehaviour>();
-        Set(Player, "_messageBoard", chat.MessageBoard, "_eyesTransform", eyes, "_checkTransform", PlayerObject.transform, "_recordAction", new InputAction());
+        RecordAction = new InputAction();
+        Set(Player, "_messageBoard", chat.MessageBoard, "_eyesTransform", eyes, "_checkTransform", PlayerObject.transform, "_recordAction", RecordAction);
         PlayerObject.SetActive(true);
     }
 
@@ -78,6 +79,9 @@ public sealed class ExploreScene
     public GameObject PlayerObject { get; }
 
     public PlayerConversationBehaviour Player { get; }
+
+    /// <summary>The push-to-talk key.</summary>
+    public InputAction RecordAction { get; }
 
     /// <summary>The spawned character the player is with, if any.</summary>
     public AILocalCharacterComponent Character => AIRoot.GetComponentInChildren<AILocalCharacterComponent>();

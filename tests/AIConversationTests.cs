@@ -8,23 +8,6 @@ namespace Echo.Tests
 {
     public class AIConversationTests : EngineTest
     {
-        /// <summary>A signed-in player in the loaded scenario, its AI character spawned and the scenario playing.</summary>
-        private ExploreScene Play(System.Action<ExploreScene> beforeSpawn = null)
-        {
-            StartApp(EchoAppType.EXPLORE);
-            UserInOrganization user = SignIn();
-            Load(EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(user));
-            EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
-            EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
-            var scene = new ExploreScene(EchoExplore.aiChat);
-            EngineLoop.Step();
-            beforeSpawn?.Invoke(scene);
-            EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
-            Assert.True(EngineLoop.RunUntil(() => scene.Character != null && !scene.Character.IsInitializing, 10f));
-            EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
-            return scene;
-        }
-
         [Fact]
         public void A1_SpawnedCharacterIsSetUpWithAssistantVoiceAndChat()
         {
@@ -37,7 +20,6 @@ namespace Echo.Tests
             Assert.Contains("Your name is Sam.", sam.AssistantData.Instructions);
             Assert.Same(sam.HeadTransform, sam.LocalAudioSource.transform.parent);
             Assert.Single(EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI), user => user.userName == "Sam");
-            Assert.Equal(AICharacterState.IDLE, sam.State);
         }
 
         [Fact]

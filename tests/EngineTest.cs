@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Echo.Backend;
+using Echo.Platform.Systems;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
@@ -94,6 +95,24 @@ namespace Echo.Tests
             operation.Start();
             Assert.True(EngineLoop.RunUntil(() => !operation.keepWaiting, 30f));
             Assert.True(operation.IsDone);
+        }
+
+        /// <summary>A signed-in player in the loaded scenario, its AI character spawned and the scenario playing.</summary>
+        protected ExploreScene Play(System.Action<ExploreScene> beforeSpawn = null, bool speechRecognizer = true)
+        {
+            StartApp(EchoAppType.EXPLORE);
+            UserInOrganization user = SignIn();
+            Load(EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(user));
+            EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
+            EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
+            var scene = new ExploreScene(EchoExplore.aiChat, speechRecognizer);
+            EngineLoop.Step();
+            beforeSpawn?.Invoke(scene);
+            EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
+            Assert.True(EngineLoop.RunUntil(() => scene.Character != null && !scene.Character.IsInitializing, 10f));
+            EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == Echo.AI.AICharacterState.IN_CONVERSATION, 2f));
+            return scene;
         }
 
         protected static UserInOrganization SignIn(string email = Email, string password = Password)

@@ -36,9 +36,10 @@ namespace Echo
             add => state.StateChanged += value;
             remove
             {
-                if (state != null)
+                ExploreStateSystem running = EchoApp.GetSharedSystem<ExploreStateSystem>(false);
+                if (running != null)
                 {
-                    state.StateChanged -= value;
+                    running.StateChanged -= value;
                 }
             }
         }

@@ -14,6 +14,7 @@ namespace Echo
         /// </summary>
         public event Action<ScenarioStateChangeRequest> ScenarioStateChangeRequested;
         public event Action LeftRoom;
+        public event Action<LobbySceneLoadType> LobbySceneLoadEvent;
 
         /// <summary>
         /// The storage of the session's content, as the host shares it.

@@ -189,8 +189,11 @@ namespace Echo
 
             // Runs off the main thread; ExchangeSpeechAsync hops back to the main thread itself
             // before touching Unity objects. The interaction was already counted when recording
-            // started.
-            Task.Run(ExchangeSpeechAsync);
+            // started. Without a speech recognizer the raw recording ends and is exchanged as it is.
+            if (_speechRecognizer == null)
+                RecordingManager.EndRecording();
+            else
+                Task.Run(ExchangeSpeechAsync);
         }
 
         private void OnDistanceCheckToCharacters()
@@ -484,7 +487,7 @@ namespace Echo
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             Processor.CancellationToken = _cancellationTokenSource.Token;
 
-            Task.Run(RecognizeSpeechAsync);
+            Task.Run(_speechRecognizer != null ? RecognizeSpeechAsync : RecordAndExchangeSpeechAsync);
         }
 
         private async Task RecognizeSpeechAsync()
@@ -633,6 +636,7 @@ namespace Echo
             {
                 _isRecording = true;
                 await Awaiters.UnityMainThread;
+                SetCurrentRecordingDevice();
 
                 Tuple<string, AudioClip> tuple = await RecordingManager.StartRecordingAsync<PCMEncoder>(null, null, 44100, _cancellationTokenSource.Token);
                 AudioClip audio = tuple.Item2;

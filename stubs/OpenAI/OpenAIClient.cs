@@ -77,7 +77,7 @@ namespace OpenAI
     public interface IServerSentEvent { }
 
     /// <summary>The in-memory service every client talks to; it is emptied when the engine loop resets.</summary>
-    internal static class OpenAIService
+    public static class OpenAIService
     {
         internal static readonly Dictionary<string, AssistantResponse> Assistants = new Dictionary<string, AssistantResponse>();
         internal static readonly Dictionary<string, List<MessageResponse>> Threads = new Dictionary<string, List<MessageResponse>>();
@@ -89,6 +89,7 @@ namespace OpenAI
             Assistants.Clear();
             Threads.Clear();
             Files.Clear();
+            ResponseDelay = System.TimeSpan.Zero;
         };
 
         internal static string NewId(string prefix) => prefix + Interlocked.Increment(ref s_NextId);
@@ -97,9 +98,13 @@ namespace OpenAI
         internal static string Reply(IEnumerable<(Role role, string content)> messages)
             => messages.LastOrDefault(m => m.role == Role.User).content ?? string.Empty;
 
+        /// <summary>Host side: how long (real time) the service takes before it starts answering.</summary>
+        public static System.TimeSpan ResponseDelay { get; set; }
+
         /// <summary>Hands the text on in pieces of three words (with their spaces), each after a yield, then yields once more.</summary>
         internal static async Task StreamAsync(string text, System.Func<string, Task> onPiece, CancellationToken cancellationToken)
         {
+            if (ResponseDelay > System.TimeSpan.Zero) await Task.Delay(ResponseDelay, cancellationToken);
             MatchCollection words = Regex.Matches(text, @"\s*\S+\s*");
             for (int i = 0; i < words.Count; i += 3)
             {

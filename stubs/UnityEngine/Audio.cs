@@ -78,6 +78,9 @@ namespace UnityEngine
             set => m_Volume = Mathf.Clamp01(value);
         }
 
+        /// <summary>Host side: the clip started last.</summary>
+        public AudioClip PlayingClip => _playing;
+
         public bool isPlaying => isActiveAndEnabled && EngineLoop.s_Time < Math.Max(_clipEnd, _oneShotsEnd) - 1e-9;
 
         /// <summary>Plays clip from its start.</summary>

@@ -61,8 +61,11 @@ namespace Utilities.Audio
         /// <summary>The device recorded from; null is the default microphone.</summary>
         public static string DefaultRecordingDevice { get; set; }
 
+        /// <summary>Ends the recording in progress, which then returns what was recorded.</summary>
+        public static void EndRecording() => UnityEngine.Microphone.End(DefaultRecordingDevice);
+
         /// <summary>
-        /// Records from DefaultRecordingDevice until cancelled, full or ended (Microphone.End) and returns the recorded part,
+        /// Records from DefaultRecordingDevice until cancelled, full or ended (EndRecording) and returns the recorded part,
         /// which carries what was spoken. No file is written, so the path is null.
         /// </summary>
         public static async Task<Tuple<string, AudioClip>> StartRecordingAsync<TEncoder>(string clipName = null, string saveDirectory = null, int frequency = 44100, CancellationToken cancellationToken = default)

@@ -717,7 +717,8 @@ namespace Echo.AI
             }
 
             _lateReactionTokenSource = new CancellationTokenSource();
-            _lateReactionTask = PostGenericResponseAudioWithPostDelayAsync(GenericAIResponseType.LATE_REACTION, _lateReactionTokenSource.Token);
+            _lateReactionTask = Task.WhenAll(PostLateTextAsync(_lateReactionTokenSource.Token),
+                PostGenericResponseAudioWithPostDelayAsync(GenericAIResponseType.LATE_REACTION, _lateReactionTokenSource.Token));
         }
 
         /// <summary>
