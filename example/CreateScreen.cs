@@ -7,6 +7,7 @@ using Echo.Create.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static ScreenObjects;
 
 internal sealed class CreateScreen
 {
@@ -91,21 +92,5 @@ internal sealed class CreateScreen
         GameObject page = Child(typeof(T).Name, library.transform);
         page.SetActive(false);
         return page.AddComponent<T>();
-    }
-
-    private static GameObject Child(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.AddComponent<RectTransform>();
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static TMP_Text Text(string name, Transform parent) => Child(name, parent).AddComponent<TextMeshProUGUI>();
-
-    private static T Set<T>(T target, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2) EngineLoop.SetSerializedField(target, (string)fields[i], fields[i + 1]);
-        return target;
     }
 }

@@ -69,6 +69,7 @@ internal static class Program
         ExploreScene scene = null;
         CreateScreen create = appType == EchoAppType.CREATE ? new CreateScreen() : null;
         if (create != null) Console.WriteLine(create.OpenLibrary());
+        if (appType == EchoAppType.MY_ECHO) Console.WriteLine(new MyEchoScreen().LoadScenarioList());
         if (appType == EchoAppType.EXPLORE)
         {
             scene = EnterScenario();

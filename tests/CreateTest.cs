@@ -17,9 +17,9 @@ namespace Echo.Tests
     {
         private GameObject _prefabs;
 
-        protected void StartCreate(JObject data = null)
+        protected void StartCreate(JObject data = null, EchoAppType appType = EchoAppType.CREATE)
         {
-            StartApp(EchoAppType.CREATE, data);
+            StartApp(appType, data);
             UserInOrganization user = SignIn();
             ContentLoadOperation download = EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(user);
             download.Localize(new LocalizedStringTable("Content"));

@@ -253,6 +253,8 @@ namespace Echo
             AICharacterPreset previousPreset = _wizard.CharacterContent.preset;
             _wizard.UpdateCharacterPreset(newPreset);
             UpdateSelectableInterfaceFromPreset(newPreset, previousPreset);
+            // Whether a backstory is required depends on the preset.
+            ValidateSavingAvailability();
         }
 
         private void OnOpennessChanged(float value)

@@ -23,5 +23,14 @@ namespace Echo
             builder.Append(localizedString.GetLocalizedString());
             yield break;
         }
+
+        /// <summary>
+        /// Appends the localized string to the text once it is available.
+        /// </summary>
+        public static IEnumerator AppendLocalizedStringRoutine(this TMP_Text text, LocalizedString localizedString)
+        {
+            text.text += localizedString.GetLocalizedString();
+            yield break;
+        }
     }
 }

@@ -12,5 +12,6 @@ namespace Echo
         public static ModelSystem models => EchoApp.GetSharedSystem<ModelSystem>();
         public static ScenarioSystem scenarios => EchoApp.GetSharedSystem<ScenarioSystem>();
         public static ImageFileSystem images => EchoApp.GetSharedSystem<ImageFileSystem>();
+        public static MyEchoAISystem ai => EchoApp.GetSharedSystem<MyEchoAISystem>();
     }
 }

@@ -1,11 +1,16 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Echo.AI;
 using Echo.Networking;
 using Echo.Scenario;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OpenAI.Files;
+using UnityEngine;
 
 namespace Echo
 {
@@ -48,6 +53,33 @@ namespace Echo
                 }
                 status(new AIFileDownloadStatus { IsDone = true, success = result.success, resultCount = characters.Length, totalCount = characters.Length });
             }));
+        }
+
+        private readonly Dictionary<string, string> _referenceFileIds = new();
+
+        /// <summary>
+        /// Uploads the character's reference file for its assistant's file search.
+        /// </summary>
+        public IEnumerator UploadReferenceFileRoutine(string characterIdentifier, string fileName, byte[] bytes)
+        {
+            Task<FileResponse> upload = OpenAIClient.FilesEndpoint.UploadFileAsync(new FileUploadRequest(new MemoryStream(bytes), fileName, "assistants"));
+            yield return new WaitUntil(() => upload.IsCompleted);
+            _referenceFiles[characterIdentifier] = fileName;
+            _referenceFileIds[characterIdentifier] = upload.Result.Id;
+        }
+
+        /// <summary>
+        /// Deletes the character's reference file; one uploaded before this session is only
+        /// forgotten, as its upload is not known here.
+        /// </summary>
+        public IEnumerator DeleteReferenceFileRoutine(string characterIdentifier)
+        {
+            if (_referenceFileIds.Remove(characterIdentifier, out string fileId))
+            {
+                Task<bool> deletion = OpenAIClient.FilesEndpoint.DeleteFileAsync(fileId);
+                yield return new WaitUntil(() => deletion.IsCompleted);
+            }
+            _referenceFiles.Remove(characterIdentifier);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's asset and scene component types: Texture, Sprite, Material, CanvasGroup, colliders; image decoding and encoding are handed to StbImageSharp / StbImageWriteSharp.
+// Stand-in for UnityEngine's asset and scene component types: Texture, Sprite, Cubemap, Material, CanvasGroup, colliders; image decoding and encoding are handed to StbImageSharp / StbImageWriteSharp.
 using System;
 using System.IO;
 using StbImageSharp;
@@ -22,7 +22,21 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, textureRect = rect };
     }
 
-    public class Material : Object { }
+    public class Cubemap : Texture { }
+
+    /// <summary>Keeps the shader properties set on it.</summary>
+    public class Material : Object
+    {
+        private readonly System.Collections.Generic.Dictionary<string, object> _properties = new();
+
+        public void SetTexture(string name, Texture value) => _properties[name] = value;
+
+        public void SetFloat(string name, float value) => _properties[name] = value;
+
+        public Texture GetTexture(string name) => _properties.TryGetValue(name, out object value) ? (Texture)value : null;
+
+        public float GetFloat(string name) => _properties.TryGetValue(name, out object value) ? (float)value : 0f;
+    }
 
     /// <summary>RGBA pixels, the bottom row first as Unity keeps them.</summary>
     public class Texture2D : Texture

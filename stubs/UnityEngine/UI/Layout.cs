@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI layout and scrolling: ScrollRect, VerticalLayoutGroup and LayoutElement keep the values their callers set (no layout pass runs here).
+// Stand-in for UnityEngine.UI layout and scrolling: ScrollRect, LayoutGroup, VerticalLayoutGroup and LayoutElement keep the values their callers set (no layout pass runs here).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -17,6 +17,8 @@ namespace UnityEngine.UI
             set => normalizedPosition = new Vector2(normalizedPosition.x, value);
         }
     }
+
+    public abstract class LayoutGroup : UIBehaviour { }
 
     public class VerticalLayoutGroup : UIBehaviour
     {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI selectables: Selectable, Button, Toggle and ToggleGroup with their events; a test clicks by invoking them.
+// Stand-in for UnityEngine.UI selectables: Selectable, Button, Toggle, ToggleGroup and Slider with their events; a test clicks by invoking them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,6 +103,30 @@ namespace UnityEngine.UI
             }
 
             allowSwitchOff = oldAllowSwitchOff;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        public SliderEvent onValueChanged = new SliderEvent();
+        [SerializeField] private float m_Value;
+
+        public float value
+        {
+            get => m_Value;
+            set => Set(value, true);
+        }
+
+        public void SetValueWithoutNotify(float input) => Set(input, false);
+
+        private void Set(float input, bool notify)
+        {
+            if (m_Value == input) return;
+            m_Value = input;
+            if (notify) onValueChanged.Invoke(input);
         }
     }
 }

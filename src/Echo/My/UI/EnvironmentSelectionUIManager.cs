@@ -158,11 +158,15 @@ namespace Echo.My.UI
             }
 
             ModelData data = _selectedTile.Value.Data;
-            // Index 0 selects the first variant's identifier, and any other index selects the base
-            // model. A model without variants would throw here.
+            // The versions of a 2D variant are those of its base model. Index 0 selects the first
+            // variant's identifier, and any other index (or a model without variants) the model.
+            if (ModelUtility.TryFindBaseModelOfVariant(MyEcho.models.loadedModels, data, out ModelData baseModel))
+            {
+                data = baseModel;
+            }
             string identifier = index switch
             {
-                0 => data.modelContent.variants[0].modelIdentifier,
+                0 when data.HasVariants() => data.modelContent.variants[0].modelIdentifier,
                 _ => data.modelIdentifier,
             };
             _wizard.UpdateModelIdentifier(identifier);
