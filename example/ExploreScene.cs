@@ -1,8 +1,9 @@
 // The Explore scenario scene as its scene file holds it: the event system, the chat panel, the AI
-// root with the character spawner and its character prefab, and the player.
+// root with the character spawner and its character prefab, and the desktop player.
 using System.Linq;
 using Echo;
 using Echo.AI;
+using Echo.Shared.Player;
 using Echo.VoiceChat;
 using CrazyMinnow.SALSA;
 using TMPro;
@@ -60,6 +61,22 @@ public sealed class ExploreScene
         PlayerObject.AddComponent<PlayerSpeechRecognizer>();
         Player = PlayerObject.AddComponent<PlayerConversationBehaviour>();
         Set(Player, "_messageBoard", chat.MessageBoard, "_eyesTransform", eyes, "_checkTransform", PlayerObject.transform, "_recordAction", new InputAction());
+
+        // The desktop player: the camera at the eyes, the crosshair, the main menu (resume and close buttons) and the controller.
+        Camera camera = eyes.gameObject.AddComponent<Camera>();
+        camera.tag = "MainCamera";
+        Crosshair = (RectTransform)Inactive("Crosshair", null).AddComponent<RectTransform>();
+        GameObject menu = Inactive("MainMenu", null);
+        Menu = menu.AddComponent<ExploreMainMenuPopup>();
+        Set(Menu, "_confirmButton", Child("Resume", menu.transform).AddComponent<Button>(), "_cancelButton", Child("Close", menu.transform).AddComponent<Button>());
+        var interaction = PlayerObject.AddComponent<DesktopPlayerInteractionDriver>();
+        Set(interaction, "_camera", camera);
+        var proxy = PlayerObject.AddComponent<StandalonePlayerProxy>();
+        Set(proxy, "_head", eyes);
+        Desktop = PlayerObject.AddComponent<DesktopPlayerController>();
+        Set(Desktop, "_camera", camera, "_menuPopup", Menu, "_conversationBehaviour", Player, "_interactionDriver", interaction, "_interactionCrosshair", Crosshair,
+            "_controls", DesktopPlayerControls.KEYBOARD_AND_MOUSE, "_options", new PlayerInputControlOptions { menuAction = new InputActionProperty(MenuAction = new InputAction()) },
+            "_standaloneProxy", proxy);
         PlayerObject.SetActive(true);
     }
 
@@ -78,6 +95,15 @@ public sealed class ExploreScene
     public GameObject PlayerObject { get; }
 
     public PlayerConversationBehaviour Player { get; }
+
+    public DesktopPlayerController Desktop { get; }
+
+    public ExploreMainMenuPopup Menu { get; }
+
+    public RectTransform Crosshair { get; }
+
+    /// <summary>The key that opens and closes the main menu.</summary>
+    public InputAction MenuAction { get; }
 
     /// <summary>The spawned character the player is with, if any.</summary>
     public AILocalCharacterComponent Character => AIRoot.GetComponentInChildren<AILocalCharacterComponent>();

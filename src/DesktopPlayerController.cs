@@ -122,7 +122,7 @@ public sealed class DesktopPlayerController : MonoBehaviour, IDesktopPlayerContr
 
             if (EchoExplore.SessionType == ExploreSessionType.INDIVIDUAL)
             {
-                if (exploreState != ExploreState.FINISHED_LOADING_SCENARIO)
+                if (exploreState is < ExploreState.FINISHED_LOADING_SCENARIO or >= ExploreState.ZETHER)
                 {
                     return true;
                 }
@@ -666,7 +666,7 @@ public sealed class DesktopPlayerController : MonoBehaviour, IDesktopPlayerContr
     {
         // Re-applying the same scheme is skipped, which avoids destroying and rebuilding the
         // driver.
-        if (controls == _runtimeControls)
+        if (controls == _runtimeControls && _inputDriver != null)
         {
             return;
         }

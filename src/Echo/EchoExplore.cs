@@ -24,6 +24,8 @@ namespace Echo
 
         public static UserInOrganization CurrentUser => authentication.currentUser;
 
+        public static bool IsExploreApplication => EchoApp.GetAppType() == EchoAppType.EXPLORE;
+
         public static ExploreState CurrentState => state.CurrentState;
 
         public static ExploreSessionType SessionType => state.SessionType;

@@ -6,6 +6,9 @@ namespace Echo
     public static class EchoGuide
     {
         public static AuthenticationSystem authentication => EchoApp.GetSharedSystem<AuthenticationSystem>();
+        public static ScenarioPlayingSystem scenarioPlaying => EchoApp.GetSharedSystem<ScenarioPlayingSystem>();
+        public static GuideSpectatingSystem spectating => EchoApp.GetSharedSystem<GuideSpectatingSystem>();
+        public static GuidePlayerSystem players => EchoApp.GetSharedSystem<GuidePlayerSystem>();
 
         public static bool IsGuideApplication => EchoApp.GetAppType() == EchoAppType.GUIDE;
     }

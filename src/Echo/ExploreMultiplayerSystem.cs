@@ -1,19 +1,31 @@
 using System;
 using Echo.Networking;
+using Echo.Scenario;
+using Echo.Shared.Player;
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using Photon.Realtime;
+using UnityEngine;
 
 namespace Echo
 {
     /// <summary>
     /// What the Explore app shares with the session: the storage a host hands its guests and the
-    /// scenario that is to be loaded.
+    /// scenario that is to be loaded. It follows the room of a team session, which the guide opens.
     /// </summary>
-    public class ExploreMultiplayerSystem : EchoSystem
+    public class ExploreMultiplayerSystem : EchoSystem, IMatchmakingCallbacks, IInRoomCallbacks
     {
         /// <summary>
         /// Asks the app to change the scenario's state, such as to start loading it.
         /// </summary>
         public event Action<ScenarioStateChangeRequest> ScenarioStateChangeRequested;
+        public event Action JoinedRoom;
         public event Action LeftRoom;
+
+        /// <summary>
+        /// Raised when the guide leaves the session; this client then leaves the room too.
+        /// </summary>
+        public event Action GuideLeftRoom;
 
         /// <summary>
         /// The storage of the session's content, as the host shares it.
@@ -26,6 +38,17 @@ namespace Echo
         public ScenarioLoadInfo SharedScenarioLoadInfo { get; private set; }
 
         /// <summary>
+        /// True from the guide's leaving until this client is out of the room.
+        /// </summary>
+        public bool IsLeavingGuide { get; private set; }
+
+        private int _guideActorNumber;
+
+        private void OnEnable() => PhotonNetwork.AddCallbackTarget(this);
+
+        private void OnDisable() => PhotonNetwork.RemoveCallbackTarget(this);
+
+        /// <summary>
         /// Sets the scenario to load and asks the app to start loading it.
         /// </summary>
         public void RequestScenarioLoad(ScenarioLoadInfo loadInfo)
@@ -33,5 +56,63 @@ namespace Echo
             SharedScenarioLoadInfo = loadInfo;
             ScenarioStateChangeRequested?.Invoke(ScenarioStateChangeRequest.SCENARIO_LOAD_STARTED);
         }
+
+        /// <summary>
+        /// When each participant plays the scenario on their own, the other players are hidden.
+        /// </summary>
+        public void DisablePlayerEnabledStateIfIndividualPlayMode()
+        {
+            if (SharedScenarioLoadInfo.playMode != ScenarioPlayMode.INDIVIDUAL)
+            {
+                return;
+            }
+            foreach (PlayerProxyBehaviour proxy in FindObjectsByType<PlayerProxyBehaviour>(FindObjectsSortMode.None))
+            {
+                if (!proxy.View.IsMine)
+                {
+                    proxy.OverrideVisibility(PlayerVisibility.NONE);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The guide opens the session's room, so it is the master client when a participant joins.
+        /// </summary>
+        public void OnJoinedRoom()
+        {
+            _guideActorNumber = PhotonNetwork.MasterClient.ActorNumber;
+            JoinedRoom?.Invoke();
+        }
+
+        public void OnLeftRoom()
+        {
+            IsLeavingGuide = false;
+            LeftRoom?.Invoke();
+        }
+
+        public void OnPlayerLeftRoom(Player otherPlayer)
+        {
+            if (otherPlayer.ActorNumber != _guideActorNumber)
+            {
+                return;
+            }
+            IsLeavingGuide = true;
+            GuideLeftRoom?.Invoke();
+            PhotonNetwork.LeaveRoom();
+        }
+
+        public void OnCreatedRoom() { }
+
+        public void OnCreateRoomFailed(short returnCode, string message) { }
+
+        public void OnJoinRoomFailed(short returnCode, string message) { }
+
+        public void OnPlayerEnteredRoom(Player newPlayer) { }
+
+        public void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged) { }
+
+        public void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps) { }
+
+        public void OnMasterClientSwitched(Player newMasterClient) { }
     }
 }

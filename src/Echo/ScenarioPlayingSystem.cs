@@ -12,6 +12,11 @@ namespace Echo
 
         public ScenarioState CurrentState { get; private set; }
 
+        /// <summary>
+        /// Whether the participants play the scenario together or each on their own.
+        /// </summary>
+        public ScenarioPlayMode CurrentPlayMode { get; set; }
+
         public void SetState(ScenarioState state)
         {
             CurrentState = state;

@@ -49,6 +49,8 @@ namespace UnityEngine
         internal float distance;
 
         public Vector3 point { get; internal set; }
+
+        public Collider collider { get; internal set; }
     }
 
     public class BoxCollider : Collider
@@ -86,7 +88,7 @@ namespace UnityEngine
                 if (!c.enabled || c.gameObject.layer == 2 || !Intersect(c, ray, out Vector3 point)) continue;
                 float d = Vector3.Distance(ray.origin, point);
                 if (found && d >= hitInfo.distance) continue;
-                hitInfo = new RaycastHit { point = point, distance = d };
+                hitInfo = new RaycastHit { point = point, distance = d, collider = c };
                 found = true;
             }
 

@@ -30,6 +30,8 @@ namespace UnityEngine
 
     public static class Cursor
     {
+        static Cursor() => EngineLoop.Resetting += () => (visible, lockState) = (true, CursorLockMode.None);
+
         public static bool visible { get; set; } = true;
 
         public static CursorLockMode lockState { get; set; }

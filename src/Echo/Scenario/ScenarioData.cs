@@ -29,6 +29,14 @@ namespace Echo.Scenario
         }
 
         /// <summary>
+        /// Match is exact and case-sensitive, as in ScenarioLoadInfo.
+        /// </summary>
+        public bool IsConversational()
+        {
+            return scenarioContent.meta.interactionType == "conversational";
+        }
+
+        /// <summary>
         /// True when the scenario has neither interactables nor AI characters to interact with.
         /// </summary>
         public bool IsWithoutInteractiveElements()

@@ -15,6 +15,10 @@ namespace UnityEngine.InputSystem
         public ButtonControl tabKey { get; } = new ButtonControl();
         public ButtonControl enterKey { get; } = new ButtonControl();
         public ButtonControl numpadEnterKey { get; } = new ButtonControl();
+        public ButtonControl wKey { get; } = new ButtonControl();
+        public ButtonControl aKey { get; } = new ButtonControl();
+        public ButtonControl sKey { get; } = new ButtonControl();
+        public ButtonControl dKey { get; } = new ButtonControl();
     }
 
     public class Mouse
@@ -25,6 +29,10 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; set; } = new Mouse();
 
         public ButtonControl leftButton { get; } = new ButtonControl();
+        public ButtonControl rightButton { get; } = new ButtonControl();
+
+        /// <summary>How far the pointer moved in the frame, in pixels; the host sets it.</summary>
+        public Vector2Control delta { get; } = new Vector2Control();
 
         /// <summary>The pointer in screen pixels, from the bottom-left corner.</summary>
         public Vector2Control position { get; } = new Vector2Control();
