@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using Echo.Backend;
+using Echo.Networking;
 using Echo.Platform.Systems;
+using Echo.Scenario;
+using ExitGames.Client.Photon;
 using Newtonsoft.Json.Linq;
+using Photon.Pun;
+using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -113,6 +118,37 @@ namespace Echo.Tests
             EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
             Assert.True(EngineLoop.RunUntil(() => scene.Character.State == Echo.AI.AICharacterState.IN_CONVERSATION, 2f));
             return scene;
+        }
+
+        /// <summary>An interactable of the catalogue placed in the scene.</summary>
+        protected static InteractableComponent NewInteractable(string identifier, Vector3 position)
+        {
+            GameObject go = NewObject(identifier);
+            go.transform.position = position;
+            var component = Add<InteractableComponent>(go, "_interactableIdentifier", identifier);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>The participant's side of a guide's shared scenario, on the scene's tagged provider object, alone in the session's room.</summary>
+        protected static ExploreScenarioSynchronizer JoinSharedScenario()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("Session");
+            GameObject provider = NewObject("ScenarioDataProvider");
+            provider.tag = Echo.Shared.TaggedGameObjects.Provider.Tag;
+            provider.SetActive(true);
+            var synchronizer = provider.AddComponent<ExploreScenarioSynchronizer>();
+            EngineLoop.Step();
+            synchronizer.Initialize();
+            return synchronizer;
+        }
+
+        /// <summary>An event of the guide as it reaches the participants, delivered on the next frame.</summary>
+        protected static void RaiseFromGuide(MultiplayerEvent code, object content)
+        {
+            PhotonNetwork.RaiseEvent((byte)code, content, new RaiseEventOptions { Receivers = ReceiverGroup.All }, SendOptions.SendReliable);
+            EngineLoop.Step();
         }
 
         protected static UserInOrganization SignIn(string email = Email, string password = Password)

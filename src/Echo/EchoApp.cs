@@ -38,6 +38,7 @@ namespace Echo
                     typeof(CacheSystem), typeof(AuthenticationSystem), typeof(ConnectionSystem), typeof(ColorPresetSystem),
                     typeof(InteractableSystem), typeof(ModelSystem), typeof(ScenarioSystem), typeof(ImageFileSystem),
                     typeof(VideoFileSystem), typeof(AISystem), typeof(AddressableContentSystem), typeof(GuideContentSystem),
+                    typeof(ScenarioPlayingSystem),
                 }
             },
             {

@@ -3,6 +3,8 @@ using Echo.AI;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Scenario;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Echo
 {
@@ -23,6 +25,8 @@ namespace Echo
         public static ScenarioPlayingSystem scenarioPlaying => EchoApp.GetSharedSystem<ScenarioPlayingSystem>();
 
         public static UserInOrganization CurrentUser => authentication.currentUser;
+
+        public static bool IsExploreApplication => EchoApp.GetAppType() == EchoAppType.EXPLORE;
 
         public static ExploreState CurrentState => state.CurrentState;
 
@@ -59,6 +63,14 @@ namespace Echo
                 }
                 return multiplayer.SharedAddressableInfo.catalogStorageName != null ? ExploreUserType.GUEST : ExploreUserType.NONE;
             }
+        }
+
+        /// <summary>
+        /// Moves the object into the app's scene, so it stays as long as the app does.
+        /// </summary>
+        public static void MoveGameObjectToScene(GameObject gameObject)
+        {
+            SceneManager.MoveGameObjectToScene(gameObject, state.gameObject.scene);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ namespace Echo
     public static class EchoGuide
     {
         public static AuthenticationSystem authentication => EchoApp.GetSharedSystem<AuthenticationSystem>();
+        public static ScenarioPlayingSystem scenarioPlaying => EchoApp.GetSharedSystem<ScenarioPlayingSystem>();
 
         public static bool IsGuideApplication => EchoApp.GetAppType() == EchoAppType.GUIDE;
     }

@@ -31,6 +31,8 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
+        public SceneManagement.Scene scene { get; internal set; }
+
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

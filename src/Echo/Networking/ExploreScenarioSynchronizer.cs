@@ -368,6 +368,7 @@ namespace Echo.Networking
             _sharedScenarioInstanceIndex = scenarioInstanceIndex;
 
             _scenarioInteractableComponents.Clear();
+            _scenarioInteractableInstances.Clear();
             InteractableUtility.InitializeScenarioInteractableList(loadedInteractableIdentifiers, _allInteractableComponents, _scenarioInteractableComponents);
             InteractableUtility.InitializeScenarioInteractableList(loadedInteractableIdentifiers, _allInteractableInstances, _scenarioInteractableInstances);
 

@@ -1,9 +1,12 @@
+using Echo.Shared;
+
 namespace Echo.Scenario
 {
     /// <summary>
-    /// What the scenario being played offers the characters in it: its interactables.
+    /// What the scenario being played offers the objects in it: its interactables, and the app that
+    /// plays it.
     /// </summary>
-    public interface IScenarioDataProvider
+    public interface IScenarioDataProvider : IPlatformDataProvider
     {
         InteractableInstance[] GetInteractables();
     }

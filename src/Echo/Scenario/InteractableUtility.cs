@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Echo.Scenario
 {
@@ -28,6 +30,38 @@ namespace Echo.Scenario
         public static InteractableData GetFirstConfigurableInteractable(this InteractableData[] interactables, int index)
         {
             return ParameterUtility.GetFirstFrom(interactables, index, interactable => interactable.IsConfigurable());
+        }
+
+        /// <returns>Null when none has the identifier.</returns>
+        public static InteractableInstance FindInteractableInstance(IEnumerable<InteractableInstance> instances, string identifier)
+        {
+            return instances.FirstOrDefault(instance => instance.Identifier == identifier);
+        }
+
+        public static InteractableComponent FindInteractableComponent(List<InteractableComponent> components, string identifier)
+        {
+            return components.Find(component => component.Identifier == identifier);
+        }
+
+        /// <summary>
+        /// Adds every interactable of the loaded scenes to the results.
+        /// </summary>
+        public static void FindInteractableComponents(List<InteractableComponent> results)
+        {
+            results.AddRange(UnityEngine.Object.FindObjectsByType<InteractableComponent>(FindObjectsSortMode.None));
+        }
+
+        /// <summary>
+        /// Adds to the result those of all whose identifier is listed.
+        /// </summary>
+        public static void InitializeScenarioInteractableList(string[] identifiers, List<InteractableComponent> all, List<InteractableComponent> result)
+        {
+            result.AddRange(all.Where(component => identifiers.Contains(component.Identifier)));
+        }
+
+        public static void InitializeScenarioInteractableList(string[] identifiers, List<InteractableInstance> all, List<InteractableInstance> result)
+        {
+            result.AddRange(all.Where(instance => identifiers.Contains(instance.Identifier)));
         }
     }
 }

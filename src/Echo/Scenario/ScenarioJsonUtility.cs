@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Newtonsoft.Json;
 
 namespace Echo.Scenario
@@ -21,6 +22,14 @@ namespace Echo.Scenario
         public static InteractableCreateData[] GetInteractableCreateDataFromJson(string json)
         {
             return FromJsonArray<InteractableCreateData>(json);
+        }
+
+        /// <summary>
+        /// Reads what was sent as the UTF-8 bytes of its JSON.
+        /// </summary>
+        public static T DeserializeBytesTo<T>(byte[] bytes)
+        {
+            return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bytes));
         }
 
         private static T[] FromJsonArray<T>(string json)

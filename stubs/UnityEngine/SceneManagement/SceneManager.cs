@@ -34,6 +34,9 @@ namespace UnityEngine.SceneManagement
         /// <summary>What loading the named scene creates (host side: the scene's content).</summary>
         public static void RegisterScene(string sceneName, Action build) => s_Builders[sceneName] = build;
 
+        /// <summary>The object (a root) now belongs to the scene.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.scene = scene;
+
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var operation = new SceneLoadOperation();

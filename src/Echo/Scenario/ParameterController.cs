@@ -1,0 +1,11 @@
+namespace Echo.Scenario
+{
+    /// <summary>
+    /// The app whose scenario controls an interactable's parameters.
+    /// </summary>
+    public enum ParameterController
+    {
+        GUIDE,
+        EXPLORE,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Echo.Scenario
+{
+    /// <summary>
+    /// DEFAULT resets the values to their defaults; RESTART also runs the relations on them again.
+    /// </summary>
+    public enum ScenarioReloadType
+    {
+        DEFAULT,
+        RESTART,
+    }
+}
