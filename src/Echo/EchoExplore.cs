@@ -3,6 +3,8 @@ using Echo.AI;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Scenario;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Echo
 {
@@ -61,6 +63,14 @@ namespace Echo
                 }
                 return multiplayer.SharedAddressableInfo.catalogStorageName != null ? ExploreUserType.GUEST : ExploreUserType.NONE;
             }
+        }
+
+        /// <summary>
+        /// Moves the object into the app's scene, so it stays as long as the app does.
+        /// </summary>
+        public static void MoveGameObjectToScene(GameObject gameObject)
+        {
+            SceneManager.MoveGameObjectToScene(gameObject, state.gameObject.scene);
         }
 
         /// <summary>
