@@ -75,7 +75,8 @@ namespace Echo.Tests
 
             Assert.Equal(AICharacterState.STOPPED, sam.State);
             Assert.False(scene.Viewer.IsOpened);
-            Assert.Single(Backend.Data["chatTranscripts"] ?? new Newtonsoft.Json.Linq.JArray());
+            Assert.True(EngineLoop.RunUntil(() => Backend.Data["chatTranscripts"] != null, 5f, realTime: true));
+            Assert.Single(Backend.Data["chatTranscripts"]);
         }
 
         [Fact]
