@@ -13,7 +13,7 @@ namespace Echo
     /// What the Explore app shares with the session: the storage a host hands its guests and the
     /// scenario that is to be loaded. It follows the room of a team session, which the guide opens.
     /// </summary>
-    public class ExploreMultiplayerSystem : EchoSystem, IMatchmakingCallbacks, IInRoomCallbacks
+    public class ExploreMultiplayerSystem : EchoSystem, ILobbyCallbacks, IMatchmakingCallbacks, IInRoomCallbacks
     {
         /// <summary>
         /// Asks the app to change the scenario's state, such as to start loading it.
@@ -43,7 +43,14 @@ namespace Echo
         /// </summary>
         public bool IsLeavingGuide { get; private set; }
 
+        /// <summary>
+        /// The rooms of the lobby, kept up to date from Photon's changes.
+        /// </summary>
+        public RoomList RoomList { get; } = new RoomList();
+
         private int _guideActorNumber;
+
+        private void Awake() => PhotonNetwork.PrefabPool = new AddressablePunPrefabPool();
 
         private void OnEnable() => PhotonNetwork.AddCallbackTarget(this);
 
@@ -82,6 +89,11 @@ namespace Echo
         public void OnJoinedRoom()
         {
             _guideActorNumber = PhotonNetwork.MasterClient.ActorNumber;
+            string contentInfo = PUNSession.GetRoomProperty<string>(PUNSession.ADDRESSABLE_CONTENT_INFO_PROPERTY);
+            if (contentInfo != null)
+            {
+                SharedAddressableInfo = AddressableContentInfo.FromJson(contentInfo, true);
+            }
             JoinedRoom?.Invoke();
         }
 
@@ -101,6 +113,10 @@ namespace Echo
             GuideLeftRoom?.Invoke();
             PhotonNetwork.LeaveRoom();
         }
+
+        public void OnRoomListUpdate(System.Collections.Generic.List<RoomInfo> roomList) => RoomList.Update(roomList);
+
+        public void OnJoinedLobby() { }
 
         public void OnCreatedRoom() { }
 
