@@ -249,9 +249,12 @@ public sealed class PlayerProxyBehaviour : MonoBehaviour, IPunInstantiateMagicCa
         else
         {
             _defaultVisibility = PlayerVisibility.RENDERED;
-            SetVisibilityBasedOnPlayMode();
         }
         SetRuntimeVisibility(_defaultVisibility);
+        if (!view.IsMine)
+        {
+            SetVisibilityBasedOnPlayMode();
+        }
     }
 
     public void SynchronizeObservableData(ObservableDataProvider dataProvider)

@@ -158,17 +158,34 @@ namespace Photon.Pun
                 return null;
             }
 
+            return Spawn(LocalPlayer, prefabName, position, rotation, data);
+        }
+
+        /// <summary>Host knob: another client in the room as that actor (entering it first if new) instantiates the prefab, as it reaches this client.</summary>
+        public static GameObject InstantiateAsRemote(int actorNumber, string prefabName, Vector3 position, Quaternion rotation)
+        {
+            if (!CurrentRoom.Players.TryGetValue(actorNumber, out Player player))
+            {
+                CurrentRoom.Players[actorNumber] = player = new Player(actorNumber, null);
+                Fire<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player));
+            }
+
+            return Spawn(player, prefabName, position, rotation, null);
+        }
+
+        private static GameObject Spawn(Player owner, string prefabName, Vector3 position, Quaternion rotation, object[] data)
+        {
             GameObject go = PrefabPool.Instantiate(prefabName, position, rotation);
             foreach (PhotonView view in go.GetComponentsInChildren<PhotonView>(true))
             {
-                view.ViewID = LocalPlayer.ActorNumber * 1000 + ++s_ViewCount;
-                view.m_OwnerActorNr = LocalPlayer.ActorNumber;
+                view.ViewID = owner.ActorNumber * 1000 + ++s_ViewCount;
+                view.m_OwnerActorNr = owner.ActorNumber;
                 view.InstantiationData = data;
             }
 
             s_Instantiated.Add(go);
             go.SetActive(true);
-            var info = new PhotonMessageInfo(LocalPlayer, go.GetComponent<PhotonView>());
+            var info = new PhotonMessageInfo(owner, go.GetComponent<PhotonView>());
             foreach (IPunInstantiateMagicCallback callback in go.GetComponents<IPunInstantiateMagicCallback>())
             {
                 callback.OnPhotonInstantiate(info);
@@ -183,6 +200,9 @@ namespace Photon.Pun
             PrefabPool.Destroy(targetGo);
         }
 
+        /// <summary>Host knob: each event this client raises, as the server gets it (also those no local target receives).</summary>
+        public static event Action<EventData, RaiseEventOptions> EventRaised;
+
         /// <summary>Delivered to the local client on the next frame when it is among the receivers (All, MasterClient or listed in TargetActors).</summary>
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
@@ -191,9 +211,10 @@ namespace Photon.Pun
             bool toLocal = options.TargetActors != null
                 ? options.TargetActors.Contains(LocalPlayer.ActorNumber)
                 : options.Receivers != ReceiverGroup.Others;
+            var data = new EventData { Code = eventCode, CustomData = eventContent, Sender = LocalPlayer.ActorNumber };
+            EventRaised?.Invoke(data, options);
             if (toLocal)
             {
-                var data = new EventData { Code = eventCode, CustomData = eventContent, Sender = LocalPlayer.ActorNumber };
                 EngineLoop.Post(() => NetworkingClient.OnEvent(data));
             }
 
@@ -227,6 +248,7 @@ namespace Photon.Pun
             s_Offline = s_Connected = s_InLobby = false;
             s_ViewCount = 0;
             NetworkingClient = new LoadBalancingClient();
+            EventRaised = null;
             PrefabPool = null;
             LocalPlayer = new Player(-1, null, true);
             CurrentRoom = null;

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Text;
 using Echo.AI;
 using Echo.Scenario;
+using Echo.Scenario.Extension;
 using ExitGames.Client.Photon;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,12 +13,14 @@ namespace Echo.Networking
 {
     /// <summary>
     /// Raises the session's Photon events. The guide (the master client) sends to every client;
-    /// participants send their requests to the guide, as JSON text.
+    /// participants send their requests to the guide, as JSON text. A client's network-extension
+    /// changes go to the other clients.
     /// </summary>
     public static class EchoNetwork
     {
         private static readonly RaiseEventOptions ToAll = new() { Receivers = ReceiverGroup.All };
         private static readonly RaiseEventOptions ToGuide = new() { Receivers = ReceiverGroup.MasterClient };
+        private static readonly RaiseEventOptions ToOthers = new() { Receivers = ReceiverGroup.Others };
 
         /// <summary>
         /// An AI character's action for every client, the sender too: [view id, UTF-8 JSON of the action].
@@ -54,6 +58,15 @@ namespace Echo.Networking
         public static void RaiseScenarioInitialized()
         {
             Raise(MultiplayerEvent.SCENARIO_INITIALIZED, null, ToGuide);
+        }
+
+        /// <summary>
+        /// A network extension's change on this client, for the other clients to apply (this one
+        /// has it already): [update as a byte, the ids it concerns].
+        /// </summary>
+        public static void RaiseParameterNetworkExtensionUpdate(NetworkExtensionUpdate update, params string[] ids)
+        {
+            Raise(MultiplayerEvent.NETWORK_EXTENSION_UPDATE, new object[] { (byte)update }.Concat(ids).ToArray(), ToOthers);
         }
 
         private static void Raise(MultiplayerEvent code, object content, RaiseEventOptions options)
