@@ -79,8 +79,6 @@ namespace Echo.Tests
         public void M7_TheGuideOfAnIndividualScenarioSeesOnlyTheFocusedOrFirstParticipantOpaque()
         {
             StartInRoom(EchoAppType.GUIDE);
-            // The guide app itself sets no prefab pool (no ExploreMultiplayerSystem), so the scene's is given here.
-            PhotonNetwork.PrefabPool = new AddressablePunPrefabPool();
             EchoGuide.scenarioPlaying.CurrentPlayMode = ScenarioPlayMode.INDIVIDUAL;
 
             PlayerProxyBehaviour first = SpawnRemote(2), second = SpawnRemote(3);

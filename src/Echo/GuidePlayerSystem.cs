@@ -1,3 +1,5 @@
+using Echo.Networking;
+using Photon.Pun;
 using UnityEngine;
 
 namespace Echo
@@ -7,6 +9,8 @@ namespace Echo
     /// </summary>
     public class GuidePlayerSystem : EchoSystem
     {
+        private void Awake() => PhotonNetwork.PrefabPool = new AddressablePunPrefabPool();
+
         public void SetTransparencyForAllExceptPlayer(int actorNumber)
         {
             foreach (PlayerProxyBehaviour proxy in FindObjectsByType<PlayerProxyBehaviour>(FindObjectsSortMode.None))
