@@ -6,6 +6,7 @@ using Echo.AI;
 using Echo.Shared.Player;
 using Echo.VoiceChat;
 using CrazyMinnow.SALSA;
+using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -34,25 +35,18 @@ public sealed class ExploreScene
         panel.SetActive(true);
 
         // Prefabs are kept under an inactive holder, so they are assets that do not run themselves.
-        GameObject character = Child("Character", Inactive("Prefabs", null).transform);
-        GameObject skin = Child("Skin", character.transform);
-        skin.AddComponent<Animator>();
-        skin.AddComponent<Eyes>().affinityPercentage = 0.5f;
-        skin.AddComponent<Salsa>();
-        GameObject voice = Child("Voice", character.transform);
-        voice.AddComponent<AudioSource>();
-        voice.AddComponent<SalsaCustomAudioProcessor>();
-        Set(character.AddComponent<AILocalCharacterComponent>(), "_audioSource", voice.GetComponent<AudioSource>(), "_skin", skin);
-        Set(character.AddComponent<AILocalConversationBehaviour>(), "_lateResponseText", Text("Let me think."), "_timeoutResponseText", Text("Sorry, I lost you."),
-            "_interactionLimitReachedText", Text("We talked enough for today."), "_interactionWaitTimeText", Text("We can talk again in"));
-        Set(character.AddComponent<AILocalAudioSynchronizer>(), "_settings", ScriptableObject.CreateInstance<AICharacterVoiceSettings>());
-        CharacterPrefab = character.GetComponent<AILocalCharacterComponent>();
+        Transform prefabs = Inactive("Prefabs", null).transform;
+        CharacterPrefab = NewCharacter<AILocalCharacterComponent, AILocalConversationBehaviour>("Character", prefabs);
+        // The character of team sessions, taken over by the player who converses with it; the spawner loads it by its addressable key.
+        NetworkedCharacterPrefab = NewCharacter<AIMultiplayerCharacterComponent, AIMultiplayerConversationBehaviour>("NetworkedCharacter", prefabs);
+        NetworkedCharacterPrefab.GetComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Takeover;
+        NetworkedCharacterPrefab.gameObject.AddComponent<AIMultiplayerAudioSynchronizer>();
 
         AIRoot = new GameObject("AI") { tag = Echo.Shared.TaggedGameObjects.AI.Tag };
         Transform spawnPoint = Child("SpawnPoint", AIRoot.transform).transform;
         spawnPoint.SetPositionAndRotation(new Vector3(0, 0, 2), Quaternion.Euler(0, 180, 0));
         Spawner = AIRoot.AddComponent<AICharacterSpawner>();
-        Set(Spawner, "_characterPrefab", CharacterPrefab, "_spawnPoints", new[] { spawnPoint });
+        Set(Spawner, "_characterPrefab", CharacterPrefab, "_networkedCharacterPrefabKey", NetworkedCharacterKey, "_spawnPoints", new[] { spawnPoint });
 
         PlayerObject = Inactive("Player", null);
         PlayerObject.tag = Echo.Shared.TaggedGameObjects.Player.Tag;
@@ -91,7 +85,11 @@ public sealed class ExploreScene
 
     public AICharacterSpawner Spawner { get; }
 
+    public const string NetworkedCharacterKey = "NetworkedCharacter";
+
     public AILocalCharacterComponent CharacterPrefab { get; }
+
+    public AIMultiplayerCharacterComponent NetworkedCharacterPrefab { get; }
 
     public GameObject PlayerObject { get; }
 
@@ -120,6 +118,24 @@ public sealed class ExploreScene
     {
         Input.text = line;
         Viewer.OnTextInputSubmitButtonPressed();
+    }
+
+    private static TCharacter NewCharacter<TCharacter, TConversation>(string name, Transform prefabs)
+        where TCharacter : AICharacterComponent where TConversation : AIConversationBehaviour
+    {
+        GameObject character = Child(name, prefabs);
+        GameObject skin = Child("Skin", character.transform);
+        skin.AddComponent<Animator>();
+        skin.AddComponent<Eyes>().affinityPercentage = 0.5f;
+        skin.AddComponent<Salsa>();
+        GameObject voice = Child("Voice", character.transform);
+        voice.AddComponent<AudioSource>();
+        voice.AddComponent<SalsaCustomAudioProcessor>();
+        Set(character.AddComponent<TCharacter>(), "_audioSource", voice.GetComponent<AudioSource>(), "_skin", skin);
+        Set(character.AddComponent<TConversation>(), "_lateResponseText", Text("Let me think."), "_timeoutResponseText", Text("Sorry, I lost you."),
+            "_interactionLimitReachedText", Text("We talked enough for today."), "_interactionWaitTimeText", Text("We can talk again in"));
+        Set(character.AddComponent<AILocalAudioSynchronizer>(), "_settings", ScriptableObject.CreateInstance<AICharacterVoiceSettings>());
+        return character.GetComponent<TCharacter>();
     }
 
     private static LocalizedString Text(string entry) => new LocalizedString("AI", entry);

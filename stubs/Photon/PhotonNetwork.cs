@@ -1,4 +1,4 @@
-// Stand-in for Photon.Pun.PhotonNetwork (Photon's game server client): one client alone in a local room, as in offline mode; it is the master client.
+// Stand-in for Photon.Pun.PhotonNetwork (Photon's game server client): one client alone in a local room, as in offline mode; it is the master client (the host may add players of other clients: AddRemotePlayer).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +25,9 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; private set; } = new Player(-1, null, true);
 
         public static Room CurrentRoom { get; private set; }
+
+        /// <summary>Host side: the RPCs this client sent that reach other players in the room, oldest first.</summary>
+        public static List<(PhotonView View, string Method, object[] Parameters)> SentToOthers { get; } = new List<(PhotonView, string, object[])>();
 
         public static string NickName
         {
@@ -200,6 +203,15 @@ namespace Photon.Pun
             return true;
         }
 
+        /// <summary>Host knob: another client's player joins the current room with the next actor number (OnPlayerEnteredRoom follows).</summary>
+        public static Player AddRemotePlayer(string nickName)
+        {
+            var player = new Player(CurrentRoom.Players.Keys.Max() + 1, nickName);
+            CurrentRoom.Players[player.ActorNumber] = player;
+            Fire<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player));
+            return player;
+        }
+
         /// <summary>Calls the callback on every registered target of that kind; exceptions are logged, as Photon's dispatch does.</summary>
         internal static void Fire<T>(Action<T> call)
         {
@@ -224,6 +236,7 @@ namespace Photon.Pun
         {
             s_Targets.Clear();
             s_Instantiated.Clear();
+            SentToOthers.Clear();
             s_Offline = s_Connected = s_InLobby = false;
             s_ViewCount = 0;
             NetworkingClient = new LoadBalancingClient();

@@ -96,9 +96,10 @@ namespace Photon.Pun
             else if (OwnershipTransfer == OwnershipOption.Request) PhotonNetwork.Fire<IPunOwnershipCallbacks>(t => t.OnOwnershipRequest(this, PhotonNetwork.LocalPlayer));
         }
 
-        /// <summary>All, AllBuffered and MasterClient run at once here, the ViaServer targets on the next frame; Others reach nobody.</summary>
+        /// <summary>All, AllBuffered and MasterClient run at once here, the ViaServer targets on the next frame; all but MasterClient go to SentToOthers when others are in the room.</summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
+            if (target != RpcTarget.MasterClient && PhotonNetwork.CurrentRoom?.PlayerCount > 1) PhotonNetwork.SentToOthers.Add((this, methodName, parameters));
             if (target == RpcTarget.Others || target == RpcTarget.OthersBuffered) return;
             if (target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer) EngineLoop.Post(() => ExecuteRpc(methodName, parameters));
             else ExecuteRpc(methodName, parameters);

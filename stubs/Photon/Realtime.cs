@@ -134,7 +134,7 @@ namespace Photon.Realtime
         void OnLeftRoom();
     }
 
-    /// <summary>OnPlayerEnteredRoom, OnPlayerLeftRoom and OnMasterClientSwitched never fire: nobody else is in the room.</summary>
+    /// <summary>OnPlayerLeftRoom and OnMasterClientSwitched never fire; OnPlayerEnteredRoom only for the host's PhotonNetwork.AddRemotePlayer.</summary>
     public interface IInRoomCallbacks
     {
         void OnPlayerEnteredRoom(Player newPlayer);

@@ -27,6 +27,11 @@ namespace Echo.AI
             PhotonNetwork.NetworkingClient.EventReceived += OnMultiplayerEventReceived;
         }
 
+        private void OnDestroy()
+        {
+            PhotonNetwork.NetworkingClient.EventReceived -= OnMultiplayerEventReceived;
+        }
+
         public void OnOwnerChanged(Player newOwner, Player previousOwner)
         {
             // Clears a pointing pose inherited when this client takes ownership.
