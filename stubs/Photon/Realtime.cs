@@ -134,7 +134,7 @@ namespace Photon.Realtime
         void OnLeftRoom();
     }
 
-    /// <summary>OnPlayerLeftRoom and OnMasterClientSwitched never fire: nobody else is in the room but the host's remote players (PhotonNetwork.InstantiateAsRemote), who enter it.</summary>
+    /// <summary>OnPlayerLeftRoom and OnMasterClientSwitched never fire; OnPlayerEnteredRoom only for the players the host adds (PhotonNetwork.AddRemotePlayer, InstantiateAsRemote).</summary>
     public interface IInRoomCallbacks
     {
         void OnPlayerEnteredRoom(Player newPlayer);
