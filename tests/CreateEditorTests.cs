@@ -219,7 +219,6 @@ namespace Echo.Tests
             node.OnDrag(new PointerEventData { delta = new Vector2(74, -24) });
             node.OnEndDrag(new PointerEventData());
             Assert.Equal(new Vector2(25, 0), node.RectTransform.anchoredPosition);
-            Assert.Equal(new Vector2(25, 0), _editor.NodeEditor.builder.GetNodePosition("valve-01"));
 
             node.RemoveNode();
             Assert.Equal("remove_title", PopupText(_popup, "Title"));

@@ -116,8 +116,6 @@ namespace Echo
 
         public void OnRoomListUpdate(System.Collections.Generic.List<RoomInfo> roomList) => RoomList.Update(roomList);
 
-        public void OnJoinedLobby() { }
-
         public void OnCreatedRoom() { }
 
         public void OnCreateRoomFailed(short returnCode, string message) { }

@@ -29,7 +29,6 @@ namespace ExitGames.Client.Photon
     public struct SendOptions
     {
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions();
 
         public bool Reliability;
     }

@@ -12,7 +12,7 @@ namespace Photon.Pun
     {
         private static readonly List<object> s_Targets = new List<object>();
         private static readonly List<GameObject> s_Instantiated = new List<GameObject>();
-        private static bool s_Offline, s_Connected, s_InLobby;
+        private static bool s_Offline;
         private static int s_ViewCount;
 
         static PhotonNetwork() => EngineLoop.Resetting += Reset;
@@ -35,19 +35,16 @@ namespace Photon.Pun
             set => LocalPlayer.NickName = value;
         }
 
-        public static bool IsConnected => s_Connected;
-
-        public static bool IsConnectedAndReady => s_Connected;
+        /// <summary>Connected only in offline mode: there is no server.</summary>
+        public static bool IsConnectedAndReady => s_Offline;
 
         public static bool InRoom => CurrentRoom != null;
-
-        public static bool InLobby => s_InLobby;
 
         public static Player MasterClient => CurrentRoom != null ? CurrentRoom.Players[CurrentRoom.MasterClientId] : s_Offline ? LocalPlayer : null;
 
         public static bool IsMasterClient => s_Offline || LocalPlayer.IsMasterClient;
 
-        /// <summary>Setting it connects without a server (OnConnectedToMaster follows); clearing it disconnects.</summary>
+        /// <summary>Setting it connects without a server ; clearing it disconnects.</summary>
         public static bool OfflineMode
         {
             get => s_Offline;
@@ -55,8 +52,7 @@ namespace Photon.Pun
             {
                 if (value == s_Offline) return;
                 if (!value) LeaveRoomNow();
-                s_Offline = s_Connected = value;
-                if (value) Later<IConnectionCallbacks>(t => t.OnConnectedToMaster());
+                s_Offline = value;
             }
         }
 
@@ -67,40 +63,10 @@ namespace Photon.Pun
 
         public static void RemoveCallbackTarget(object target) => s_Targets.Remove(target);
 
-        public static bool ConnectUsingSettings()
-        {
-            EngineLoop.Post(() =>
-            {
-                s_Connected = true;
-                Fire<IConnectionCallbacks>(t => t.OnConnectedToMaster());
-            });
-            return true;
-        }
-
-        public static void Disconnect()
-        {
-            bool wasInRoom = LeaveRoomNow();
-            s_Connected = s_Offline = s_InLobby = false;
-            if (wasInRoom) Later<IMatchmakingCallbacks>(t => t.OnLeftRoom());
-            Later<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
-        }
-
-        /// <summary>The lobby lists the rooms of other clients: there are none.</summary>
-        public static bool JoinLobby()
-        {
-            EngineLoop.Post(() =>
-            {
-                s_InLobby = true;
-                Fire<ILobbyCallbacks>(t => t.OnJoinedLobby());
-                Fire<ILobbyCallbacks>(t => t.OnRoomListUpdate(new List<RoomInfo>()));
-            });
-            return true;
-        }
-
         /// <summary>The room is made on the next frame (OnCreatedRoom, OnJoinedRoom) with the local player as actor 1 and master client.</summary>
         public static bool CreateRoom(string roomName, RoomOptions roomOptions = null)
         {
-            if (!s_Connected || InRoom)
+            if (!s_Offline || InRoom)
             {
                 Debug.LogError("CreateRoom failed: the client is not connected to the master server or is already in a room.");
                 return false;
@@ -114,7 +80,6 @@ namespace Photon.Pun
                 room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
                 room.MasterClientId = LocalPlayer.ActorNumber;
                 CurrentRoom = room;
-                s_InLobby = false;
                 Fire<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
                 Fire<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
             });
@@ -126,15 +91,14 @@ namespace Photon.Pun
         {
             if (s_Offline) return CreateRoom(roomName);
             Later<IMatchmakingCallbacks>(t => t.OnJoinRoomFailed(32758, "Game does not exist"));
-            return s_Connected;
+            return false;
         }
 
-        /// <summary>Leaves at once (the network objects are destroyed); OnLeftRoom and OnConnectedToMaster follow on the next frame.</summary>
+        /// <summary>Leaves at once (the network objects are destroyed); OnLeftRoom follows on the next frame.</summary>
         public static bool LeaveRoom()
         {
             if (!LeaveRoomNow()) return false;
             Later<IMatchmakingCallbacks>(t => t.OnLeftRoom());
-            Later<IConnectionCallbacks>(t => t.OnConnectedToMaster());
             return true;
         }
 
@@ -257,7 +221,7 @@ namespace Photon.Pun
             s_Targets.Clear();
             s_Instantiated.Clear();
             SentToOthers.Clear();
-            s_Offline = s_Connected = s_InLobby = false;
+            s_Offline = false;
             s_ViewCount = 0;
             NetworkingClient = new LoadBalancingClient();
             EventRaised = null;

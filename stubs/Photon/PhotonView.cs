@@ -147,40 +147,4 @@ namespace Photon.Pun
 
         public PhotonView photonView => _photonView ? _photonView : (_photonView = GetComponent<PhotonView>());
     }
-
-    /// <summary>Registers itself as a callback target while enabled; override the callbacks wanted.</summary>
-    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, ILobbyCallbacks, IMatchmakingCallbacks, IInRoomCallbacks
-    {
-        public virtual void OnEnable() => PhotonNetwork.AddCallbackTarget(this);
-
-        public virtual void OnDisable() => PhotonNetwork.RemoveCallbackTarget(this);
-
-        public virtual void OnConnectedToMaster() { }
-
-        public virtual void OnDisconnected(DisconnectCause cause) { }
-
-        public virtual void OnJoinedLobby() { }
-
-        public virtual void OnRoomListUpdate(System.Collections.Generic.List<RoomInfo> roomList) { }
-
-        public virtual void OnCreatedRoom() { }
-
-        public virtual void OnCreateRoomFailed(short returnCode, string message) { }
-
-        public virtual void OnJoinedRoom() { }
-
-        public virtual void OnJoinRoomFailed(short returnCode, string message) { }
-
-        public virtual void OnLeftRoom() { }
-
-        public virtual void OnPlayerEnteredRoom(Player newPlayer) { }
-
-        public virtual void OnPlayerLeftRoom(Player otherPlayer) { }
-
-        public virtual void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged) { }
-
-        public virtual void OnPlayerPropertiesUpdate(Player targetPlayer, ExitGames.Client.Photon.Hashtable changedProps) { }
-
-        public virtual void OnMasterClientSwitched(Player newMasterClient) { }
-    }
 }

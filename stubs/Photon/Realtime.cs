@@ -8,28 +8,18 @@ namespace Photon.Realtime
 {
     public enum ReceiverGroup { Others, All, MasterClient }
 
-    public enum EventCaching { DoNotCache, AddToRoomCache, AddToRoomCacheGlobal, RemoveFromRoomCache }
-
-    public enum DisconnectCause { None, DisconnectByClientLogic }
-
     public class RaiseEventOptions
     {
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 
         /// <summary>Who gets the event; ignored when TargetActors is set.</summary>
         public ReceiverGroup Receivers;
-        /// <summary>Cached events reach players who join later; alone in the room nobody does.</summary>
-        public EventCaching CachingOption;
         public int[] TargetActors;
     }
 
     public class RoomOptions
     {
-        public int MaxPlayers;
-        public bool IsVisible = true;
-        public bool IsOpen = true;
         public Hashtable CustomRoomProperties;
-        public string[] CustomRoomPropertiesForLobby;
     }
 
     /// <summary>The client's connection; raised events arrive through EventReceived.</summary>
@@ -113,15 +103,8 @@ namespace Photon.Realtime
         }
     }
 
-    public interface IConnectionCallbacks
-    {
-        void OnConnectedToMaster();
-        void OnDisconnected(DisconnectCause cause);
-    }
-
     public interface ILobbyCallbacks
     {
-        void OnJoinedLobby();
         void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 

@@ -35,7 +35,6 @@ namespace TMPro
         public class SubmitEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onSubmit = new SubmitEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
         public enum ContentType { Standard, IntegerNumber, DecimalNumber, Custom }
 
@@ -66,7 +65,6 @@ namespace TMPro
 
         public void ActivateInputField() => isFocused = interactable;
 
-        public void DeactivateInputField() => isFocused = false;
 
         public void MoveTextEnd(bool shift) { }
 

@@ -69,7 +69,6 @@ namespace UnityEngine
 
         public float progress { get; protected internal set; }
 
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

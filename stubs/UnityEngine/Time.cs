@@ -9,6 +9,5 @@ namespace UnityEngine
 
         public static float fixedDeltaTime => EngineLoop.DeltaTime;
 
-        public static int frameCount => (int)EngineLoop.s_Frame;
     }
 }

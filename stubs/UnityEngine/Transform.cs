@@ -90,12 +90,6 @@ namespace UnityEngine
             set => _localRotation = value;
         }
 
-        public Vector3 localScale
-        {
-            get => _localScale;
-            set => _localScale = value;
-        }
-
         public Vector3 localEulerAngles
         {
             get => _localRotation.eulerAngles;
@@ -155,9 +149,7 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         internal void CopyPoseFrom(Transform other)
         {

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
 
-        public void RemoveAllListeners() => m_Calls.Clear();
 
         protected void AddCall(Delegate call) => m_Calls.Add(call);
 

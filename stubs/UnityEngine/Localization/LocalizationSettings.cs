@@ -39,29 +39,13 @@ namespace UnityEngine.Localization.Settings
 
     public static class LocalizationSettings
     {
-        private static Locale s_SelectedLocale;
-
-        static LocalizationSettings() => EngineLoop.Resetting += () =>
-        {
-            s_SelectedLocale = null;
-            SelectedLocaleChanged = null;
-        };
+        static LocalizationSettings() => EngineLoop.Resetting += () => SelectedLocaleChanged = null;
 
         public static LocalesProvider AvailableLocales { get; } = new LocalesProvider();
 
         public static LocalizedStringDatabase StringDatabase { get; } = new LocalizedStringDatabase();
 
         public static event Action<Locale> SelectedLocaleChanged;
-
-        public static Locale SelectedLocale
-        {
-            get => s_SelectedLocale ??= AvailableLocales.GetLocale("en");
-            set
-            {
-                s_SelectedLocale = value;
-                SelectedLocaleChanged?.Invoke(value);
-            }
-        }
 
         public static AsyncOperationHandle InitializationOperation
         {

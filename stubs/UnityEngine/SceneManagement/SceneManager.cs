@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement: scenes load over a few frames as AsyncOperations; a scene holds the objects the host builds for it (no scene files exist here).
+// Stand-in for UnityEngine.SceneManagement: scenes load over a few frames as AsyncOperations (no scene files exist here: a loaded scene is empty).
 using System;
 using System.Collections.Generic;
 
@@ -17,22 +17,14 @@ namespace UnityEngine.SceneManagement
     {
         private const int LoadFrames = 4;
         private static readonly List<Scene> s_Scenes = new List<Scene>();
-        private static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
 
-        static SceneManager() => EngineLoop.Resetting += () =>
-        {
-            s_Scenes.Clear();
-            s_Builders.Clear();
-        };
+        static SceneManager() => EngineLoop.Resetting += s_Scenes.Clear;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static int sceneCount => s_Scenes.Count;
 
         public static Scene GetSceneAt(int index) => s_Scenes[index];
-
-        /// <summary>What loading the named scene creates (host side: the scene's content).</summary>
-        public static void RegisterScene(string sceneName, Action build) => s_Builders[sceneName] = build;
 
         /// <summary>The object (a root) now belongs to the scene.</summary>
         public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.scene = scene;
@@ -53,7 +45,6 @@ namespace UnityEngine.SceneManagement
 
                 var scene = new Scene { name = sceneName, isLoaded = true };
                 s_Scenes.Add(scene);
-                if (s_Builders.TryGetValue(sceneName, out Action build)) build();
                 operation.Done();
                 sceneLoaded?.Invoke(scene, mode);
             }

@@ -6,7 +6,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         public virtual Color color
         {
@@ -21,7 +20,6 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
         public float fillAmount = 1f;
-        public bool preserveAspect;
     }
 
     public class RawImage : MaskableGraphic

@@ -89,21 +89,6 @@ namespace UnityEngine.UI
                 else other.SetIsOnWithoutNotify(false);
             }
         }
-
-        public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle toggle in m_Toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-
-            allowSwitchOff = oldAllowSwitchOff;
-        }
     }
 
     public class Slider : Selectable

@@ -38,12 +38,6 @@ namespace Echo.Create.UI
             _nodePositions[entry.Identifier] = anchoredPosition;
         }
 
-        /// <returns>Null for a node that has not been moved.</returns>
-        public Vector2? GetNodePosition(string identifier)
-        {
-            return _nodePositions.TryGetValue(identifier, out Vector2 position) ? position : null;
-        }
-
         /// <summary>
         /// Replaces the relation at the index among its node's relations, or adds it as the next one.
         /// </summary>
