@@ -70,6 +70,8 @@ public class FadeableElement : MonoBehaviour
     {
         if (!IsEnabled)
         {
+            LeanTween.cancel(gameObject);
+
             if (instant)
             {
                 gameObject.SetActive(true);
@@ -98,6 +100,8 @@ public class FadeableElement : MonoBehaviour
     {
         if (IsEnabled)
         {
+            LeanTween.cancel(gameObject);
+
             if (instant)
             {
                 CanvasGroup.alpha = 0;

@@ -56,6 +56,21 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void F4_PanelReopenedMidFadeStaysShown()
+        {
+            FadeableElement panel = NewPanel(true, 1f);
+
+            panel.Disable(false);
+            EngineLoop.RunFor(0.1f);
+            panel.Toggle();
+            EngineLoop.RunFor(0.6f);
+
+            Assert.True(panel.IsEnabled);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+        }
+
+        [Fact]
         public void F4_TimedBarDrainsThenCompletes()
         {
             GameObject timer = NewObject("Timer");
