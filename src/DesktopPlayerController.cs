@@ -625,8 +625,8 @@ public sealed class DesktopPlayerController : MonoBehaviour, IDesktopPlayerContr
         if (EchoExplore.SessionType == ExploreSessionType.TEAM)
         {
             SetRuntimeControlsForTeamSession();
-            LockCursor();
         }
+        LockCursor();
     }
     
     private void OnLeftSession()

@@ -179,6 +179,20 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void P3_ASecondIndividualSessionLocksTheCursorAndWalks()
+        {
+            ExploreScene scene = Enter();
+            Play();
+            EchoExplore.state.ChangeState(ExploreState.LOADED_LOBBY);
+
+            Play();
+            Hold(Keyboard.current.wKey, 0.5f);
+
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.Equal(new Vector3(0, 0, 1), scene.PlayerObject.transform.position);
+        }
+
+        [Fact]
         public void P3_AConversationalScenarioHoldsTheIndividualPlayerStill()
         {
             ExploreScene scene = Enter("conversational");
