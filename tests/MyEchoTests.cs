@@ -230,6 +230,20 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void Y2_ReturningToTheEnvironmentPageInEditSwitchesTheVersion()
+        {
+            StartMyEcho();
+            _wizard.OpenForEditing(MyEcho.scenarios.GetLoadedScenarios()[0]);
+            GameObject page = EnvironmentPage();
+            OpenEnvironmentPage(page);
+            page.SetActive(false);
+            page.SetActive(true);
+            EngineLoop.Step();
+            _versionDropdown.value = 0;
+            Assert.Equal("warehouse-2d", _wizard.ScenarioData.modelIdentifier);
+        }
+
+        [Fact]
         public void Y3_SettingsPageFillsTheCharacterAndEnablesSave()
         {
             StartMyEcho();
@@ -290,12 +304,87 @@ namespace Echo.Tests
             FileDialog.Choose("notes.txt", new byte[] { 1, 2, 3 });
             EngineLoop.Step();
             Assert.Equal(("notes.txt", true, "notes.txt"), (_activeFileName.text, _activeFile.activeSelf, MyEcho.ai.GetReferenceFileName(character)));
+            Assert.True(EngineLoop.RunUntil(() => (string)Backend.Data["aiAssistantFiles"][character] == "notes.txt", 5f));
 
             _settings.DeleteFile();
             Assert.Equal("_deleteFileMessage", PopupText(_popup, "Body"));
             Click(_popup, "Confirm");
             Assert.True(EngineLoop.RunUntil(() => PopupText(_popup, "Body") == "_deletedFileMessage", 5f));
             Assert.Equal((false, true, null), (_activeFile.activeSelf, _save.interactable, MyEcho.ai.GetReferenceFileName(character)));
+        }
+
+        [Fact]
+        public void Y3_ADeletedListedFileStaysOutOfTheNextFileList()
+        {
+            JObject data = BackendServer.LoadSeed();
+            data["aiAssistantFiles"]["sam"] = "manual.pdf";
+            StartMyEcho(data);
+            _wizard.OpenForEditing(MyEcho.scenarios.GetLoadedScenarios()[0]);
+            SettingsPage().SetActive(true);
+            Assert.Equal(("manual.pdf", true), (_activeFileName.text, _activeFile.activeSelf));
+
+            _settings.DeleteFile();
+            Click(_popup, "Confirm");
+            Assert.True(EngineLoop.RunUntil(() => PopupText(_popup, "Body") == "_deletedFileMessage", 5f));
+            bool listed = false;
+            MyEcho.ai.DownloadFilesForAssistantsInScenarios(MyEcho.scenarios.GetLoadedScenarios(), status => listed = status.IsDone);
+            Assert.True(EngineLoop.RunUntil(() => listed, 5f));
+            Assert.Null(MyEcho.ai.GetReferenceFileName("sam"));
+        }
+
+        [Fact]
+        public void Y1_ReturningToTheAvatarPageKeepsTheChosenAvatar()
+        {
+            StartMyEcho();
+            GameObject page = AvatarPage();
+            page.SetActive(true);
+            EngineLoop.Step();
+            _avatarToggles[2].isOn = true;
+            page.SetActive(false);
+            page.SetActive(true);
+            EngineLoop.Step();
+            Assert.Equal((AICharacterType.Female_Business_0211, true), (_wizard.CharacterContent.type, _avatars[2].activeSelf));
+        }
+
+        [Fact]
+        public void Y3_ReturningToTheSettingsPageShowsWhatTheWizardKeeps()
+        {
+            StartMyEcho();
+            GameObject page = SettingsPage();
+            page.SetActive(true);
+            _name.text = "Robin";
+            _backstory.text = "Robin runs the site.";
+            page.SetActive(false);
+            page.SetActive(true);
+            Assert.Equal(("Robin", "Robin runs the site.", false), (_name.text, _backstory.text, _save.interactable));
+            _description.text = "Practise the safety briefing.";
+            Assert.True(_save.interactable);
+        }
+
+        [Fact]
+        public void Y3_ABackstoryTypedOnCustomComesBackAfterAPreset()
+        {
+            StartMyEcho();
+            SettingsPage().SetActive(true);
+            _backstory.text = "Robin runs the site.";
+            _presetDropdown.value = (int)AICharacterPreset.INSTRUCTOR;
+            _presetDropdown.value = (int)AICharacterPreset.CUSTOM;
+            Assert.Equal(("Robin runs the site.", "Robin runs the site."), (_backstory.text, _wizard.CharacterContent.backstory));
+        }
+
+        [Fact]
+        public void Y3_EditingACustomCharacterAfterAnInstructorOneUnlocksThePage()
+        {
+            StartMyEcho();
+            ScenarioData scenario = MyEcho.scenarios.GetLoadedScenarios()[0];
+            _wizard.OpenForEditing(scenario);
+            _wizard.UpdateCharacterPreset(AICharacterPreset.INSTRUCTOR);
+            SettingsPage().SetActive(true);
+            Assert.False(_backstory.interactable);
+            _wizard.gameObject.SetActive(false);
+
+            _wizard.OpenForEditing(scenario);
+            Assert.Equal((true, true, "required"), (_backstory.interactable, _sliders[0].interactable, _backstoryTitle.StringReference.TableEntryReference));
         }
 
         [Fact]
@@ -340,6 +429,18 @@ namespace Echo.Tests
             _avatarToggles[1].isOn = true;
             Assert.Equal(AICharacterType.Male_Casual_0103, _wizard.CharacterContent.type);
             Assert.Equal(AICharacterType.Female_Casual_0185, MyEcho.scenarios.GetLoadedScenarios()[0].scenarioContent.aiCharacters[0].characterContent.type);
+        }
+
+        [Fact]
+        public void Y6_ClosingTheWizardAfterAnEditStartsANewScenario()
+        {
+            StartMyEcho();
+            _wizard.OpenForEditing(MyEcho.scenarios.GetLoadedScenarios()[0]);
+            _wizard.gameObject.SetActive(false);
+            _wizard.gameObject.SetActive(true);
+            SettingsPage().SetActive(true);
+            Assert.Equal((string.Empty, false), (_name.text, _save.interactable));
+            Assert.NotEqual("valve-check", _wizard.ScenarioData.scenarioIdentifier);
         }
 
         [Fact]

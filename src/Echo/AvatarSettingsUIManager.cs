@@ -181,9 +181,7 @@ namespace Echo
         public void DeleteFile()
         {
             _menuManager.defaultPopup.OpenWithLocalizedText(_deleteFileTitle, _deleteFileMessage, true);
-            // The handler is added on every delete request and is never removed here, so whether
-            // repeated requests run it more than once depends on how the popup clears its
-            // listeners.
+            // The popup clears its handlers on each opening, so the handler runs once a request.
             _menuManager.defaultPopup.onButtonConfirm += RemoveFile;
 
             void RemoveFile()
@@ -301,6 +299,11 @@ namespace Echo
 
         private void OnBackstoryChanged(string newBackstory)
         {
+            // The backstory typed on CUSTOM is kept, so returning to CUSTOM from a preset restores it.
+            if (_wizard.CharacterContent.preset == AICharacterPreset.CUSTOM)
+            {
+                _customBackstory = newBackstory;
+            }
             _wizard.UpdateCharacterBackstory(newBackstory);
             ValidateSavingAvailability();
         }
@@ -444,6 +447,8 @@ namespace Echo
             {
                 SetCustomBackstoryText(character.backstory);
                 SetCustomPersonalityInterface(character.personality);
+                // An earlier visit may have left the page preset-locked.
+                SetCustomPresetInterfaceState();
             }
             else
             {
@@ -469,9 +474,8 @@ namespace Echo
 
             _environmentPreview.SelectEnvironment(_wizard.ScenarioData.modelIdentifier);
 
-            // Edit mode starts as savable on the assumption that the stored scenario already
-            // passed validation.
-            _saveButton.interactable = true;
+            // A page returned to in this wizard run may not have passed validation yet.
+            ValidateSavingAvailability();
         }
 
         private void InitializeFileActiveStateForEditMode()

@@ -58,7 +58,8 @@ namespace Echo
         private readonly Dictionary<string, string> _referenceFileIds = new();
 
         /// <summary>
-        /// Uploads the character's reference file for its assistant's file search.
+        /// Uploads the character's reference file for its assistant's file search and has the
+        /// backend list it for the character.
         /// </summary>
         public IEnumerator UploadReferenceFileRoutine(string characterIdentifier, string fileName, byte[] bytes)
         {
@@ -66,11 +67,13 @@ namespace Echo
             yield return new WaitUntil(() => upload.IsCompleted);
             _referenceFiles[characterIdentifier] = fileName;
             _referenceFileIds[characterIdentifier] = upload.Result.Id;
+            yield return SendFileChange("UploadAIAssistantFile", new JObject { ["characterIdentifier"] = characterIdentifier, ["fileName"] = fileName, ["fileId"] = upload.Result.Id });
         }
 
         /// <summary>
-        /// Deletes the character's reference file; one uploaded before this session is only
-        /// forgotten, as its upload is not known here.
+        /// Deletes the character's reference file and has the backend no longer list it; the
+        /// file itself is deleted here only when it was uploaded in this session, as only then
+        /// its id is known here.
         /// </summary>
         public IEnumerator DeleteReferenceFileRoutine(string characterIdentifier)
         {
@@ -80,6 +83,19 @@ namespace Echo
                 yield return new WaitUntil(() => deletion.IsCompleted);
             }
             _referenceFiles.Remove(characterIdentifier);
+            yield return SendFileChange("DeleteAIAssistantFile", new JObject { ["characterIdentifier"] = characterIdentifier });
+        }
+
+        private static IEnumerator SendFileChange(string function, JObject parameters)
+        {
+            UserInOrganization user = EchoApp.GetSharedSystem<AuthenticationSystem>().currentUser;
+            return BackendRequest.Send(AzureFunctionsRequest.Post(user, parameters, function), result =>
+            {
+                if (!result.success)
+                {
+                    Debug.LogError($"[{nameof(MyEchoAISystem)}] {result.error}");
+                }
+            });
         }
     }
 }

@@ -52,6 +52,8 @@ namespace Echo.Backend
                 ["GetAIVoiceList"] = _ => Data["aiVoices"],
                 ["GetAIAssistantList"] = _ => Data["aiAssistants"],
                 ["GetAIAssistantFileList"] = body => new JObject(((JObject)Data["aiAssistantFiles"]).Properties().Where(p => body["characterIdentifiers"].Any(c => (string)c == p.Name))),
+                ["UploadAIAssistantFile"] = body => Data["aiAssistantFiles"][(string)body["characterIdentifier"]] = body["fileName"],
+                ["DeleteAIAssistantFile"] = body => ((JObject)Data["aiAssistantFiles"]).Remove((string)body["characterIdentifier"]),
                 ["GetAIChatCredentials"] = _ => Data["aiChatCredentials"],
                 ["GetAIVoiceCredentials"] = _ => Data["aiVoiceCredentials"],
                 ["IncrementAIInteraction"] = _ =>

@@ -114,9 +114,12 @@ namespace Echo.My.UI
                         Debug.LogError("No environment tile found for model with id " + modelIdentifier);
                         yield break;
                     }
-                    // If the toggle is already on, no change event fires, and _selectedTile stays
-                    // unset for this visit.
-                    foundTile.Select();
+                    // Select returns false when the toggle is already on, and then no change event
+                    // fires, so the selection is applied directly.
+                    if (!foundTile.Select())
+                    {
+                        SelectEnvironment(foundTile);
+                    }
                     SetVersionDropdownState(foundTile.Data);
                     break;
             }

@@ -58,8 +58,7 @@ namespace Echo.My.UI
             if (popup != null)
             {
                 popup.OpenWithLocalizedText(_popupDeleteTitle, _popupDeleteText, closeable: true);
-                // The handler is added on each open, so repeated deletes may stack handlers unless
-                // Popup clears them.
+                // The popup clears its handlers on each opening, so the handler runs once a request.
                 popup.onButtonConfirm += ConfirmDeleteScenario;
             }
             // Fall back in case popup is not found

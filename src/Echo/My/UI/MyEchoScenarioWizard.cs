@@ -23,6 +23,7 @@ namespace Echo.My.UI
         private ScenarioWizardMode _mode = ScenarioWizardMode.CREATE;
         private ScenarioData _scenarioData = NewScenario();
         private readonly Dictionary<string, AudioClip> _previewVoiceAudio = new();
+        private readonly HashSet<GameObject> _visitedPages = new();
 
         public ScenarioData ScenarioData => _scenarioData;
 
@@ -49,11 +50,12 @@ namespace Echo.My.UI
         }
 
         /// <summary>
-        /// Every page works in the wizard's mode.
+        /// A page works in the wizard's mode on its first visit; a page visited before in this
+        /// run works as in EDIT, from what the wizard keeps.
         /// </summary>
         public ScenarioWizardMode GetWizardModeForPage(GameObject page)
         {
-            return _mode;
+            return _visitedPages.Add(page) ? _mode : ScenarioWizardMode.EDIT;
         }
 
         public void OpenForEditing(ScenarioData scenario)
@@ -61,6 +63,16 @@ namespace Echo.My.UI
             _mode = ScenarioWizardMode.EDIT;
             _scenarioData = JsonConvert.DeserializeObject<ScenarioData>(JsonConvert.SerializeObject(scenario));
             gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Closing the wizard ends its run: the next opening starts a new scenario.
+        /// </summary>
+        private void OnDisable()
+        {
+            _mode = ScenarioWizardMode.CREATE;
+            _scenarioData = NewScenario();
+            _visitedPages.Clear();
         }
 
         public void UpdateCharacterType(AICharacterType type)
