@@ -130,6 +130,21 @@ namespace Echo.Tests
             Assert.Empty(EchoCreate.images.GetCachedFileNames(ImageType.UserUploadedImage).Concat(EchoCreate.images.GetCachedThumbnailNames(ImageType.UserUploadedImage)));
         }
 
+        [Fact]
+        public void K7_ImagesUploadedEarlierAreListed()
+        {
+            JObject data = BackendServer.LoadSeed();
+            data["images"]["UserUploadedImage"] = new JArray("plan.png");
+            data["images"]["UserUploadedImage/Thumbnails"] = new JArray("plan.jpg");
+            data["files"]["demo-organisation/images/UserUploadedImage/plan.png"] = new JObject { ["base64"] = System.Convert.ToBase64String(Png(8, 8)) };
+            data["files"]["demo-organisation/images/UserUploadedImage/Thumbnails/plan.jpg"] = new JObject { ["base64"] = System.Convert.ToBase64String(Png(4, 4)) };
+            StartCreate(data);
+            CreateMediaBrowserUIManager browser = NewMediaBrowser();
+
+            browser.Open();
+            Assert.Equal(new[] { "plan.jpg", "welcome.mp4", "-", "-", "-", "-" }, MediaRows());
+        }
+
         private ScenarioBrowserManager _browser;
         private CreateScenarioList _list;
         private Toggle _liveTab, _conceptTab, _templateTab;
@@ -285,6 +300,39 @@ namespace Echo.Tests
             Assert.Equal(32, ((string)copy["scenarioIdentifier"]).Length);
             Assert.Contains(Backend.Data["scenarioCreationData"], c => (string)c["scenarioIdentifier"] == (string)copy["scenarioIdentifier"]);
             Assert.Equal(new[] { "Loading dock", "Loading dock (copy)" }, ScenarioRows());
+        }
+
+        [Fact]
+        public void K8_CopyOfALiveScenarioIsAConceptAndDeletesShowTheConceptTab()
+        {
+            StartCreate();
+            OpenScenarioBrowser();
+            Select("Valve check");
+
+            _browser.DuplicateScenario();
+            Confirm();
+            Assert.False((bool)Backend.Data["scenarios"].Single(s => (string)s["scenarioContent"]["meta"]["title"] == "Valve check (copy)")["published"]);
+            Assert.Equal((true, false), (_conceptTab.isOn, _liveTab.isOn));
+            Assert.Equal(new[] { "Loading bay", "Valve check (copy)" }, ScenarioRows());
+            _liveTab.isOn = true;
+            Select("Valve check");
+            _browser.DeleteScenario();
+            Confirm();
+            Assert.Equal((true, false), (_conceptTab.isOn, _liveTab.isOn));
+        }
+
+        [Fact]
+        public void K8_TemplateOfALiveScenarioDeactivatesToAConcept()
+        {
+            StartCreate();
+            OpenScenarioBrowser();
+            Select("Valve check");
+
+            _browser.TemplateScenario();
+            Confirm();
+            _browser.DeactivateScenario();
+            Confirm();
+            Assert.Equal((null, false), (Scenario("templates", "valve-check"), (bool)Scenario("scenarios", "valve-check")["published"]));
         }
 
         [Fact]

@@ -17,13 +17,6 @@ namespace Echo.Tests
 {
     public class CreateEditorTests : CreateTest
     {
-        /// <summary>A graph node as the node prefabs have it: the kinds of node only add their removal texts.</summary>
-        private class Node : CreateNodeBase
-        {
-            protected override LocalizedString RemovalPopupTitle => Text("remove_title");
-            protected override LocalizedString RemovalPopupText => Text("remove_text");
-        }
-
         private GameObject _editorObject;
         private ScenarioEditorUIManager _editor;
         private CreateLibraryUIManager _library;
@@ -35,6 +28,7 @@ namespace Echo.Tests
         private TMP_Text _groupTitle;
         private RawImage _searchImage;
         private Toggle _imageToggle;
+        private CreateMediaBrowserUIManager _mediaBrowser;
         private readonly List<string> _values = new();
 
         /// <summary>The editor under the Create menu with the library's side panel, as the scene holds it; it opens on the selected scenario.</summary>
@@ -46,10 +40,19 @@ namespace Echo.Tests
             Add<CreateMenuManager>(menu, "defaultPopup", _popup);
             _editorObject = NewUIObject("Editor", menu.transform);
             _editorObject.AddComponent<Canvas>().scaleFactor = 2f;
+            GameObject nodePrefab = Prefab("Node");
+            Add<CreateRelationConnector>(NewUIObject("Right", nodePrefab.transform), "_side", ConnectorSide.RIGHT);
+            Add<CreateNode>(nodePrefab, "_removeButton", NewUIObject("Remove", nodePrefab.transform), "_toggle", nodePrefab.AddComponent<Toggle>(),
+                "_removalPopupTitle", Text("remove_title"), "_removalPopupText", Text("remove_text"));
+            GameObject media = NewObject("MediaBrowser", menu.transform);
+            media.AddComponent<CanvasGroup>();
+            _mediaBrowser = Add<CreateMediaBrowserUIManager>(media, "_mediaBrowserScrollList", Add<ScrollRect>(NewUIObject("Scroll", media.transform), "content", NewUIObject("Content", media.transform).transform),
+                "_previewText", NewText("Preview", media.transform), "_previewImage", Child<Image>(media.transform, "PreviewImage"), "fullListCount", 0);
+            SetTexts(_mediaBrowser);
             var characters = ScriptableObject.CreateInstance<AICharacterSet>();
             Set(characters, "_configurations", new[] { new AICharacterConfiguration { type = AICharacterType.Female_Casual_0185, displayName = "Anna" } });
-            var nodeEditor = _editorObject.AddComponent<CreateNodeEditor>();
-            _editor = Add<ScenarioEditorUIManager>(_editorObject, "_dataEntries", Add<CreateDataEntryManager>(_editorObject, "_characters", characters),
+            var nodeEditor = Add<CreateNodeEditor>(_editorObject, "_nodePrefab", nodePrefab.GetComponent<CreateNode>());
+            _editor = Add<ScenarioEditorUIManager>(_editorObject, "_dataEntries", Add<CreateDataEntryManager>(_editorObject, "_characters", characters), "_mediaBrowser", _mediaBrowser,
                 "_toggleGroup", _editorObject.AddComponent<ToggleGroup>(), "_nodeEditor", nodeEditor,
                 "_relationEditor", Add<CreateRelationEditor>(_editorObject, "_nodeEditor", nodeEditor));
 
@@ -63,6 +66,7 @@ namespace Echo.Tests
             _characterPage = Page<CreateCharacterInformationPage>("CharacterPage");
             _library = Add<CreateLibraryUIManager>(library, "_noSelectionPage", _noSelection, "_InteractablePage", Page<CreateInteractableInformationPage>("InteractablePage"),
                 "_characterPage", _characterPage, "_relationLinkPage", Page<RelationLinkInformationPage>("RelationLinkPage"));
+            Set(_library.RelationLinkPage, "_relationEntryPrefab", RelationPrefab(), "_relationsList", NewUIObject("Relations", _library.RelationLinkPage.transform).transform);
             _searchImage = Child<RawImage>(NewUIObject("ImageSearch", library.transform).transform, "Image");
 
             GameObject browser = NewObject("Browser", library.transform);
@@ -87,6 +91,7 @@ namespace Echo.Tests
             Set(_library, "_browser", _browser);
             Set(_editor, "_libraryUIManager", _library);
             menu.SetActive(true);
+            EngineLoop.Step();
         }
 
         /// <summary>The texts of the shown rows of the library, "-" for a blank one.</summary>
@@ -171,30 +176,33 @@ namespace Echo.Tests
             Assert.Equal(Padded("Anna", "Male_Casual_0103", "Female_Business_0211", "Male_Business_0148"), Shown());
         }
 
-        private Node NewNode(CreateDataEntry entry)
+        private static RelationCreationData Link(string parent, string child) => new() { parentIdentifier = parent, childIdentifier = child, parentConnector = (int)ConnectorSide.RIGHT };
+
+        /// <summary>The seed, its first scenario holding the valve, the lamp and a relation link, with links from the valve and the relation link to the lamp.</summary>
+        private static JObject GraphData()
         {
-            GameObject nodeObject = NewObject(entry.title, _editorObject.transform);
-            nodeObject.AddComponent<RectTransform>();
-            Add<CreateRelationConnector>(NewUIObject("Right", nodeObject.transform), "_side", ConnectorSide.RIGHT);
-            var node = Add<Node>(nodeObject, "_removeButton", NewUIObject("Remove", nodeObject.transform), "_toggle", nodeObject.AddComponent<Toggle>());
-            nodeObject.SetActive(true);
-            node.Initialize(entry, _editor);
-            node.InitializeFromCreationData();
-            EngineLoop.Step();
-            return node;
+            JObject data = BackendServer.LoadSeed();
+            data["scenarios"][0]["scenarioContent"]["interactables"] = JArray.FromObject(new[] { new { interactableIdentifier = "valve-01" }, new { interactableIdentifier = "lamp-01" } });
+            data["scenarioCreationData"][0]["scenarioContent"] = JObject.FromObject(new ScenarioCreationContent
+            {
+                spiders = { new SpiderData { spiderIdentifier = "link-1", spiderContent = new SpiderContent { title = "Lamp rules" } } },
+                relations = { Link("valve-01", "lamp-01"), Link("link-1", "lamp-01") },
+            });
+            return data;
         }
+
+        private CreateNode NodeOf(string identifier) => _editorObject.GetComponentsInChildren<CreateNode>().Single(node => node.DataEntry.Identifier == identifier);
 
         [Fact]
         public void K3_SidePanelShowsThePageOfTheSelectedNodeOrTheBrowser()
         {
-            StartCreate();
+            StartCreate(GraphData());
             OpenEditor();
-            Node character = NewNode(_editor.DataEntries.GetAICharacterDataEntry(AICharacterType.Female_Casual_0185));
-            Node link = NewNode(_editor.DataEntries.GetScenarioToolDataEntry(ScenarioTool.ADD_RELATION_LINK));
 
-            character.GetComponent<Toggle>().isOn = true;
-            Assert.Equal((false, true, "Anna"), (_noSelection.activeSelf, _characterPage.gameObject.activeSelf, TitleOf(_characterPage)));
-            link.GetComponent<Toggle>().isOn = true;
+            Assert.Equal(new[] { "link-1", "sam", "valve-01", "lamp-01" }, _editorObject.GetComponentsInChildren<CreateNode>().Select(node => node.DataEntry.Identifier));
+            NodeOf("sam").GetComponent<Toggle>().isOn = true;
+            Assert.Equal((false, true, "Sam"), (_noSelection.activeSelf, _characterPage.gameObject.activeSelf, TitleOf(_characterPage)));
+            NodeOf("link-1").GetComponent<Toggle>().isOn = true;
             Assert.Equal((false, true, "create_relation_link"), (_characterPage.gameObject.activeSelf, _library.RelationLinkPage.gameObject.activeSelf, TitleOf(_library.RelationLinkPage)));
             _library.OpenBrowserPage(true);
             Assert.Equal((false, true, false), (_library.RelationLinkPage.gameObject.activeSelf, _browser.gameObject.activeSelf, _noSelection.activeSelf));
@@ -203,14 +211,9 @@ namespace Echo.Tests
         [Fact]
         public void K4_NodeIsSelectedDraggedOnTheGridAndRemovedAfterConfirmation()
         {
-            JObject data = BackendServer.LoadSeed();
-            data["scenarioCreationData"][0]["scenarioContent"] = JObject.FromObject(new ScenarioCreationContent
-            {
-                relations = { new RelationCreationData { parentIdentifier = "valve-01", childIdentifier = "lamp-01", parentConnector = (int)ConnectorSide.RIGHT } },
-            });
-            StartCreate(data);
+            StartCreate(GraphData());
             OpenEditor();
-            Node node = NewNode(_editor.DataEntries.GetDataEntry("valve-01"));
+            CreateNode node = NodeOf("valve-01");
             Assert.Equal("lamp-01", Assert.Single(node.GetConnectorAtSide(ConnectorSide.RIGHT).Relations).childIdentifier);
 
             node.GetComponent<Toggle>().isOn = true;
@@ -226,6 +229,7 @@ namespace Echo.Tests
             EngineLoop.Step();
             Assert.True(node == null);
             Assert.Empty(_editor.NodeEditor.builder.GetRelationCreationDataForParent("valve-01"));
+            Assert.Single(_editor.NodeEditor.builder.GetRelationCreationDataForParent("link-1"));
             Assert.True(_noSelection.activeSelf);
         }
 
@@ -264,6 +268,8 @@ namespace Echo.Tests
             var input = Part<TMP_InputField>(field, "Input");
             var dropdown = Part<TMP_Dropdown>(field, "Dropdown");
 
+            field.Initialize(Parameter("{wildcards: {Any: '*'}}"), ParameterDataType.INT);
+            Assert.False(dropdown.interactable);
             field.Initialize(Parameter("{configurable: true}"), ParameterDataType.FLOAT);
             Assert.Equal((true, false, TMP_InputField.ContentType.DecimalNumber), (input.gameObject.activeSelf, dropdown.gameObject.activeSelf, input.contentType));
             input.text = "2.5";
@@ -289,7 +295,8 @@ namespace Echo.Tests
             Part<Toggle>(field, "Wildcard").isOn = true;
             Assert.Equal((true, "*"), (input.gameObject.activeSelf, input.text));
             input.text = "7";
-            Assert.Equal(new[] { "7" }, _values);
+            Part<Toggle>(field, "Wildcard").isOn = false;
+            Assert.Equal(("7,*", "Any value"), (string.Join(",", _values), Caption(dropdown)));
         }
 
         [Fact]
@@ -327,6 +334,28 @@ namespace Echo.Tests
             field.OnMediaBrowserExited();
             Assert.Equal(new[] { "none", "photo.png", "plan.jpg" }, dropdown.options.Select(o => o.text));
             Assert.Equal(1, dropdown.value);
+            field.SetTextWithoutNotify("none");
+            field.OnMediaBrowserExited();
+            Assert.Equal("none", Caption(dropdown));
+        }
+
+        [Fact]
+        public void K5_MediaButtonOfARelationRowOpensTheBrowserAndClosingItListsTheFilesAgain()
+        {
+            JObject data = GraphData();
+            data["videos"]["UserUploadedVideo"] = new JArray();
+            ((JArray)data["interactables"][1]["interactableContent"]["parameters"]).Add(JObject.Parse("{title: 'Sign', fields: {type: 'STRING', configurable: true, mediausage: 'image', enumvalues: ['none']}}"));
+            StartCreate(data);
+            OpenEditor();
+            _editor.NodeEditor.builder.UpdateRelation(new RelationData { relationIdentifier = "link-1", conditions = new JArray(Condition("lamp-01", "Sign", "EQUAL", "none")) }, 0);
+            NodeOf("link-1").GetComponent<Toggle>().isOn = true;
+            Transform value = _library.RelationLinkPage.GetComponentInChildren<RelationConditionListEntry>().transform.Find("Value");
+
+            Click(value.Find("Media"));
+            Assert.True(_mediaBrowser.gameObject.activeSelf);
+            EchoCreate.images.AddImage("plan.png", ImageType.UserUploadedImage, new byte[] { 1 });
+            _mediaBrowser.Close();
+            Assert.Equal(new[] { "none", "plan.png" }, Part<TMP_Dropdown>(value, "Dropdown").options.Select(o => o.text));
         }
 
         private static RelationConditionListEntry ConditionRow(Transform parent)
@@ -349,11 +378,10 @@ namespace Echo.Tests
             return entry;
         }
 
-        /// <summary>A relation row of the relation editor (a default condition and action row above the add buttons), initialized on a valve-to-lamp link.</summary>
-        private RelationListEntry NewRelation(JObject data)
+        /// <summary>The relation row prefab of the relation editor: a default condition and action row above the add buttons.</summary>
+        private RelationListEntry RelationPrefab()
         {
-            GameObject go = NewObject("Relation", NewUIObject("Relations", _editorObject.transform).transform);
-            go.AddComponent<RectTransform>();
+            GameObject go = Prefab("Relation");
             go.AddComponent<LayoutElement>().minHeight = 100;
             Transform conditions = NewUIObject("Conditions", go.transform).transform;
             Transform actions = NewUIObject("Actions", go.transform).transform;
@@ -361,7 +389,13 @@ namespace Echo.Tests
                 "_conditionsList", conditions, "_actionsList", actions, "_defaultConditionEntry", ConditionRow(conditions), "_defaultActionEntry", ActionRow(actions));
             NewUIObject("AddCondition", conditions);
             NewUIObject("AddAction", actions);
-            go.SetActive(true);
+            return relation;
+        }
+
+        /// <summary>A relation row initialized on a valve-to-lamp link.</summary>
+        private RelationListEntry NewRelation(JObject data)
+        {
+            RelationListEntry relation = Object.Instantiate(RelationPrefab(), NewUIObject("Relations", _editorObject.transform).transform);
             relation.Initialize(_editor, new[] { new RelationCreationData { parentIdentifier = "valve-01", childIdentifier = "lamp-01" } }, data.ToObject<RelationData>());
             EngineLoop.Step(2);
             return relation;
@@ -433,6 +467,22 @@ namespace Echo.Tests
             Assert.Equal(("lamp-01", "On"), (built.actions[1].interactableIdentifier, built.actions[1].parameterTitle));
             conditions[1].Remove();
             Assert.True(JToken.DeepEquals(Group("OR", Condition("valve-01", "Open", "EQUAL", "true"), c3), _editor.NodeEditor.builder.GetRelations("valve-01")[0].conditions));
+        }
+
+        [Fact]
+        public void K6_RelationLinkNodeShowsItsRelationsAsRowsThatEditThem()
+        {
+            StartCreate(GraphData());
+            OpenEditor();
+            _editor.NodeEditor.builder.UpdateRelation(new RelationData { relationIdentifier = "link-1", conditions = new JArray(Condition("lamp-01", "On", "EQUAL", "true")) }, 0);
+
+            NodeOf("link-1").GetComponent<Toggle>().isOn = true;
+            EngineLoop.Step(2);
+            RelationListEntry relation = Assert.Single(_library.RelationLinkPage.GetComponentsInChildren<RelationListEntry>());
+            RelationConditionListEntry condition = Rows<RelationConditionListEntry>(relation, "Conditions").Single();
+            Assert.Equal(("Relation 1", "On"), (TitleOf(relation), condition.Content.parameterTitle));
+            Part<TMP_Dropdown>(condition, "Comparison").value = (int)ComparisonOperator.NOT_EQUAL;
+            Assert.True(JToken.DeepEquals(new JArray(Condition("lamp-01", "On", "NOT_EQUAL", "true")), _editor.NodeEditor.builder.GetRelations("link-1")[0].conditions));
         }
 
         [Fact]

@@ -28,7 +28,18 @@ namespace Echo
 
         public void DownloadImages(UserInOrganization user, ImageType type, Action<FileDownloadStatus> status)
         {
-            DownloadFiles(user, type.ToString(), status);
+            if (type != ImageType.UserUploadedImage)
+            {
+                DownloadFiles(user, type.ToString(), status);
+                return;
+            }
+
+            // Uploaded images are listed by their thumbnails, so those follow the originals.
+            DownloadFiles(user, type.ToString(), original =>
+            {
+                if (original.isDone && original.result.success) DownloadFiles(user, ThumbnailsOf(type), status);
+                else status(original);
+            });
         }
 
         public IEnumerator DownloadThumbnailRoutine(UserInOrganization user, ImageType type)

@@ -238,6 +238,8 @@ namespace Echo.Create.UI
             AddDropdownOptionsUsingEnumValues(_defaultParameterData);
             AddDropdownOptionsUsingMediaUsageType(_defaultParameterData);
             SetDropdownValueWithoutNotify(originalText);
+            // The options were added without a refresh, and an unchanged value does not redraw.
+            _entryTypeDropdown.RefreshShownValue();
         }
 
         #endregion
@@ -497,6 +499,8 @@ namespace Echo.Create.UI
             {
                 case ParameterInputFieldType.MANUAL:
                     _entryTypeInputField.interactable = options.configurable;
+                    // Wildcard and key-value fields show the dropdown instead.
+                    _entryTypeDropdown.interactable = options.configurable;
                     break;
                 case ParameterInputFieldType.DROPDOWN:
                     _entryTypeDropdown.interactable = options.configurable;
@@ -656,9 +660,10 @@ namespace Echo.Create.UI
                     // Any wildcard option is assumed to stand for the whole set, so the first is
                     // picked; an empty option list would throw here.
                     string wildCardText = options[0]; // All wildcard options for this parameter are gonna be the same
-                    // Unlike the manual branch, this uses the notifying setter, so it raises the
-                    // value change.
-                    SetDropdownValue(wildCardText);
+                    // Unlike the manual branch, this raises the value change, also when the
+                    // wildcard was already chosen in the dropdown.
+                    SetDropdownValueWithoutNotify(wildCardText);
+                    OnDropdownValueChanged(_entryTypeDropdown.value);
                     break;
             }
         }

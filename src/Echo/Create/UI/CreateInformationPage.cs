@@ -11,10 +11,12 @@ namespace Echo.Create.UI
         [SerializeField] private ScenarioEditorUIManager _scenarioEditorUIManager;
         [SerializeField] private TMP_Text _title;
 
+        protected ScenarioEditorUIManager ScenarioEditorUIManager => _scenarioEditorUIManager;
+
         /// <summary>
         /// Shows the selected node's title.
         /// </summary>
-        public void Initialize()
+        public virtual void Initialize()
         {
             _title.text = _scenarioEditorUIManager.NodeEditor.SelectedNode.DataEntry.title;
         }

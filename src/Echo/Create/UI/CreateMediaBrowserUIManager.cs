@@ -73,6 +73,11 @@ namespace Echo.Create.UI
         private int MAX_IMAGE_SIZE_MB = 10;
 
         private bool isOpen;
+
+        /// <summary>
+        /// Raised when the browser is closed, so media fields can list the files again.
+        /// </summary>
+        public event Action Closed;
         private CanvasGroup _canvasGroup;
 
         private MediaBrowserEntry _mediaBrowserEntryToDelete;
@@ -125,6 +130,7 @@ namespace Echo.Create.UI
                 // visible until alpha reaches zero.
                 LeanTween.alphaCanvas(_canvasGroup, 0f, fadeDuration).setOnComplete(Disable);
                 isOpen = false;
+                Closed?.Invoke();
             }
         }
         private void Disable()

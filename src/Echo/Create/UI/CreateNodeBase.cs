@@ -158,8 +158,8 @@ namespace Echo.Create.UI
             {
                 //open the page
                 popup.OpenWithLocalizedText(RemovalPopupTitle, RemovalPopupText, true);
-                // The handler is added each time removal is requested; a cancelled request can
-                // leave it attached, and a later confirm then runs it.
+                // The popup clears its handlers when it opens and closes, so only this request's
+                // confirm removes the node.
                 popup.onButtonConfirm += ConfirmRemoveNode;
 
             }

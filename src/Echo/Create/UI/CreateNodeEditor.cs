@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Echo.Create.UI
@@ -8,6 +9,8 @@ namespace Echo.Create.UI
     /// </summary>
     public class CreateNodeEditor : MonoBehaviour
     {
+        [SerializeField] private CreateNode _nodePrefab;
+
         public readonly CreateNodeBuilder builder = new CreateNodeBuilder();
 
         public CreateNodeBase SelectedNode { get; private set; }
@@ -15,6 +18,30 @@ namespace Echo.Create.UI
         public void SetSelectedNode(CreateNodeBase node)
         {
             SelectedNode = node;
+        }
+
+        /// <summary>
+        /// Replaces the canvas's nodes with one for each entry; their stored links are restored
+        /// once all of them exist.
+        /// </summary>
+        public void CreateNodes(IEnumerable<CreateDataEntry> entries, ScenarioEditorUIManager manager)
+        {
+            foreach (CreateNodeBase node in GetComponentsInChildren<CreateNodeBase>())
+            {
+                Destroy(node.gameObject);
+            }
+
+            var nodes = new List<CreateNodeBase>();
+            foreach (CreateDataEntry entry in entries)
+            {
+                CreateNodeBase node = Instantiate(_nodePrefab, transform);
+                node.Initialize(entry, manager);
+                nodes.Add(node);
+            }
+            foreach (CreateNodeBase node in nodes)
+            {
+                node.InitializeFromCreationData();
+            }
         }
 
         /// <summary>

@@ -433,6 +433,9 @@ namespace Echo.Create.UI
 			_manager.NodeEditor.builder.UpdateRelation(newData, dataIndex);
 		}
 
+		public void OpenMediaBrowser()
+			=> _manager.OpenMediaBrowser();
+
 		public void OnMediaBrowserExited()
 		{
 			// Inactive relations skip the media browser callback.

@@ -29,12 +29,14 @@ namespace Echo.Create.UI
         {
             _interactableDropdown.onValueChanged.AddListener(OnInteractableChosen);
             _parameterDropdown.onValueChanged.AddListener(OnParameterChosen);
+            _valueField.MediaBrowserButtonPressed += OpenMediaBrowser;
         }
 
         protected virtual void OnDisable()
         {
             _interactableDropdown.onValueChanged.RemoveListener(OnInteractableChosen);
             _parameterDropdown.onValueChanged.RemoveListener(OnParameterChosen);
+            _valueField.MediaBrowserButtonPressed -= OpenMediaBrowser;
         }
 
         protected void Initialize(RelationListEntry relation, InteractableData interactable, ParameterData parameter)
@@ -89,6 +91,11 @@ namespace Echo.Create.UI
         {
             Value = value;
             OnChanged();
+        }
+
+        private void OpenMediaBrowser()
+        {
+            Relation.OpenMediaBrowser();
         }
 
         public void OnMediaBrowserExited()

@@ -629,6 +629,8 @@ namespace Echo.Create.UI
             // A fresh 32-character hex id without hyphens ("N" format) makes the upload create a
             // new scenario instead of overwriting the original.
             duplicateScenarioData.scenarioIdentifier = Guid.NewGuid().ToString("N");
+            // A copy is a concept; a live one is published only after its own confirmation.
+            duplicateScenarioData.published = false;
             
             _formatCopy.GetLocalizedStringAsync().Completed += OnLocaleLoaded;
 
@@ -748,7 +750,8 @@ namespace Echo.Create.UI
             var templates = EchoCreate.scenarios.GetLoadedScenarioTemplates();
             ReloadScenarioEntries(scenarios, templates);
             
-            // After a delete the concept list is shown, whichever tab was active before.
+            // After a delete the concept list is shown with its tab, whichever tab was active before.
+            _conceptToggle.SetIsOnWithoutNotify(true);
             _scenarioList.FilterScenarioListByConcept(true);
         }
 
@@ -785,6 +788,8 @@ namespace Echo.Create.UI
             // The template keeps the original's identifier. The original scenario is then deleted
             // by that same id once the template upload finishes.
             var templateData = scenarioData;
+            // Templates are never live, so deactivating one turns it back into a concept.
+            templateData.published = false;
             _formatTemplate.GetLocalizedStringAsync().Completed += OnLocaleLoaded;
 
             void OnLocaleLoaded(AsyncOperationHandle<string> operation)
@@ -860,6 +865,7 @@ namespace Echo.Create.UI
             var templates = EchoCreate.scenarios.GetLoadedScenarioTemplates();
             ReloadScenarioEntries(scenarios, templates);
 
+            _conceptToggle.SetIsOnWithoutNotify(true);
             _scenarioList.FilterScenarioListByConcept(true);
 
             var found = conceptScenarioEntryList.FirstOrDefault(e => e.data.scenarioIdentifier == ScenarioBeingUpdated);

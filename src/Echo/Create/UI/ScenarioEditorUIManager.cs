@@ -1,3 +1,5 @@
+using System.Linq;
+using Echo.Scenario;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,6 +17,7 @@ namespace Echo.Create.UI
         [SerializeField] private CreateNodeEditor _nodeEditor;
         [SerializeField] private CreateRelationEditor _relationEditor;
         [SerializeField] private CreateLibraryUIManager _libraryUIManager;
+        [SerializeField] private CreateMediaBrowserUIManager _mediaBrowser;
 
         public CreateDataEntryManager DataEntries => _dataEntries;
 
@@ -27,11 +30,29 @@ namespace Echo.Create.UI
 
         public CreateRelationEditor RelationEditor => _relationEditor;
 
+        private void Awake()
+        {
+            // Closing the media browser lists the uploaded files again in the relations' media fields.
+            _mediaBrowser.Closed += _libraryUIManager.RelationLinkPage.OnMediaBrowserExited;
+        }
+
         private void OnEnable()
         {
-            string scenarioIdentifier = EchoCreate.scenarios.SelectedScenario.scenarioIdentifier;
-            _nodeEditor.builder.Initialize(EchoCreate.scenarios.GetCreationDataByIdentifier(scenarioIdentifier));
+            ScenarioData scenario = EchoCreate.scenarios.SelectedScenario;
+            ScenarioCreationData creationData = EchoCreate.scenarios.GetCreationDataByIdentifier(scenario.scenarioIdentifier);
+            _nodeEditor.builder.Initialize(creationData);
             _dataEntries.RefreshDataEntries();
+
+            // The scenario's nodes: its relation links, AI characters and interactables, as the catalogue lists them.
+            var identifiers = creationData.scenarioContent.spiders.Select(spider => spider.spiderIdentifier)
+                .Concat(scenario.scenarioContent.aiCharacters.Select(character => character.characterIdentifier))
+                .Concat(scenario.scenarioContent.interactables.Select(interactable => interactable.interactableIdentifier));
+            _nodeEditor.CreateNodes(identifiers.Select(_dataEntries.GetDataEntry).Where(entry => entry != null), this);
+        }
+
+        public void OpenMediaBrowser()
+        {
+            _mediaBrowser.Open();
         }
 
         public void OpenInteractableInformationPage(bool selected)
