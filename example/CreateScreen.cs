@@ -1,4 +1,4 @@
-// The scenario editor as the scene holds it, opened on the organisation's first scenario: its catalogue and the library's side panel with the browser.
+// The scenario editor as the scene holds it, opened on the organisation's first scenario: its catalogue, the graph's nodes and the library's side panel with the browser.
 using System;
 using System.Linq;
 using Echo;
@@ -16,6 +16,7 @@ internal sealed class CreateScreen
     private readonly Transform _rows;
     private readonly TMP_Text _groupTitle;
     private readonly GameObject _navigation;
+    private readonly CreateNodeEditor _nodeEditor;
 
     public CreateScreen()
     {
@@ -40,6 +41,9 @@ internal sealed class CreateScreen
         GameObject entryRow = Child("EntryRow", prefabs.transform);
         Set(entryRow.AddComponent<DraggableLibraryListEntry>(), "_title", Text("Title", entryRow.transform), "_thumbnail", Child("Thumbnail", entryRow.transform).AddComponent<RawImage>(),
             "_selectedHighlight", Child("Highlight", entryRow.transform));
+        GameObject nodePrefab = Child("Node", prefabs.transform);
+        CreateNode node = Set(nodePrefab.AddComponent<CreateNode>(), "_removeButton", Child("Remove", nodePrefab.transform), "_toggle", nodePrefab.AddComponent<Toggle>());
+        _nodeEditor = Set(Child("Graph", editorObject.transform).AddComponent<CreateNodeEditor>(), "_nodePrefab", node);
         GameObject emptyRow = Child("EmptyRow", prefabs.transform);
         emptyRow.AddComponent<EmptyLibraryListEntry>();
         _navigation = Child("Navigation", browser.transform);
@@ -56,15 +60,17 @@ internal sealed class CreateScreen
             "_relationLinkPage", Page<RelationLinkInformationPage>(library));
         Set(_browser, "_libraryUIManager", _library);
         Set(editor, "_dataEntries", Set(editorObject.AddComponent<CreateDataEntryManager>(), "_characters", characters), "_toggleGroup", editorObject.AddComponent<ToggleGroup>(),
-            "_nodeEditor", editorObject.AddComponent<CreateNodeEditor>(), "_libraryUIManager", _library);
+            "_nodeEditor", _nodeEditor, "_libraryUIManager", _library,
+            "_mediaBrowser", Child("MediaBrowser", editorObject.transform).AddComponent<CreateMediaBrowserUIManager>());
         editorObject.SetActive(true);
     }
 
-    /// <summary>The library toggle: shows the browser with the groups.</summary>
+    /// <summary>The library toggle: shows the browser with the groups, below the nodes of the opened scenario.</summary>
     public string OpenLibrary()
     {
         _library.OpenBrowserPage(true);
-        return Show();
+        string nodes = string.Join(", ", _nodeEditor.GetComponentsInChildren<CreateNode>().Select(node => node.DataEntry.title));
+        return $"Nodes of '{EchoCreate.scenarios.SelectedScenario.scenarioContent.meta.title}': {nodes}\n" + Show();
     }
 
     /// <summary>A group's name opens it, "back" goes back to the groups, any other line searches the list shown.</summary>
