@@ -234,6 +234,20 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void C6_ACatalogLoadedAgainIsNotAddedTwice()
+        {
+            UserInOrganization user = SignedInApp(EchoAppType.EXPLORE);
+            var content = EchoApp.GetSharedSystem<ContentSystem>();
+            Start(content.DownloadAddressableContent(user));
+            int keys = EchoExplore.addressables.GetLoadedCatalogKeys().Cast<object>().Count();
+
+            Assert.Null(Start(content.LoadAddressableContent(user)).Failure);
+            Assert.Null(Start(content.LoadAddressableContent(user)).Failure);
+
+            Assert.Equal(keys, EchoExplore.addressables.GetLoadedCatalogKeys().Cast<object>().Count());
+        }
+
+        [Fact]
         public void C6_CatalogUpdatesAndSizeFollowTheStorage()
         {
             UserInOrganization user = SignedInApp(EchoAppType.GUIDE);

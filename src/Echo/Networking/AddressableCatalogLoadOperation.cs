@@ -33,6 +33,12 @@ namespace Echo.Networking
                 return;
             }
 
+            if (AddressableContent.IsContentCatalogLoaded(AddressableContentSystem.GetDefaultCatalogPath(_user)))
+            {
+                OnSuccess();
+                return;
+            }
+
             bool started = _download
                 ? contentSystem.DownloadContentCatalog(_user, OnCatalogResult)
                 : contentSystem.LoadContentCatalog(_user, OnCatalogResult);
