@@ -190,6 +190,37 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void M5_AReloadTheGuideStartsFadesBackInOnceTheDefaultsSettle()
+        {
+            StartParticipant();
+            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01", "lamp-01" }, 0, true, "{}" });
+            byte[] defaults = Batch(Change("lamp-01", "Brightness", 0.25f, ChangeType.SCENARIO_INITIALIZED_DEFAULT_VALUE, 0));
+            EchoNetwork.RaiseScenarioChanged(defaults);
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+            EngineLoop.RunFor(1.5f);
+
+            RaiseFromGuide(MultiplayerEvent.RELOADED_SCENARIO, null);
+            EchoNetwork.RaiseScenarioChanged(defaults);
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+
+            EngineLoop.RunFor(3f);
+            Assert.Equal(0f, EchoExplore.screen.Fade.Opacity);
+        }
+
+        [Fact]
+        public void M5_ACancelBeforeTheGuideInitializedTheScenarioIsStillSent()
+        {
+            StartParticipant();
+            var heard = new List<byte>();
+            PhotonNetwork.NetworkingClient.EventReceived += data => heard.Add(data.Code);
+
+            Object.FindObjectsByType<InteractableComponent>(FindObjectsSortMode.None).First(c => c.Identifier == "valve-01").GetParameter("Open").CancelChange();
+            EngineLoop.Step();
+
+            Assert.Contains((byte)MultiplayerEvent.PARAMETER_UPDATE_CANCEL_REQUEST, heard);
+        }
+
+        [Fact]
         public void M5_RequestedReloadFadesOutResetsAndFadesBackInOnceTheDefaultsSettle()
         {
             ExploreScenarioSynchronizer participant = StartParticipant();

@@ -426,11 +426,16 @@ namespace Echo.Networking
 
         /// <summary>
         /// The screen fades out here and fades back in only when the receiver reports the reload
-        /// settled.
+        /// settled. A reload this client did not ask for is listened for here; a restart settles
+        /// on the changes of either reload type.
         /// </summary>
         private void OnScenarioReloading()
         {
             EchoExplore.screen.Fade.FadeScreen(false);
+            if (!_isAwaitingReload)
+            {
+                _changeReceiver.ListenForReload(ScenarioReloadType.RESTART);
+            }
 
             foreach (var scenarioInteractableInstance in _scenarioInteractableInstances)
             {
@@ -564,7 +569,8 @@ namespace Echo.Networking
             }
 
             var cancelationInfo = ChangeCancelationInfo.FromJObject(info);
-            _relationEvaluator.EvaluateChangeCancelation(cancelationInfo, _userSimulatedRelations);
+            // Before the guide's initialized event there are no scenario relations to take back.
+            _relationEvaluator?.EvaluateChangeCancelation(cancelationInfo, _userSimulatedRelations);
 
             info["scenarioInstanceIndex"] = _sharedScenarioInstanceIndex;
             Debug.Log($"[Scenario] Making request for cancel: {info}");
