@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Shared.Api;
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -53,17 +56,19 @@ namespace Echo.Tests
             return manager;
         }
 
-        /// <summary>A guest of a hosted session: online, with the host's content catalog loaded.</summary>
+        /// <summary>A guest, online and not signed in, joins the room of a host that shares its storage.</summary>
         private void JoinAsGuest()
         {
             StartApp(EchoAppType.EXPLORE);
             var info = new AddressableContentInfo { catalogStorageName = "demo-organisation", catalogStorageUrl = "https://content.storage.example", catalogStorageSasToken = "?sv=demo" };
-            EchoExplore.multiplayer.SharedAddressableInfo = info;
             var connection = EchoApp.GetSharedSystem<ConnectionSystem>();
             connection.CheckConnection();
-            RequestResult catalog = null;
-            EchoExplore.addressables.DownloadContentCatalog(new UserInOrganization().SetProperties(info), r => catalog = r);
-            Assert.True(EngineLoop.RunUntil(() => connection.HasConnection && catalog != null));
+            Assert.True(EngineLoop.RunUntil(() => connection.HasConnection));
+            bool joined = false;
+            EchoExplore.multiplayer.JoinedRoom += () => joined = true;
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("Session", new RoomOptions { CustomRoomProperties = new Hashtable { { PUNSession.ADDRESSABLE_CONTENT_INFO_PROPERTY, info.ToJson(true) } } });
+            Assert.True(EngineLoop.RunUntil(() => joined));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using Echo.Networking;
+using Echo.Platform.Systems;
 using Echo.Scenario;
 using Echo.Shared.Player;
 using ExitGames.Client.Photon;
@@ -94,7 +95,29 @@ namespace Echo
             {
                 SharedAddressableInfo = AddressableContentInfo.FromJson(contentInfo, true);
             }
+            if (EchoExplore.UserType == ExploreUserType.GUEST)
+            {
+                LoadSharedContentCatalog();
+                return;
+            }
             JoinedRoom?.Invoke();
+        }
+
+        /// <summary>
+        /// A guest plays from the host's storage, so its catalog is loaded before the guest's
+        /// content flow runs: downloaded when online, from the cache when offline.
+        /// </summary>
+        private void LoadSharedContentCatalog()
+        {
+            UserInOrganization storage = new UserInOrganization().SetProperties(SharedAddressableInfo);
+            AddressableContentSystem addressables = EchoApp.GetSharedSystem<AddressableContentSystem>();
+            bool started = EchoApp.GetSharedSystem<ConnectionSystem>().HasConnection
+                ? addressables.DownloadContentCatalog(storage, _ => JoinedRoom?.Invoke())
+                : addressables.LoadContentCatalog(storage, _ => JoinedRoom?.Invoke());
+            if (!started)
+            {
+                JoinedRoom?.Invoke();
+            }
         }
 
         public void OnLeftRoom()
