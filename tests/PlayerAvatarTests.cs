@@ -1,10 +1,13 @@
 using System.Linq;
 using Echo.Networking;
+using Echo.Platform.Systems;
+using Newtonsoft.Json;
 using Echo.Scenario;
 using Echo.Shared.Player;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Echo.Tests
@@ -73,6 +76,26 @@ namespace Echo.Tests
 
             Assert.False(other.Rendered);
             Assert.All(other.GetComponentsInChildren<Renderer>(), renderer => Assert.False(renderer.enabled));
+        }
+
+        [Fact]
+        public void M7_C8_ATeamParticipantLoadsTheScenarioTheGuideSharedAndSeesTheOtherPlayers()
+        {
+            StartInRoom(EchoAppType.EXPLORE);
+            UserInOrganization user = SignIn();
+            var content = EchoApp.GetSharedSystem<ContentSystem>();
+            Load(content.DownloadOrganisationData(user));
+            Load(content.DownloadAddressableContent(user));
+            EchoExplore.state.SessionType = ExploreSessionType.TEAM;
+            var shared = new ScenarioLoadInfo { scenarioIdentifier = "valve-check", scenarioTitle = "Valve check", model = EchoExplore.models.GetLoadedModelByIdentifier("warehouse") };
+            PUNSession.SetRoomProperty(PUNSession.SCENARIO_LOAD_INFO_PROPERTY, JsonConvert.SerializeObject(shared));
+            PUNSession.SetRoomProperty(PUNSession.SCENARIO_PLAY_MODE_PROPERTY, (int)ScenarioPlayMode.TEAM);
+
+            new GameObject("Loader").AddComponent<ContentSceneLoader>();
+
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.sceneCount == 2, 5f));
+            Assert.Equal(("warehouse", "valve-check"), (SceneManager.GetSceneAt(0).name, EchoApp.GetCurrentSessionId()));
+            Assert.True(SpawnRemote(2).Rendered);
         }
 
         [Fact]

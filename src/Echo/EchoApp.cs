@@ -152,10 +152,15 @@ namespace Echo
         }
 
         /// <summary>
-        /// The scenario being played, which AI interactions are counted for.
+        /// The scenario being played, which AI interactions are counted for; in a team session the
+        /// one the guide shared.
         /// </summary>
         public static string GetCurrentSessionId()
         {
+            if (EchoExplore.SessionType == ExploreSessionType.TEAM)
+            {
+                return EchoExplore.multiplayer.SharedScenarioLoadInfo.scenarioIdentifier;
+            }
             return EchoExplore.scenario.SelectedScenario.scenarioIdentifier;
         }
 

@@ -3,6 +3,7 @@ using Echo.AI;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Scenario;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -74,13 +75,23 @@ namespace Echo
         }
 
         /// <summary>
-        /// Starts loading the scenario the player selected.
+        /// Starts loading the scenario the player selected, or in a team session the one the guide
+        /// shares with the room.
         /// </summary>
         public static void PrepareScenarioForOrganization()
         {
+            if (SessionType == ExploreSessionType.TEAM)
+            {
+                ScenarioLoadInfo shared = JsonConvert.DeserializeObject<ScenarioLoadInfo>(PUNSession.GetRoomProperty<string>(PUNSession.SCENARIO_LOAD_INFO_PROPERTY));
+                shared.playMode = (ScenarioPlayMode)PUNSession.GetRoomProperty<int>(PUNSession.SCENARIO_PLAY_MODE_PROPERTY);
+                multiplayer.RequestScenarioLoad(shared);
+                return;
+            }
+
             ScenarioData selected = scenario.SelectedScenario;
             multiplayer.RequestScenarioLoad(new ScenarioLoadInfo
             {
+                scenarioIdentifier = selected.scenarioIdentifier,
                 scenarioTitle = selected.scenarioContent.meta.title,
                 scenarioIntroText = selected.scenarioContent.meta.description,
                 interactionType = selected.scenarioContent.meta.interactionType,

@@ -34,6 +34,11 @@ namespace Echo.Networking
         public const string USES_ORGANIZATION_LOBBY_PROPERTY = "UsesOrganizationLobby";
         public const string SUBSCRIPTION_TIER_PROPERTY = "SubscriptionTier";
         public const string SCENARIO_PLAY_MODE_PROPERTY = "ScenarioPlayMode";
+        /// <summary>
+        /// The scenario the guide chose, as the JSON of its ScenarioLoadInfo; its play mode is the
+        /// ScenarioPlayMode property.
+        /// </summary>
+        public const string SCENARIO_LOAD_INFO_PROPERTY = "ScenarioLoadInfo";
         public const string ROOM_NAME_PREFIX = "EchoRoom";
         public const string FILE_CONTENT_INFO_PROPERTY = "FileContentInfo";
         public const string DATABASE_CONNECTION_INFO_PROPERTY = "DatabaseCredentials";

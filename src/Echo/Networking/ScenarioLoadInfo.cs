@@ -4,6 +4,7 @@ namespace Echo.Networking
 {
     public struct ScenarioLoadInfo
     {
+        public string scenarioIdentifier;
         public string scenarioTitle;
         public string scenarioIntroText;
         public string interactionType;
