@@ -191,6 +191,8 @@ namespace Echo.Tests
             EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
             var loader = new GameObject("Loader").AddComponent<ContentSceneLoader>();
             var progress = new List<float>();
+            var states = new List<ExploreState>();
+            EchoExplore.ExploreStateChanged += states.Add;
 
             EngineLoop.Step();
             Assert.True(EngineLoop.RunUntil(() => EchoExplore.screen.Fade.Opacity == 1f, 2f));
@@ -205,6 +207,8 @@ namespace Echo.Tests
             Assert.True(progress.Count > 2);
             Assert.Equal(progress, new SortedSet<float>(progress));
             Assert.EndsWith("%", loader.loadingProgressSize);
+            Assert.True(EngineLoop.RunUntil(() => states.Count == 3, 1f));
+            Assert.Equal(new[] { ExploreState.LOADING_SCENARIO, ExploreState.LOADED_SCENARIO, ExploreState.FINISHED_LOADING_SCENARIO }, states);
         }
     }
 }

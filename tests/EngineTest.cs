@@ -144,6 +144,24 @@ namespace Echo.Tests
             return synchronizer;
         }
 
+        /// <summary>A signed-in team participant's loading screen loads the scenario the guide shared with the session's room.</summary>
+        protected static void LoadGuidesScenario()
+        {
+            Load(EchoApp.GetSharedSystem<ContentSystem>().DownloadAddressableContent(EchoExplore.CurrentUser));
+            EchoExplore.state.SessionType = ExploreSessionType.TEAM;
+            if (!PhotonNetwork.InRoom)
+            {
+                PhotonNetwork.OfflineMode = true;
+                PhotonNetwork.CreateRoom("Session");
+                EngineLoop.Step();
+            }
+            var shared = new Networking.ScenarioLoadInfo { scenarioIdentifier = "valve-check", scenarioTitle = "Valve check", model = EchoExplore.models.GetLoadedModelByIdentifier("warehouse") };
+            PUNSession.SetRoomProperty(PUNSession.SCENARIO_LOAD_INFO_PROPERTY, Newtonsoft.Json.JsonConvert.SerializeObject(shared));
+            PUNSession.SetRoomProperty(PUNSession.SCENARIO_PLAY_MODE_PROPERTY, (int)ScenarioPlayMode.TEAM);
+            new GameObject("Loader").AddComponent<ContentSceneLoader>();
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.sceneCount == 2, 5f));
+        }
+
         /// <summary>An event of the guide as it reaches the participants, delivered on the next frame.</summary>
         protected static void RaiseFromGuide(MultiplayerEvent code, object content)
         {

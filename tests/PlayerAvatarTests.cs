@@ -1,7 +1,6 @@
 using System.Linq;
 using Echo.Networking;
 using Echo.Platform.Systems;
-using Newtonsoft.Json;
 using Echo.Scenario;
 using Echo.Shared.Player;
 using Photon.Pun;
@@ -82,18 +81,10 @@ namespace Echo.Tests
         public void M7_C8_ATeamParticipantLoadsTheScenarioTheGuideSharedAndSeesTheOtherPlayers()
         {
             StartInRoom(EchoAppType.EXPLORE);
-            UserInOrganization user = SignIn();
-            var content = EchoApp.GetSharedSystem<ContentSystem>();
-            Load(content.DownloadOrganisationData(user));
-            Load(content.DownloadAddressableContent(user));
-            EchoExplore.state.SessionType = ExploreSessionType.TEAM;
-            var shared = new ScenarioLoadInfo { scenarioIdentifier = "valve-check", scenarioTitle = "Valve check", model = EchoExplore.models.GetLoadedModelByIdentifier("warehouse") };
-            PUNSession.SetRoomProperty(PUNSession.SCENARIO_LOAD_INFO_PROPERTY, JsonConvert.SerializeObject(shared));
-            PUNSession.SetRoomProperty(PUNSession.SCENARIO_PLAY_MODE_PROPERTY, (int)ScenarioPlayMode.TEAM);
+            Load(EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(SignIn()));
 
-            new GameObject("Loader").AddComponent<ContentSceneLoader>();
+            LoadGuidesScenario();
 
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.sceneCount == 2, 5f));
             Assert.Equal(("warehouse", "valve-check"), (SceneManager.GetSceneAt(0).name, EchoApp.GetCurrentSessionId()));
             Assert.True(SpawnRemote(2).Rendered);
         }

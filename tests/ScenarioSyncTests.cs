@@ -129,6 +129,23 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void M5_TheSynchronizerOfTheSceneFollowsTheGuideOnceTheScenarioHasLoaded()
+        {
+            StartWithValveAndLamp(EchoAppType.EXPLORE);
+            GameObject provider = NewObject("ScenarioDataProvider");
+            provider.tag = Echo.Shared.TaggedGameObjects.Provider.Tag;
+            provider.SetActive(true);
+            var participant = provider.AddComponent<ExploreScenarioSynchronizer>();
+
+            LoadGuidesScenario();
+            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01" }, 0, false, "{}" });
+            EchoNetwork.RaiseScenarioChanged(Batch(Change("valve-01", "Open", true, ChangeType.SCENARIO_VALUE, 0)));
+            EngineLoop.Step();
+
+            Assert.True(Value(participant, "valve-01", "Open"));
+        }
+
+        [Fact]
         public void M5_ParticipantTakesTheGuidesValuesAndFadesInOnceTheySettle()
         {
             ExploreScenarioSynchronizer participant = StartParticipant();

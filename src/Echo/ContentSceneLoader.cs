@@ -6,7 +6,8 @@ namespace Echo
 {
     /// <summary>
     /// Waits for the multiplayer layer to signal a scenario load, fades the screen, then loads and
-    /// reports the combined progress.
+    /// reports the combined progress. The Explore state moves from loading to finished loading as
+    /// the scenes load.
     /// </summary>
     public class ContentSceneLoader : MonoBehaviour
     {
@@ -41,6 +42,7 @@ namespace Echo
 
         private void OnScenarioLoadStarted()
         {
+            EchoExplore.state.ChangeState(ExploreState.LOADING_SCENARIO);
             // The scene load begins only in the fade callback, once the screen has faded.
             EchoExplore.screen.Fade.FadeScreen(false, false, LoadScenarioScene);
         }
@@ -69,6 +71,14 @@ namespace Echo
                 loadingProgressSize = ((loadingProgress * 100f).ToString("0")) + "%";
                 yield return null;
             }
+
+            EchoExplore.state.ChangeState(ExploreState.LOADED_SCENARIO);
+            // In a team session the scene's synchronizer follows the guide from now on.
+            if (EchoExplore.SessionType == ExploreSessionType.TEAM)
+            {
+                Echo.Shared.TaggedGameObjects.Provider.GetComponent<ExploreScenarioSynchronizer>(true)?.Initialize();
+            }
+            EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
         }
     }
 }
