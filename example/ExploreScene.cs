@@ -1,5 +1,5 @@
 // The Explore scenario scene as its scene file holds it: the event system, the chat panel, the AI
-// root with the character spawner and its character prefab, and the desktop player.
+// root with the character spawner and its character prefab, the scenario data provider and the desktop player.
 using System.Linq;
 using Echo;
 using Echo.AI;
@@ -9,6 +9,7 @@ using CrazyMinnow.SALSA;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;
@@ -41,6 +42,12 @@ public sealed class ExploreScene
         NetworkedCharacterPrefab = NewCharacter<AIMultiplayerCharacterComponent, AIMultiplayerConversationBehaviour>("NetworkedCharacter", prefabs);
         NetworkedCharacterPrefab.GetComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Takeover;
         NetworkedCharacterPrefab.gameObject.AddComponent<AIMultiplayerAudioSynchronizer>();
+        // The local character acts on the interactables its replies name, walking over to point at them.
+        CharacterPrefab.gameObject.AddComponent<NavMeshAgent>();
+        CharacterPrefab.gameObject.AddComponent<AIActionBehaviour>();
+
+        // The scenario's data for the objects in it, as an individual session plays it.
+        new GameObject("ScenarioDataProvider") { tag = Echo.Shared.TaggedGameObjects.Provider.Tag }.AddComponent<ExploreScenarioDataProvider>();
 
         AIRoot = new GameObject("AI") { tag = Echo.Shared.TaggedGameObjects.AI.Tag };
         Transform spawnPoint = Child("SpawnPoint", AIRoot.transform).transform;

@@ -116,14 +116,31 @@ internal static class Program
         return 0;
     }
 
-    /// <summary>Selects the first scenario, loads its scene and starts playing it, as the lobby and loading screens do.</summary>
+    /// <summary>
+    /// Downloads the organisation's content, selects the first scenario in the lobby, loads its scenes through the
+    /// loading screen and starts playing it, as the lobby and the screen that starts the scenario do.
+    /// </summary>
     private static ExploreScene EnterScenario()
     {
+        ContentLoadOperation content = EchoApp.GetSharedSystem<ContentSystem>().DownloadAddressableContent(EchoExplore.CurrentUser);
+        content.OperationStatusChanged += status => Console.WriteLine($"  {status} ({content.PercentageComplete:P0})");
+        content.Localize(new LocalizedStringTable("Content"));
+        content.Start();
+        EngineLoop.RunUntil(() => !content.keepWaiting, 60f);
+
+        EchoExplore.state.ChangeState(ExploreState.LOADED_LOBBY);
         EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
         EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
+        // What the scenario's scenes hold, placed by the engine as each scene loads: the walkable floor of the model and the valve.
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (loaded, _) =>
+        {
+            if (loaded.name == EchoExplore.scenario.SelectedScenario.modelIdentifier) UnityEngine.AI.NavMesh.AddWalkableArea(Vector3.zero, new Vector2(20, 20));
+            else EngineLoop.SetSerializedField(new GameObject("Valve") { transform = { position = new Vector3(0.5f, 0, 0) } }.AddComponent<Echo.Scenario.InteractableComponent>(), "_interactableIdentifier", "valve-01");
+        };
         var scene = new ExploreScene(EchoExplore.aiChat);
-        EngineLoop.Step();
-        EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
+        new GameObject("LoadingScreen").AddComponent<ContentSceneLoader>();
+        EngineLoop.RunUntil(() => EchoExplore.CurrentState == ExploreState.FINISHED_LOADING_SCENARIO, 10f);
+        Console.WriteLine($"Loaded the scenario {EchoExplore.multiplayer.SharedScenarioLoadInfo.scenarioTitle}.");
         EngineLoop.RunUntil(() => scene.Character != null && !scene.Character.IsInitializing, 10f);
         EchoExplore.state.ChangeState(ExploreState.PLAYING_SCENARIO);
         EngineLoop.RunUntil(() => scene.Character?.State == Echo.AI.AICharacterState.IN_CONVERSATION, 5f);

@@ -14,22 +14,15 @@ namespace Echo.Tests
         private static readonly int Point = Animator.StringToHash("Point");
 
         /// <summary>
-        /// A conversation with Sam, who can act on the scenario's interactables: the valve, open to
-        /// AI actions, and the lamp, closed to them.
+        /// A conversation with Sam in an individual session, where he can act on the scenario's
+        /// interactables: the valve, open to AI actions, and the lamp, closed to them.
         /// </summary>
         private (ExploreScene scene, InteractableComponent valve, InteractableComponent lamp) PlayWithInteractables()
         {
             NavMesh.AddWalkableArea(Vector3.zero, new Vector2(20, 20));
-            ExploreScene scene = Play(s =>
-            {
-                s.CharacterPrefab.gameObject.AddComponent<NavMeshAgent>();
-                s.CharacterPrefab.gameObject.AddComponent<AIActionBehaviour>();
-            });
             InteractableComponent valve = NewInteractable("valve-01", new Vector3(0.5f, 0, 0));
             InteractableComponent lamp = NewInteractable("lamp-01", new Vector3(-1, 0, 1));
-            JoinSharedScenario();
-            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01", "lamp-01" }, 0, false, "{}" });
-            return (scene, valve, lamp);
+            return (Play(), valve, lamp);
         }
 
         private static bool Done(ExploreScene scene) => !scene.Character.IsBusy && scene.Input.interactable;

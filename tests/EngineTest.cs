@@ -135,6 +135,8 @@ namespace Echo.Tests
         {
             PhotonNetwork.OfflineMode = true;
             PhotonNetwork.CreateRoom("Session");
+            // The provider of an individual session gives way to the shared scenario's.
+            GameObject.FindWithTag(Echo.Shared.TaggedGameObjects.Provider.Tag)?.SetActive(false);
             GameObject provider = NewObject("ScenarioDataProvider");
             provider.tag = Echo.Shared.TaggedGameObjects.Provider.Tag;
             provider.SetActive(true);
