@@ -1,10 +1,12 @@
 using System.Linq;
 using Echo.Networking;
+using Echo.Platform.Systems;
 using Echo.Scenario;
 using Echo.Shared.Player;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Echo.Tests
@@ -73,6 +75,18 @@ namespace Echo.Tests
 
             Assert.False(other.Rendered);
             Assert.All(other.GetComponentsInChildren<Renderer>(), renderer => Assert.False(renderer.enabled));
+        }
+
+        [Fact]
+        public void M7_C8_ATeamParticipantLoadsTheScenarioTheGuideSharedAndSeesTheOtherPlayers()
+        {
+            StartInRoom(EchoAppType.EXPLORE);
+            Load(EchoApp.GetSharedSystem<ContentSystem>().DownloadOrganisationData(SignIn()));
+
+            LoadGuidesScenario();
+
+            Assert.Equal(("warehouse", "valve-check"), (SceneManager.GetSceneAt(0).name, EchoApp.GetCurrentSessionId()));
+            Assert.True(SpawnRemote(2).Rendered);
         }
 
         [Fact]

@@ -129,6 +129,23 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void M5_TheSynchronizerOfTheSceneFollowsTheGuideOnceTheScenarioHasLoaded()
+        {
+            StartWithValveAndLamp(EchoAppType.EXPLORE);
+            GameObject provider = NewObject("ScenarioDataProvider");
+            provider.tag = Echo.Shared.TaggedGameObjects.Provider.Tag;
+            provider.SetActive(true);
+            var participant = provider.AddComponent<ExploreScenarioSynchronizer>();
+
+            LoadGuidesScenario();
+            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01" }, 0, false, "{}" });
+            EchoNetwork.RaiseScenarioChanged(Batch(Change("valve-01", "Open", true, ChangeType.SCENARIO_VALUE, 0)));
+            EngineLoop.Step();
+
+            Assert.True(Value(participant, "valve-01", "Open"));
+        }
+
+        [Fact]
         public void M5_ParticipantTakesTheGuidesValuesAndFadesInOnceTheySettle()
         {
             ExploreScenarioSynchronizer participant = StartParticipant();
@@ -187,6 +204,37 @@ namespace Echo.Tests
             Assert.False(Value(participant, "valve-01", "Open"));
             Assert.False(Value(participant, "lamp-01", "On"));
             Assert.Equal(((byte)MultiplayerEvent.PARAMETER_UPDATE_CANCEL_REQUEST, 2), (requests.Last().code, (int)requests.Last().json["scenarioInstanceIndex"]));
+        }
+
+        [Fact]
+        public void M5_AReloadTheGuideStartsFadesBackInOnceTheDefaultsSettle()
+        {
+            StartParticipant();
+            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01", "lamp-01" }, 0, true, "{}" });
+            byte[] defaults = Batch(Change("lamp-01", "Brightness", 0.25f, ChangeType.SCENARIO_INITIALIZED_DEFAULT_VALUE, 0));
+            EchoNetwork.RaiseScenarioChanged(defaults);
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+            EngineLoop.RunFor(1.5f);
+
+            RaiseFromGuide(MultiplayerEvent.RELOADED_SCENARIO, null);
+            EchoNetwork.RaiseScenarioChanged(defaults);
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+
+            EngineLoop.RunFor(3f);
+            Assert.Equal(0f, EchoExplore.screen.Fade.Opacity);
+        }
+
+        [Fact]
+        public void M5_ACancelBeforeTheGuideInitializedTheScenarioIsStillSent()
+        {
+            StartParticipant();
+            var heard = new List<byte>();
+            PhotonNetwork.NetworkingClient.EventReceived += data => heard.Add(data.Code);
+
+            Object.FindObjectsByType<InteractableComponent>(FindObjectsSortMode.None).First(c => c.Identifier == "valve-01").GetParameter("Open").CancelChange();
+            EngineLoop.Step();
+
+            Assert.Contains((byte)MultiplayerEvent.PARAMETER_UPDATE_CANCEL_REQUEST, heard);
         }
 
         [Fact]
