@@ -77,6 +77,17 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void B3_SpokenExplanationReachesThePanelWhole()
+        {
+            (ExploreScene scene, _, _) = PlayWithInteractables();
+
+            AIVoiceTests.Say(scene, "Let me explain. |{\"action\":\"explain\",\"objectName\":\"Valve\"}|");
+
+            Assert.True(EngineLoop.RunUntil(() => Done(scene) && scene.ChatLines.Length == 3, 60f), string.Join("\n", scene.ChatLines));
+            Assert.Equal("Sam: Explain what the Valve is and how it is used. A hand wheel that opens and shuts the water line.", Regex.Replace(scene.ChatLines.Last(), "<[^>]+>", ""));
+        }
+
+        [Fact]
         public void B3_SamExplainsTheNamedInteractableOnThePanel()
         {
             (ExploreScene scene, _, _) = PlayWithInteractables();

@@ -42,6 +42,53 @@ namespace Echo.Tests
             Assert.True(EngineLoop.RunUntil(() => sam.State == AICharacterState.IDLE, 2f));
         }
 
+        private static AILocalCharacterComponent Bram(ExploreScene scene) => scene.AIRoot.GetComponentsInChildren<AILocalCharacterComponent>().ElementAtOrDefault(1);
+
+        [Fact]
+        public void A2_TurningToAnotherCharacterMidReplyKeepsThePanelOnHim()
+        {
+            ExploreScene scene = Play(s =>
+            {
+                EchoExplore.scenario.SelectedScenario.scenarioContent.aiCharacters.Add(new Echo.Scenario.AICharacterData
+                    { characterIdentifier = "bram", characterContent = { name = "Bram", voiceIdentifier = "voice-alex", language = "nl" } });
+                Transform second = new GameObject("SpawnPoint2").transform;
+                second.position = new Vector3(2, 0, 2);
+                EngineLoop.SetSerializedField(s.Spawner, "_spawnPoints", new[] { s.AIRoot.transform.Find("SpawnPoint"), second });
+            });
+            Assert.True(EngineLoop.RunUntil(() => Bram(scene) != null && !Bram(scene).IsInitializing, 10f));
+            scene.Type("Tell me about the valve. It is next to the door.");
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.LocalAudioSource.isPlaying, 10f));
+
+            scene.PlayerObject.transform.rotation = Quaternion.Euler(0, 45, 0);
+
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 20f));
+            Assert.Equal(AICharacterState.IN_CONVERSATION, Bram(scene).State);
+            Assert.Equal("Bram", scene.Viewer.AIUser?.userName);
+            scene.Type("Hello Bram.");
+            Assert.True(EngineLoop.RunUntil(() => Plain(scene.ChatLines.Last()) == "Bram: Hello Bram.", 20f));
+        }
+
+        [Fact]
+        public void A8_TimedOutQuestionLeavesTheCharacterFree()
+        {
+            ExploreScene scene = Play();
+            OpenAI.OpenAIService.ResponseDelay = System.TimeSpan.FromSeconds(60);
+
+            scene.Type("Are you there?");
+
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.LocalAudioSource.PlayingClip?.SourceText == "Sorry, I lost you.", 20f));
+            Assert.True(EngineLoop.RunUntil(() => !scene.Character.IsBusy && scene.Input.interactable, 10f, realTime: true));
+            scene.PlayerObject.transform.rotation = Quaternion.Euler(0, 180, 0);
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE, 2f));
+        }
+
+        [Fact]
+        public void A1_AnyLanguageTurnsIntoItsLocaleAndSpeechTags()
+        {
+            Assert.Equal(("de-DE", "de-DE"), (LocalizationSystem.IdentifierFromISO639("de"), LocalizationSystem.IdentifierFromBCP47("de")));
+            Assert.Equal(("nl-NL", "en-US", "fr-FR"), (LocalizationSystem.IdentifierFromBCP47("nl"), LocalizationSystem.IdentifierFromBCP47("en"), LocalizationSystem.IdentifierFromISO639("fr")));
+        }
+
         [Fact]
         public void A3_TypedQuestionIsAnsweredOnThePanelAndSpoken()
         {
@@ -77,6 +124,24 @@ namespace Echo.Tests
             Assert.False(scene.Viewer.IsOpened);
             Assert.True(EngineLoop.RunUntil(() => Backend.Data["chatTranscripts"] != null, 5f, realTime: true));
             Assert.Single(Backend.Data["chatTranscripts"]);
+        }
+
+        [Fact]
+        public void A19_LeavingTheRoomEndsTheConversationSoTheNextAnswerIsStoredOnce()
+        {
+            ExploreScene scene = Play();
+            Photon.Pun.PhotonNetwork.OfflineMode = true;
+            Photon.Pun.PhotonNetwork.CreateRoom("Session");
+            EngineLoop.Step();
+
+            Photon.Pun.PhotonNetwork.LeaveRoom();
+            EngineLoop.Step(2);
+
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IN_CONVERSATION && scene.Viewer.IsOpened, 2f));
+            scene.Type("Hello again.");
+            Assert.True(EngineLoop.RunUntil(() => !scene.Character.IsBusy && scene.Input.interactable && scene.ChatLines.Length == 2, 20f));
+            ChatUser sam = EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI)[0];
+            Assert.Equal(new[] { "Hello again.", "Hello again." }, EchoExplore.aiChat.MessageBoard.GetAIMessages(sam).Select(m => m.text));
         }
 
         [Fact]

@@ -87,6 +87,45 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void A11_ChatTravelsBetweenThePlayersOfATeamRoom()
+        {
+            PlayTogether();
+            var sent = new System.Collections.Generic.List<EventData>();
+            PhotonNetwork.EventRaised += (data, options) => { if (options.Receivers == ReceiverGroup.Others) sent.Add(data); };
+
+            _scene.Type("Where is the valve?");
+            Assert.True(EngineLoop.RunUntil(() => !_sam.IsBusy && _scene.Input.interactable, 20f));
+
+            Assert.Equal(new[] { MultiplayerEvent.AI_CHAT_MESSAGE, MultiplayerEvent.AI_CHAT_LOADING, MultiplayerEvent.AI_CHAT_MESSAGE }, sent.Select(e => (MultiplayerEvent)e.Code));
+            var answer = (object[])sent[2].CustomData;
+            Assert.Equal(("Sam", "Demo Trainer", "Where is the valve?"), (Newtonsoft.Json.JsonConvert.DeserializeObject<ChatUser>((string)answer[0], ChatUser.JsonConverter).userName,
+                Newtonsoft.Json.JsonConvert.DeserializeObject<ChatUser>((string)answer[1], ChatUser.JsonConverter).userName, (string)answer[2]));
+
+            // Alex asks Sam on his client: the line shows here and is kept, and is not sent back.
+            string alex = Newtonsoft.Json.JsonConvert.SerializeObject(ChatUser.Player("Alex"), ChatUser.JsonConverter);
+            RaiseFromGuide(MultiplayerEvent.AI_CHAT_MESSAGE, new object[] { alex, answer[0], "Is it open?" });
+            Assert.Equal("Alex: Is it open?", Regex.Replace(_scene.ChatLines.Last(), "<[^>]+>", ""));
+            Assert.Equal("Is it open?", EchoExplore.aiChat.MessageBoard.GetAIMessages(ChatUser.AI("Sam")).Last().text);
+            Assert.Equal(3, sent.Count);
+
+            PhotonNetwork.LeaveRoom();
+            EngineLoop.Step(2);
+            EchoExplore.aiChat.MessageBoard.PostMessage(ChatUser.AI("Sam"), ChatUser.Player("Alex"), "Yes.");
+            Assert.Equal(3, sent.Count);
+        }
+
+        [Fact]
+        public void A7_TeamSessionTakesTheDailyLimitFromTheRoom()
+        {
+            PlayTogether();
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { PUNSession.REACHED_DAILY_AI_INTERACTION_LIMIT_PROPERTY, true } });
+
+            _scene.Type("Where is the valve?");
+
+            Assert.True(EngineLoop.RunUntil(() => _scene.ChatLines.Any(line => Regex.Replace(line, "<[^>]+>", "") == "Sam: We talked enough for today."), 10f, realTime: true));
+        }
+
+        [Fact]
         public void M8_BusyCharacterCannotBeTakenOver()
         {
             PlayTogether();

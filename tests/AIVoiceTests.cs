@@ -24,9 +24,10 @@ namespace Echo.Tests
 
         private static bool ExchangeDone(ExploreScene scene) => !scene.Character.IsBusy && scene.Input.interactable;
 
-        /// <summary>The player holds the push-to-talk key while saying the text.</summary>
-        private static void Say(ExploreScene scene, string text)
+        /// <summary>The player clicks beside the panel, then holds the push-to-talk key while saying the text.</summary>
+        internal static void Say(ExploreScene scene, string text)
         {
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
             Microphone.SpokenText = text;
             scene.RecordAction.Press();
             EngineLoop.Step(3);
@@ -44,6 +45,51 @@ namespace Echo.Tests
             Assert.True(EngineLoop.RunUntil(() => Lines(scene).Length == 2 && ExchangeDone(scene), 20f));
             Assert.Equal(new[] { "Demo Trainer: " + Question, "Sam: " + Question }, Lines(scene));
             Assert.Equal("It is next to the door.", scene.Character.LocalAudioSource.PlayingClip.SourceText);
+        }
+
+        [Fact]
+        public void A4_SpokenQuestionAfterATypedOneIsAnswered()
+        {
+            ExploreScene scene = Play();
+            scene.Type("Hello Sam.");
+            Assert.True(EngineLoop.RunUntil(() => Lines(scene).Length == 2 && ExchangeDone(scene), 20f));
+            EngineLoop.Step(2);
+
+            Say(scene, Question);
+
+            Assert.True(EngineLoop.RunUntil(() => Lines(scene).Length == 4 && ExchangeDone(scene), 20f));
+            Assert.Equal("Sam: " + Question, Lines(scene)[3]);
+        }
+
+        [Fact]
+        public void A4_RecordButtonWithoutAMicrophoneSendsNothing()
+        {
+            ExploreScene scene = Play();
+            Say(scene, Question);
+            Assert.True(EngineLoop.RunUntil(() => Lines(scene).Length == 2 && ExchangeDone(scene), 20f));
+            Microphone.devices = new string[0];
+
+            scene.Viewer.OnVoiceInputRecordButtonHeld();
+            EngineLoop.Step(3);
+            scene.Viewer.OnVoiceInputRecordButtonReleased();
+
+            EngineLoop.RunFor(3f);
+            Assert.Equal(2, Lines(scene).Length);
+        }
+
+        [Fact]
+        public void A5_WalkingAwayWhileRecordingFreesTheInput()
+        {
+            ExploreScene scene = Play(speechRecognizer: false);
+            Microphone.SpokenText = Question;
+            scene.RecordAction.Press();
+            EngineLoop.Step(3);
+            Assert.False(scene.Input.interactable);
+
+            scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
+
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 10f));
+            Assert.Equal("Ask a question", scene.Input.placeholder.GetComponent<TMPro.TMP_Text>().text);
         }
 
         [Fact]
@@ -176,8 +222,8 @@ namespace Echo.Tests
             Assert.Equal(new[] { "First sentence.", "Second one!", "Third" }, clips);
         }
 
-        [Fact]
-        public void A17_DebugCharacterChatsThroughItsThread()
+        /// <summary>The lobby's debug character, its conversation set up.</summary>
+        private ExploreScene StartDebugCharacter()
         {
             StartApp(EchoAppType.EXPLORE);
             var scene = new ExploreScene(EchoExplore.aiChat);
@@ -188,11 +234,37 @@ namespace Echo.Tests
 
             character.StartConversation();
             Assert.True(EngineLoop.RunUntil(() => !character.StartingConversation, 10f));
+            return scene;
+        }
+
+        [Fact]
+        public void A17_DebugCharacterChatsThroughItsThread()
+        {
+            ExploreScene scene = StartDebugCharacter();
             scene.Type("Look here. |{\"action\": \"point\", \"objectName\": \"Echo Logo\"}|");
 
             Assert.True(EngineLoop.RunUntil(() => Lines(scene).LastOrDefault() == "Debuggy: Performed action: point on Echo Logo", 60f));
             Assert.Contains("Debuggy: Look here.", Lines(scene));
             Assert.Contains("Explorer: Created thread", Lines(scene));
+        }
+
+        [Fact]
+        public void A17_DebugCharacterAnswersAgainAfterAScenarioLoadAndLeavingTheRoom()
+        {
+            ExploreScene scene = StartDebugCharacter();
+            EngineLoop.Step(2);
+            Assert.Equal("Explorer", scene.Viewer.InputUser.userName);
+
+            EchoExplore.multiplayer.RequestScenarioLoad(new Echo.Networking.ScenarioLoadInfo());
+            Photon.Pun.PhotonNetwork.OfflineMode = true;
+            Photon.Pun.PhotonNetwork.CreateRoom("Session");
+            EngineLoop.Step();
+            Photon.Pun.PhotonNetwork.LeaveRoom();
+            EngineLoop.Step();
+            Assert.True(EngineLoop.RunUntil(() => Lines(scene).Contains("Explorer: Created thread"), 10f));
+
+            scene.Type("Still there?");
+            Assert.True(EngineLoop.RunUntil(() => Lines(scene).LastOrDefault() == "Debuggy: Still there?", 30f));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Echo.AI;
+using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.VoiceChat;
 using Newtonsoft.Json.Linq;
@@ -159,8 +160,15 @@ namespace Echo
             return EchoExplore.scenario.SelectedScenario.scenarioIdentifier;
         }
 
+        /// <summary>
+        /// A team session counts its interactions in the room, whose property tells the limit.
+        /// </summary>
         public static bool GetHasReachedDailyAIInteractionLimit()
         {
+            if (ShouldSynchronizeClients())
+            {
+                return PUNSession.GetRoomProperty<bool>(PUNSession.REACHED_DAILY_AI_INTERACTION_LIMIT_PROPERTY);
+            }
             return GetSharedSystem<AnalyticsSystem>(false)?.HasReachedDailyAIInteractionLimit ?? false;
         }
 

@@ -1,8 +1,11 @@
+using System.Globalization;
+
 namespace Echo
 {
     /// <summary>
-    /// Turns a session's language code ("en", "nl") into the identifiers the localization and the
-    /// speech recognizer use.
+    /// Turns a session's language code ("en", "nl", "de", ...) into the identifiers the
+    /// localization and the speech recognizer use: the tag of the language as spoken in its
+    /// main region.
     /// </summary>
     public static class LocalizationSystem
     {
@@ -11,11 +14,7 @@ namespace Echo
         /// </summary>
         public static string IdentifierFromISO639(string iso639)
         {
-            return iso639 switch
-            {
-                "nl" => "nl-NL",
-                _ => "en",
-            };
+            return IdentifierFromBCP47(iso639);
         }
 
         /// <summary>
@@ -23,11 +22,7 @@ namespace Echo
         /// </summary>
         public static string IdentifierFromBCP47(string language)
         {
-            return language switch
-            {
-                "nl" => "nl-NL",
-                _ => "en-US",
-            };
+            return CultureInfo.CreateSpecificCulture(language).Name;
         }
     }
 }

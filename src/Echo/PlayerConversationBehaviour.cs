@@ -112,9 +112,7 @@ namespace Echo
 
         private void OnLeftRoom()
         {
-            _isRecording = false;
-            _inConversation = false;
-            _aiConversingWith = null;
+            EndCurrentConversation();
 
             CloseViewerIfNecessary();
         }
@@ -180,11 +178,16 @@ namespace Echo
             }
         }
 
-        private void OnRecordingStart() => StartVerbalConversation();
+        // The record button takes the same guards as the key.
+        private void OnRecordingStart()
+        {
+            if (_inConversation && !_isRecording && !_isWaitingForResponse)
+                StartVerbalConversation();
+        }
         
         private void OnRecordingStop()
         {
-            if (EchoApp.GetHasReachedDailyAIInteractionLimit()) 
+            if (!_isRecording || EchoApp.GetHasReachedDailyAIInteractionLimit()) 
                 return;
 
             // Runs off the main thread; ExchangeSpeechAsync hops back to the main thread itself
@@ -238,7 +241,9 @@ namespace Echo
                 if (_cancellationTokenSource != null && !_cancellationTokenSource.IsCancellationRequested)
                     _cancellationTokenSource.Cancel();
 
-                _ = Task.Run(_speechRecognizer.StopRecognitionAsync);
+                // Without a recognizer the cancelled token ends the raw recording.
+                if (_speechRecognizer != null)
+                    _ = Task.Run(_speechRecognizer.StopRecognitionAsync);
             }
 
             _isRecording = false;
@@ -259,7 +264,7 @@ namespace Echo
             if (!_inConversation)
                 return;
 
-            if (_isRecording)
+            if (_isRecording && _speechRecognizer != null)
             {
                 _ = Task.Run(_speechRecognizer.StopRecognitionAsync);
             }
@@ -553,6 +558,9 @@ namespace Echo
                         _cancellationTokenSource.Cancel();
                 }
 
+                // A cancelled or failed run takes the catch below.
+                await runTask;
+
                 await Awaiters.UnityMainThread;
 
                 // Waits until the character has finished its reply before input is re-enabled. A
@@ -602,6 +610,9 @@ namespace Echo
                     if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
                         _cancellationTokenSource.Cancel();
                 }
+
+                // A cancelled or failed run takes the catch below.
+                await task;
 
                 await Awaiters.UnityMainThread;
 
@@ -667,6 +678,9 @@ namespace Echo
                         _cancellationTokenSource.Cancel();
                 }
 
+                // A cancelled or failed run takes the catch below.
+                await runTask;
+
                 await Awaiters.UnityMainThread;
 
                 while (_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
@@ -730,13 +744,14 @@ namespace Echo
             try
             {
                 // If the character is still producing a reply, waits for it instead of sending the
-                // timeout response on top of it; the last argument of WaitUntil bounds the wait.
-                if (_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                // timeout response on top of it; the last argument of WaitUntil bounds the wait. A
+                // conversation ended meanwhile (the player walked away) gets no timeout response.
+                if (_aiConversingWith != null && _aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
                 {
                     Debug.Log("Character was busy, waiting for it to finish...");
                     await Awaiters.WaitUntil(_aiConversingWith.ConversationBehaviour, cbh => !cbh.IsProcessingIncomingConversationData, 10);
                 }
-                else
+                else if (_aiConversingWith != null)
                 {
                     Debug.Log("Character not busy, sending timeout response...");
                     await _aiConversingWith.RequestGenericResponseAsync(GenericAIResponseType.TIMEOUT);

@@ -2,6 +2,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -26,7 +27,7 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IDeselectHandler
     {
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
@@ -64,6 +65,9 @@ namespace TMPro
         public bool isFocused { get; private set; }
 
         public void ActivateInputField() => isFocused = interactable;
+
+        /// <summary>The selection moved elsewhere: the field loses the keyboard focus.</summary>
+        public void OnDeselect(BaseEventData eventData) => isFocused = false;
 
 
         public void MoveTextEnd(bool shift) { }

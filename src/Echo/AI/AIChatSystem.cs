@@ -34,14 +34,34 @@ namespace Echo.AI
             authentication.OnAuthSuccess += _ => MessageBoard.EnableExport(authentication.currentUser, new ChatExporter());
             authentication.LoggedOut += MessageBoard.DisableExport;
             EchoExplore.ExploreStateChanged += OnExploreStateChanged;
+            EchoExplore.multiplayer.JoinedRoom += OnJoinedRoom;
+            EchoExplore.multiplayer.LeftRoom += MessageBoard.DisableSynchronization;
         }
 
         /// <summary>
-        /// When a scenario stops, its conversations are exported and the board is cleaned for the
-        /// next one.
+        /// In a team session the chat is shared with the other players of the room.
+        /// </summary>
+        private void OnJoinedRoom()
+        {
+            if (EchoApp.ShouldSynchronizeClients())
+            {
+                MessageBoard.EnableSynchronization(new ChatSynchronizer());
+            }
+        }
+
+        /// <summary>
+        /// When a scenario starts, the player is the board's input user; when it stops, its
+        /// conversations are exported and the board is cleaned for the next one.
         /// </summary>
         private void OnExploreStateChanged(ExploreState state)
         {
+            // From a scenario's start the panel posts the player's lines as the board's input user.
+            if (state == ExploreState.PLAYING_SCENARIO && ChatViewer != null && ChatViewer.InputUser != PlayerChatUser)
+            {
+                MessageBoard.AddUser(PlayerChatUser);
+                ChatViewer.SetInputUser(PlayerChatUser);
+            }
+
             if (state != ExploreState.STOPPED_SCENARIO)
             {
                 return;
@@ -52,16 +72,6 @@ namespace Echo.AI
                 MessageBoard.ExportChatMessages(EchoApp.GetCurrentSessionId());
             }
             MessageBoard.Clean();
-        }
-
-        private void Update()
-        {
-            // The panel posts the player's lines as the board's input user.
-            if (ChatViewer != null && ChatViewer.InputUser != PlayerChatUser)
-            {
-                MessageBoard.AddUser(PlayerChatUser);
-                ChatViewer.SetInputUser(PlayerChatUser);
-            }
         }
     }
 }

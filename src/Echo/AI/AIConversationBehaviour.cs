@@ -264,7 +264,9 @@ namespace Echo.AI
 
         public void OnConversationEnd()
         {
-            _messageBoard.Viewer.SetAIUser(null);
+            // A deferred end can come after the next character's start; the panel is then his.
+            if (_messageBoard.Viewer.AIUser == _chatUser)
+                _messageBoard.Viewer.SetAIUser(null);
             _messageBoard.TextAddedFromUserInput -= OnTextAddedFromUserInput;
 
             if (_characterComponent.IsOwnedByMe()) //Local
@@ -372,6 +374,8 @@ namespace Echo.AI
                 _messageBoard.LoadMessage(_chatUser, null, true);
                 _responseTextProcessed = false;
                 _lastReceivedPartialText = null;
+                // A cancelled exchange (such as a timed-out one) sends no text any more.
+                Processor.CancellationToken.Register(() => _responseTextProcessed = true);
 
                 // The late reaction timer is only armed once the clip for this voice is cached.
                 // Linking to Processor.CancellationToken means it also ends when the request is
@@ -432,6 +436,7 @@ namespace Echo.AI
             
             _messageBoard.LoadMessage(_chatUser, null, true);
             _responseTextProcessed = false;
+            Processor.CancellationToken.Register(() => _responseTextProcessed = true);
 
             if (GetGenericResponse(GenericAIResponseType.LATE_REACTION).IsLoaded)
             {

@@ -311,7 +311,9 @@ namespace Echo.AI
             if (_debugAssistant != null && _debugThread != null)
                 return;
             
+            // Clearing the board drops its input listeners, this character's own too.
             _messageBoard.Clear();
+            _messageBoard.TextAddedFromUserInput += OnTextAddedFromUserInputField;
             
             StartCoroutine(DebugConversationInitializationRoutine());
         }

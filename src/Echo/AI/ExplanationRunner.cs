@@ -142,13 +142,16 @@ namespace Echo.AI
         
         private void OnPartialTextReceived(string partialText)
         {
-            _partialTexts.Add(partialText);
+            // Texts received after the first clip are passed on as they come.
+            if (_receivingAudio)
+                UpdateStream(partialText, ChatCompletionStreamUpdate.TEXT);
+            else
+                _partialTexts.Add(partialText);
         }
         
         private void OnPartialClipReceived(AudioClip partialClip)
         {
-            // StartedResponseAudio fires once, with the texts received before the first clip;
-            // later texts are not passed on.
+            // StartedResponseAudio fires once, with the texts received before the first clip.
             if (!_receivingAudio)
             {
                 _receivingAudio = true;

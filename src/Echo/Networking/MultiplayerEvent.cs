@@ -22,5 +22,8 @@ namespace Echo.Networking
         PARAMETER_UPDATE_CANCEL_REQUEST = 15,
         SCENARIO_RELOAD_REQUEST = 16,
         AI_ACTION = 23,
+        AI_CHAT_MESSAGE = 24,
+        AI_CHAT_LOADING = 25,
+        AI_CHAT_LOADING_CANCELLED = 26,
     }
 }

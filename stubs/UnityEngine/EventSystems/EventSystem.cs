@@ -7,7 +7,14 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        /// <summary>A change of selection tells the object losing it (OnDeselect), as a click elsewhere does.</summary>
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            GameObject previous = currentSelectedGameObject;
+            currentSelectedGameObject = selected;
+            if (previous == null || previous == selected) return;
+            foreach (IDeselectHandler handler in previous.GetComponents<IDeselectHandler>()) handler.OnDeselect(new BaseEventData());
+        }
 
         protected override void OnEnable() => current = this;
 

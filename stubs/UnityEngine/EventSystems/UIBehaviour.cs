@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems: the UI behaviour base, pointer event data and the handler interfaces the engine calls.
+// Stand-in for UnityEngine.EventSystems: the UI behaviour base, pointer event data and the pointer and deselect handler interfaces the engine calls.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -58,6 +58,11 @@ namespace UnityEngine.EventSystems
     public interface IEndDragHandler : IEventSystemHandler
     {
         void OnEndDrag(PointerEventData eventData);
+    }
+
+    public interface IDeselectHandler : IEventSystemHandler
+    {
+        void OnDeselect(BaseEventData eventData);
     }
 
     public class BaseEventData { }
