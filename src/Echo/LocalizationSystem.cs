@@ -18,11 +18,11 @@ namespace Echo
         }
 
         /// <summary>
-        /// The BCP-47 tag a speech recognizer takes.
+        /// The BCP-47 tag a speech recognizer takes; a session without a language speaks English.
         /// </summary>
         public static string IdentifierFromBCP47(string language)
         {
-            return CultureInfo.CreateSpecificCulture(language).Name;
+            return CultureInfo.CreateSpecificCulture(language ?? "en").Name;
         }
     }
 }
