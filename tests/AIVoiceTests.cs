@@ -88,7 +88,7 @@ namespace Echo.Tests
 
             scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
 
-            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 10f));
+            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 10f, realTime: true));
             Assert.Equal("Ask a question", scene.Input.placeholder.GetComponent<TMPro.TMP_Text>().text);
         }
 
