@@ -193,6 +193,19 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void P3_ATeamMemberJoiningTheGuidesConversationalScenarioStandsStill()
+        {
+            ExploreScene scene = Enter();
+            EchoExplore.state.SessionType = ExploreSessionType.TEAM;
+            var shared = new ScenarioLoadInfo { interactionType = "conversational", model = EchoExplore.models.GetLoadedModelByIdentifier("warehouse") };
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("team", new RoomOptions { CustomRoomProperties = new Hashtable { [PUNSession.SCENARIO_LOAD_INFO_PROPERTY] = Newtonsoft.Json.JsonConvert.SerializeObject(shared) } });
+            EngineLoop.Step(2);
+
+            Assert.Equal(DesktopPlayerControls.NONE, scene.Desktop.Controls);
+        }
+
+        [Fact]
         public void P3_AConversationalScenarioHoldsTheIndividualPlayerStill()
         {
             ExploreScene scene = Enter("conversational");

@@ -3,7 +3,6 @@ using Echo.AI;
 using Echo.Networking;
 using Echo.Platform.Systems;
 using Echo.Scenario;
-using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -82,9 +81,7 @@ namespace Echo
         {
             if (SessionType == ExploreSessionType.TEAM)
             {
-                ScenarioLoadInfo shared = JsonConvert.DeserializeObject<ScenarioLoadInfo>(PUNSession.GetRoomProperty<string>(PUNSession.SCENARIO_LOAD_INFO_PROPERTY));
-                shared.playMode = (ScenarioPlayMode)PUNSession.GetRoomProperty<int>(PUNSession.SCENARIO_PLAY_MODE_PROPERTY);
-                multiplayer.RequestScenarioLoad(shared);
+                multiplayer.RequestScenarioLoad(ExploreMultiplayerSystem.GetRoomScenarioLoadInfo());
                 return;
             }
 

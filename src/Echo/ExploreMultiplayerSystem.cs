@@ -4,6 +4,7 @@ using Echo.Platform.Systems;
 using Echo.Scenario;
 using Echo.Shared.Player;
 using ExitGames.Client.Photon;
+using Newtonsoft.Json;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -67,6 +68,16 @@ namespace Echo
         }
 
         /// <summary>
+        /// The scenario the guide shares with the room, in the room's play mode.
+        /// </summary>
+        public static ScenarioLoadInfo GetRoomScenarioLoadInfo()
+        {
+            ScenarioLoadInfo shared = JsonConvert.DeserializeObject<ScenarioLoadInfo>(PUNSession.GetRoomProperty<string>(PUNSession.SCENARIO_LOAD_INFO_PROPERTY));
+            shared.playMode = (ScenarioPlayMode)PUNSession.GetRoomProperty<int>(PUNSession.SCENARIO_PLAY_MODE_PROPERTY);
+            return shared;
+        }
+
+        /// <summary>
         /// When each participant plays the scenario on their own, the other players are hidden.
         /// </summary>
         public void DisablePlayerEnabledStateIfIndividualPlayMode()
@@ -94,6 +105,10 @@ namespace Echo
             if (contentInfo != null)
             {
                 SharedAddressableInfo = AddressableContentInfo.FromJson(contentInfo, true);
+            }
+            if (PUNSession.GetRoomProperty<string>(PUNSession.SCENARIO_LOAD_INFO_PROPERTY) != null)
+            {
+                SharedScenarioLoadInfo = GetRoomScenarioLoadInfo();
             }
             if (EchoExplore.UserType == ExploreUserType.GUEST)
             {
