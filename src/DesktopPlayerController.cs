@@ -615,6 +615,9 @@ public sealed class DesktopPlayerController : MonoBehaviour, IDesktopPlayerContr
         if (_runtimeControls == DesktopPlayerControls.KEYBOARD_AND_MOUSE)
         {
             _interactionCrosshair.gameObject.SetActive(true);
+            // The controls may only now have left the previous session's mouse-only scheme.
+            if (!CantLockCursor)
+                LockCursor();
         }
         ResetCrosshairPosition();
     }

@@ -85,11 +85,23 @@ namespace Echo.Tests
             scene.RecordAction.Press();
             EngineLoop.Step(3);
             Assert.False(scene.Input.interactable);
+            System.IO.TextWriter console = Console.Out;
+            var log = new System.IO.StringWriter();
+            Console.SetOut(log);
 
-            scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
-
-            Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 10f, realTime: true));
+            try
+            {
+                scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
+                Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 10f, realTime: true));
+                scene.RecordAction.Release();
+                EngineLoop.Step(3);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
             Assert.Equal("Ask a question", scene.Input.placeholder.GetComponent<TMPro.TMP_Text>().text);
+            Assert.DoesNotContain("Error:", log.ToString());
         }
 
         [Fact]

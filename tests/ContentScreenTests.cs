@@ -177,7 +177,7 @@ namespace Echo.Tests
         }
 
         [Fact]
-        public void C8_ScenarioScenesLoadBehindTheFadeWithProgress()
+        public void C8_ScenarioScenesLoadBehindTheFadeWithProgressThenFadeBackIn()
         {
             StartApp(EchoAppType.EXPLORE);
             UserInOrganization user = SignIn();
@@ -189,6 +189,7 @@ namespace Echo.Tests
                 Assert.True(EngineLoop.RunUntil(() => operation.IsDone, 30f));
             }
             EchoExplore.scenario.SelectedScenario = EchoExplore.scenario.GetLoadedScenarios()[0];
+            EchoExplore.state.SessionType = ExploreSessionType.INDIVIDUAL;
             var loader = new GameObject("Loader").AddComponent<ContentSceneLoader>();
             var progress = new List<float>();
             var states = new List<ExploreState>();
@@ -209,6 +210,7 @@ namespace Echo.Tests
             Assert.EndsWith("%", loader.loadingProgressSize);
             Assert.True(EngineLoop.RunUntil(() => states.Count == 3, 1f));
             Assert.Equal(new[] { ExploreState.LOADING_SCENARIO, ExploreState.LOADED_SCENARIO, ExploreState.FINISHED_LOADING_SCENARIO }, states);
+            Assert.True(EngineLoop.RunUntil(() => EchoExplore.screen.Fade.Opacity == 0f, 2f));
         }
     }
 }

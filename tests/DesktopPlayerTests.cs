@@ -193,6 +193,21 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void P3_AnInteractiveSessionAfterAConversationalOneLocksTheCursorAndWalks()
+        {
+            ExploreScene scene = Enter("conversational");
+            Play();
+            EchoExplore.state.ChangeState(ExploreState.LOADED_LOBBY);
+            EchoExplore.scenario.SelectedScenario.scenarioContent.meta.interactionType = "interactive";
+
+            Play();
+            Hold(Keyboard.current.wKey, 0.5f);
+
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.Equal(new Vector3(0, 0, 1), scene.PlayerObject.transform.position);
+        }
+
+        [Fact]
         public void P3_ATeamMemberJoiningTheGuidesConversationalScenarioStandsStill()
         {
             ExploreScene scene = Enter();

@@ -225,6 +225,22 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void M5_AReloadAfterTheGuideStoppedFadesBackInOnceTheDefaultsSettle()
+        {
+            StartParticipant();
+            RaiseFromGuide(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { "valve-01", "lamp-01" }, 0, false, "{}" });
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+            RaiseFromGuide(MultiplayerEvent.STOPPED_SCENARIO, null);
+
+            RaiseFromGuide(MultiplayerEvent.RELOADED_SCENARIO, null);
+            EchoNetwork.RaiseScenarioChanged(Batch(Change("lamp-01", "Brightness", 0.25f, ChangeType.SCENARIO_INITIALIZED_DEFAULT_VALUE, 0)));
+            RaiseFromGuide(MultiplayerEvent.STARTED_SCENARIO, null);
+
+            EngineLoop.RunFor(3f);
+            Assert.Equal(0f, EchoExplore.screen.Fade.Opacity);
+        }
+
+        [Fact]
         public void M5_ACancelBeforeTheGuideInitializedTheScenarioIsStillSent()
         {
             StartParticipant();

@@ -73,10 +73,15 @@ namespace Echo
             }
 
             EchoExplore.state.ChangeState(ExploreState.LOADED_SCENARIO);
-            // In a team session the scene's synchronizer follows the guide from now on.
+            // In a team session the scene's synchronizer follows the guide from now on, and fades
+            // the screen in once the guide's values have settled.
             if (EchoExplore.SessionType == ExploreSessionType.TEAM)
             {
                 Echo.Shared.TaggedGameObjects.Provider.GetComponent<ExploreScenarioSynchronizer>(true)?.Initialize();
+            }
+            else
+            {
+                EchoExplore.screen.Fade.FadeScreen(true);
             }
             EchoExplore.state.ChangeState(ExploreState.FINISHED_LOADING_SCENARIO);
         }

@@ -734,7 +734,9 @@ namespace Echo
             await Awaiters.UnityMainThread;
 
             Debug.Log("Cancelling voice exchange.");
-            _messageBoard.CancelMessageLoad();
+            // A conversation ended meanwhile has already cleared the board's AI user.
+            if (_aiConversingWith != null)
+                _messageBoard.CancelMessageLoad();
 
             // Cancels the token even when the failure came from somewhere else, so that any
             // polling loop still running on this token stops.

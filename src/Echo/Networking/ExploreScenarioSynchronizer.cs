@@ -49,7 +49,7 @@ namespace Echo.Networking
 
         /// <summary>
         /// Gates Update, so the change receiver's timers do not run before the scenario scene is
-        /// initialized or while paused or stopped.
+        /// initialized or while paused or stopped, until the guide continues or reloads.
         /// </summary>
         private bool _isUpdateReady;
         /// <summary>
@@ -432,6 +432,8 @@ namespace Echo.Networking
         private void OnScenarioReloading()
         {
             EchoExplore.screen.Fade.FadeScreen(false);
+            // A reload after a pause or stop must still settle, so updates are ready again.
+            _isUpdateReady = true;
             if (!_isAwaitingReload)
             {
                 _changeReceiver.ListenForReload(ScenarioReloadType.RESTART);
