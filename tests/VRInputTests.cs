@@ -244,5 +244,27 @@ namespace Echo.Tests
             Assert.Equal(Vector3.zero, card.transform.localPosition);
             Assert.False(zone.IsOccupied);
         }
+
+        [Fact]
+        public void P7_ACardRefusedByAZoneLeavesThatZonesNewItemInItWhenDraggedAgain()
+        {
+            (ExploreScene scene, WorldSpaceDraggable card, DraggableSnapZone zone, _) = NewBoard();
+            Camera camera = scene.Desktop.PlayerCamera;
+            Transform panel = card.transform.parent;
+            card.OnPointerDown(PointerAt(camera, card.transform.position));
+            card.OnBeginDrag(PointerAt(camera, card.transform.position));
+            PointerEventData overZone = PointerAt(camera, zone.transform.position);
+            card.OnDrag(overZone);
+            // Another item takes the zone before the card is dropped.
+            zone.Occupy(NewObject("Other", zone.transform).AddComponent<RectTransform>());
+            card.OnEndDrag(overZone);
+            card.OnPointerUp(overZone);
+            Assert.Same(panel, card.transform.parent);
+
+            card.OnPointerDown(PointerAt(camera, card.transform.position));
+            card.OnBeginDrag(PointerAt(camera, card.transform.position));
+
+            Assert.True(zone.IsOccupied);
+        }
     }
 }

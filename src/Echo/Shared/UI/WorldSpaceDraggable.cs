@@ -170,11 +170,12 @@ namespace Echo.Shared.UI
             
             
             // Occupy may refuse the item; with no zone or a refused drop, the item goes back to
-            // where it was at Awake.
+            // where it was at Awake and no longer counts as in that zone.
             if (!_snapZoneInRange.HasValue ||
                 !_snapZoneInRange.Value.Occupy(_rectTransform))
             {
                 ResetToStartingState();
+                _snapZoneInRange = Optional<DraggableSnapZone>.None();
             }
 
             _rectTransform.sizeDelta = _sizeDeltaAtAwake;
