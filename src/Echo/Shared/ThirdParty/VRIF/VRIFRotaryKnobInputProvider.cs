@@ -104,16 +104,16 @@ namespace Echo.Shared.ThirdParty.VRIF
 			GetAnglesFromHingeJoint(out var min, out var max);
 			var snapDegrees = _hingeHelper.SnapDegrees;
 
-			// Rounded up, with one extra slot, so both ends are included: -90 to 90 at 45 degrees
-			// gives 4 steps and 5 values at -90, -45, 0, 45, 90.
-			var numberOfAngles = Mathf.CeilToInt((max - min) / snapDegrees);
+			// Rounded down, with one extra slot, so min is included and no angle passes max: -90
+			// to 90 at 45 degrees gives 4 steps and 5 values at -90, -45, 0, 45, 90.
+			var numberOfAngles = Mathf.FloorToInt((max - min) / snapDegrees);
 			var snapValues = new AngleSnapValue[numberOfAngles+1];
 
 			for (var i = 0; i <= numberOfAngles; ++i)
 			{
 				var id = GetSnapValueId(i);
-				// When the range is not a whole number of steps, the last angle passes max, for
-				// example 0 to 100 at 30 gives 0, 30, 60, 90, 120.
+				// When the range is not a whole number of steps, the last angle stops short of
+				// max, for example 0 to 100 at 30 gives 0, 30, 60, 90.
 				var angle = min + i * snapDegrees;
 
 				snapValues[i] = new AngleSnapValue(id, angle);
@@ -129,6 +129,9 @@ namespace Echo.Shared.ThirdParty.VRIF
 			
 			if (shouldInvoke)
 			{
+				// The raw angle is stored, so the next raw angle is compared against it.
+				_previousUpdateAngle = newAngle;
+
 				// Angles are folded into -180 to 180 before reporting, so 270 becomes -90.
 				if (newAngle > 180f)
 				{
@@ -144,11 +147,6 @@ namespace Echo.Shared.ThirdParty.VRIF
 				{
 					InvokeOnUpdate(newAngle, ParameterInputSource.PHYSICAL);
 				}
-				
-
-				// The folded angle is stored, so the next raw angle is compared against that
-				// value.
-				_previousUpdateAngle = newAngle;
 			}
 
 			// Cleared on every update, even one below the threshold, so only the first update
