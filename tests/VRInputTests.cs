@@ -251,8 +251,7 @@ namespace Echo.Tests
             (ExploreScene scene, WorldSpaceDraggable card, DraggableSnapZone zone, _) = NewBoard();
             Camera camera = scene.Desktop.PlayerCamera;
             Transform panel = card.transform.parent;
-            card.OnPointerDown(PointerAt(camera, card.transform.position));
-            card.OnBeginDrag(PointerAt(camera, card.transform.position));
+            Grab(card, camera);
             PointerEventData overZone = PointerAt(camera, zone.transform.position);
             card.OnDrag(overZone);
             // Another item takes the zone before the card is dropped.
@@ -261,10 +260,15 @@ namespace Echo.Tests
             card.OnPointerUp(overZone);
             Assert.Same(panel, card.transform.parent);
 
-            card.OnPointerDown(PointerAt(camera, card.transform.position));
-            card.OnBeginDrag(PointerAt(camera, card.transform.position));
+            Grab(card, camera);
 
             Assert.True(zone.IsOccupied);
+        }
+
+        private static void Grab(WorldSpaceDraggable card, Camera camera)
+        {
+            card.OnPointerDown(PointerAt(camera, card.transform.position));
+            card.OnBeginDrag(PointerAt(camera, card.transform.position));
         }
     }
 }
