@@ -8,8 +8,7 @@ namespace Echo.Networking
     {
         public static GameObject GetLoadedPrefabAsset(string prefabId)
         {
-            // Blocks the calling thread until the asset loads; a failed load yields null, which
-            // Instantiate does not check.
+            // Blocks the calling thread until the asset loads; a failed load yields null.
             if (Addressables.LoadAssetAsync<GameObject>(prefabId).WaitForCompletion() is GameObject loadedPrefab) {
                 return loadedPrefab;
             }
@@ -20,6 +19,11 @@ namespace Echo.Networking
         public GameObject Instantiate(string prefabId, Vector3 position, Quaternion rotation)
         {
             GameObject loadedPrefab = GetLoadedPrefabAsset(prefabId);
+            // A failed load leaves no prefab to clone, so no instance is made.
+            if (loadedPrefab == null) {
+                return null;
+            }
+
             bool prefabActiveSelf = loadedPrefab.activeSelf;
             // The prefab asset is deactivated while cloning so the instance is created inactive
             // and its Awake/OnEnable do not run before PUN sets it up.

@@ -61,12 +61,14 @@ namespace Echo.Networking
             _currentSynchronizationTime = 0f;
         }
 
-        /// <summary>
-        /// ScenarioEvaluated stays subscribed here; only the state handler is removed.
-        /// </summary>
         private void OnDestroy()
         {
             EchoGuide.scenarioPlaying.ScenarioStateChanged -= OnScenarioStateChanged;
+            EchoGuide.scenarioPlaying.ScenarioEvaluated -= OnScenarioEvaluated;
+            foreach (var scenarioInstance in EchoGuide.scenarioPlaying.LoadedInstances)
+            {
+                scenarioInstance.Changed -= OnScenarioInstanceChangedForGuide;
+            }
         }
 
         #endregion

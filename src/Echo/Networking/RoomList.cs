@@ -55,8 +55,7 @@ namespace Echo.Networking
         /// </summary>
         public string GetOriginalSessionIdForRoom()
         {
-            // The loop makes up to 10 tries. If the tenth candidate is the one that turns out
-            // unique, it still throws, because the check is only on the count.
+            // The loop makes up to 10 tries; it throws only if the last candidate is taken too.
             int attempts = 0;
             string sessionId;
 
@@ -68,7 +67,7 @@ namespace Echo.Networking
             while (FindRoomWithCustomProperty(PUNSession.SESSION_ID_PROPERTY, sessionId) != null &&
                    attempts < 10);
 
-            if (attempts == 10)
+            if (FindRoomWithCustomProperty(PUNSession.SESSION_ID_PROPERTY, sessionId) != null)
                 throw new Exception("Failed to generate a unique session id.");
 
             return sessionId;

@@ -55,8 +55,6 @@ namespace Echo.Networking
                 return;
             }
 
-            // Initialization and reload checks add to the same timer, so while both are pending it
-            // advances twice per frame.
             _currentInitializationTimeout += UnityEngine.Time.deltaTime;
             if (_currentInitializationTimeout >= INITIALIZATION_TIMEOUT)
             {
@@ -86,7 +84,13 @@ namespace Echo.Networking
                 return;
             }
 
-            _currentInitializationTimeout += UnityEngine.Time.deltaTime;
+            // Initialization and reload checks share the timer; while initialization is pending
+            // its check has already advanced it this frame.
+            if (FinishedInitialization || !IsInitializing)
+            {
+                _currentInitializationTimeout += UnityEngine.Time.deltaTime;
+            }
+
             if (_currentInitializationTimeout >= INITIALIZATION_TIMEOUT)
             {
                 _awaitedReloadType = null;

@@ -54,6 +54,11 @@ namespace Echo.Platform.Systems
         void OnDestroy()
         {
             Addressables.WebRequestOverride = null;
+            AuthenticationSystem authenticationSystem = EchoApp.GetSharedSystem<AuthenticationSystem>(false);
+            if (authenticationSystem != null)
+            {
+                authenticationSystem.LoggedOut -= OnLoggedOut;
+            }
         }
 
         public IEnumerable GetLoadedCatalogKeys()
