@@ -95,7 +95,7 @@ namespace Echo.Tests
         }
 
         [Fact]
-        public void K7_UploadRefusesLargeImagesAndNamesWithSpaces()
+        public void K7_UploadRefusesLargeImagesAndNamesWithSpacesAndTakesJpegInAnyCase()
         {
             StartCreate();
             CreateMediaBrowserUIManager browser = NewMediaBrowser();
@@ -103,12 +103,17 @@ namespace Echo.Tests
 
             Upload(browser, "big.png", new byte[11 * 1024 * 1024]);
             Assert.Equal(("_popupErrorTitle", "_popupSizeErrorText"), (PopupText(_popup, "Title"), PopupText(_popup, "Body")));
+            Upload(browser, "big.JPEG", new byte[11 * 1024 * 1024]);
+            Assert.Equal("_popupSizeErrorText", PopupText(_popup, "Body"));
             Upload(browser, "my photo.png", Png(4, 4));
             Assert.Equal("_popupNameErrorText", PopupText(_popup, "Body"));
             Upload(browser, "ignored.png", null);
             EngineLoop.RunFor(1f);
             Assert.Equal("_popupNameErrorText", PopupText(_popup, "Body"));
             Assert.Empty(Stored("UserUploadedImage"));
+            Upload(browser, "Photo.JPEG", Png(8, 8));
+            WaitForPopupToClose();
+            Assert.Equal(("Photo.JPEG", "Photo.jpg"), ((string)Stored("UserUploadedImage").Single(), (string)Stored("UserUploadedImage/Thumbnails").Single()));
         }
 
         [Fact]
@@ -376,6 +381,19 @@ namespace Echo.Tests
             Assert.True(_busy.activeSelf);
             Assert.True(EngineLoop.RunUntil(() => !_busy.activeSelf, 30f));
             Assert.Equal(new[] { "Loading bay", "New one" }, ScenarioRows());
+        }
+
+        [Fact]
+        public void K8_TemplatesAreListedWithNoScenarios()
+        {
+            JObject data = BackendServer.LoadSeed();
+            data["templates"] = data["scenarios"];
+            data["scenarios"] = new JArray();
+            StartCreate(data);
+            OpenScenarioBrowser();
+
+            _templateTab.isOn = true;
+            Assert.Equal(new[] { "Valve check", "Loading bay" }, ScenarioRows());
         }
 
         [Fact]

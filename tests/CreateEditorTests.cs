@@ -149,6 +149,10 @@ namespace Echo.Tests
             Assert.Equal(Padded("Process"), Shown());
             _browser.SortAndEnableItemsFromSearchQuery("");
             Assert.Equal(Padded("Scenario Tools", "AI Characters", "Process"), Shown());
+            Click(_rows.Find("Process"));
+            _browser.SortAndEnableItemsFromSearchQuery("va");
+            _browser.SortAndEnableItemsFromSearchQuery("val");
+            Assert.Equal(Padded("Valve"), Shown());
         }
 
         [Fact]
@@ -223,11 +227,14 @@ namespace Echo.Tests
             node.OnEndDrag(new PointerEventData());
             Assert.Equal(new Vector2(25, 0), node.RectTransform.anchoredPosition);
 
+            NodeOf("lamp-01").RemoveNode();
+            Click(_popup, "Cancel");
             node.RemoveNode();
             Assert.Equal("remove_title", PopupText(_popup, "Title"));
             Click(_popup, "Confirm");
             EngineLoop.Step();
             Assert.True(node == null);
+            Assert.NotNull(NodeOf("lamp-01"));
             Assert.Empty(_editor.NodeEditor.builder.GetRelationCreationDataForParent("valve-01"));
             Assert.Single(_editor.NodeEditor.builder.GetRelationCreationDataForParent("link-1"));
             Assert.True(_noSelection.activeSelf);
@@ -312,6 +319,8 @@ namespace Echo.Tests
             Assert.Equal("High", Caption(dropdown));
             dropdown.value = 0;
             Assert.Equal(new[] { "1" }, _values);
+            field.SetupInitialValue("9");
+            Assert.Equal("High", Caption(dropdown));
         }
 
         [Fact]

@@ -419,6 +419,10 @@ namespace Echo.Create.UI
 
                     if (_usesWildcardConfiguration || _usesKeyValuePairConfiguration)
                     {
+                        // The dropdown lists display texts, so the stored value is converted first.
+                        value = _usesWildcardConfiguration
+                            ? CreateInputUtility.ConvertActualValueToWildcardText(_defaultParameterData, _parameterDataType, value)
+                            : CreateInputUtility.ConvertActualValueToKeyValuePairText(_defaultParameterData, value);
                         SetDropdownValue();
                     }
                     

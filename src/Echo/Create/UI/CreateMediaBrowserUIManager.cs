@@ -358,8 +358,8 @@ namespace Echo.Create.UI
             }
 
             //Check the size of image files
-            string extension = Path.GetExtension(fileName);
-            if (extension == ".jpg" || extension == ".png")
+            string extension = Path.GetExtension(fileName).ToLowerInvariant();
+            if (extension == ".jpg" || extension == ".jpeg" || extension == ".png")
             {
                 // Integer division rounds down to whole megabytes, so a file of 10.9 MB passes the
                 // check while 11 MB fails it.
@@ -399,7 +399,7 @@ namespace Echo.Create.UI
         //handle the whole upload thing here since we know the types of images
         private IEnumerator UploadRoutine(UserInOrganization user, string fileName, Texture2D texture)
         {
-            string extension = Path.GetExtension(fileName);
+            string extension = Path.GetExtension(fileName).ToLowerInvariant();
             byte[] data;
             switch (extension)
             {
@@ -409,10 +409,11 @@ namespace Echo.Create.UI
                     data = texture.EncodeToPNG();
                     break;
                 case ".jpg":
+                case ".jpeg":
                     data = texture.EncodeToJPG();
                     break;
                 default:
-                    // Only .png and .jpg reach this point after the size check; any other
+                    // Only .png, .jpg and .jpeg (in any case) pass the size check; any other
                     // extension throws once the popup runs the routine.
                     throw new Exception("Unsupported file type");
             }

@@ -209,9 +209,8 @@ namespace Echo.Create.UI
             var loadedScenarios = EchoCreate.scenarios.GetLoadedScenarios();
             var loadedTemplates = EchoCreate.scenarios.GetLoadedScenarioTemplates();
 
-            // When there are no scenarios, templates are skipped as well and the old entry lists
-            // are kept, even if templates were loaded.
-            if (loadedScenarios.Length == 0) return;
+            // When neither scenarios nor templates are loaded, the old entry lists are kept.
+            if (loadedScenarios.Length == 0 && loadedTemplates.Length == 0) return;
             ReloadScenarioEntries(loadedScenarios, loadedTemplates);
         }
 
