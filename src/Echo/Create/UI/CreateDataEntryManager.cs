@@ -37,8 +37,6 @@ namespace Echo.Create.UI
             // Order matters: the manager list is cleared first, then defaults and scenario data
             // are loaded.
             ClearDataEntries();
-            // The default lists are never cleared, so each refresh appends another default
-            // relation link and another set of default AI character entries.
             LoadDefaultScenarioToolCreateDataEntries();
             LoadDefaultAICharacterCreateDataEntries();
             LoadScenarioToolCreateDataEntries();
@@ -51,9 +49,9 @@ namespace Echo.Create.UI
         /// </summary>
         public void ClearDataEntries()
         {
-            // Only the main list is cleared; the scenario tool and AI character default lists keep
-            // their entries.
             _createDataEntries.Clear();
+            _scenarioToolDataEntries.Clear();
+            _aiCharacterDataEntries.Clear();
         }
 
         /// <summary>
@@ -79,8 +77,6 @@ namespace Echo.Create.UI
             switch (tool)
             {
                 case ScenarioTool.ADD_RELATION_LINK:
-                    // Find returns the first match, so duplicate default entries added by repeated
-                    // refreshes still resolve to the earliest one.
                     return _scenarioToolDataEntries.Find(entry => entry.Identifier == "1f0cdd48fe104c74b75e3f227e205c87");  
                 default:
                     return null;

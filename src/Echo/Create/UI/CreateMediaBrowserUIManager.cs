@@ -385,6 +385,7 @@ namespace Echo.Create.UI
                 // replacement does not work since the server does not know about the relacement and the
                 // operations would no longer be interchangable
                 _uploadPopup.OpenWithLocalizedText(_popupErrorTitle, _popupNameErrorText);
+                Destroy(texture);
                 return;
             }
 
@@ -413,8 +414,8 @@ namespace Echo.Create.UI
                     data = texture.EncodeToJPG();
                     break;
                 default:
-                    // Only .png, .jpg and .jpeg (in any case) pass the size check; any other
-                    // extension throws once the popup runs the routine.
+                    // Only .png, .jpg and .jpeg (in any case) are images; any other extension,
+                    // such as a video's, throws once the popup runs the routine.
                     throw new Exception("Unsupported file type");
             }
 
@@ -432,6 +433,7 @@ namespace Echo.Create.UI
             // Thumbnails are always JPG, whatever the original format: "a.png" becomes "a.jpg".
             fileName = Path.GetFileNameWithoutExtension(fileName) + ".jpg";
             yield return EchoCreate.images.UploadUserImageThumbnailRoutine(user, fileName, data);
+            Destroy(texture);
 
         }
 
@@ -488,7 +490,7 @@ namespace Echo.Create.UI
             Popup popup = _uploadPopup;
             if (popup != null)
             {
-                popup.OpenForRoutineLocalized(_popupDeleteTitle, _popupDeletingText, routine, OnMediaFileDeleted);
+                popup.OpenForRoutineLocalized(_popupDeletingTitle, _popupDeletingText, routine, OnMediaFileDeleted);
             }
         }
 
@@ -506,8 +508,8 @@ namespace Echo.Create.UI
             if (fileName == null)
             {
                 Debug.LogError($"Failed deleting file for thumbnail: {thumbnailName} - could not determine original file name.");
-                // Ends without an exception, so the completion callback still removes the list
-                // entry even though no file was deleted.
+                // No entry is left to remove, so the completion callback reports no deletion.
+                _mediaBrowserEntryToDelete = null;
                 yield break;
             }
 
@@ -517,6 +519,11 @@ namespace Echo.Create.UI
         }
         private void OnMediaFileDeleted(Popup popup)
         {
+            if (_mediaBrowserEntryToDelete == null)
+            {
+                popup.Close();
+                return;
+            }
             //Delete the list entry in the GUI too
             DeleteMediaBrowserListEntry(_mediaBrowserEntryToDelete);
             _mediaBrowserEntryToDelete = null;

@@ -387,12 +387,13 @@ namespace Echo.Create.UI
 			// Set the new relations height based on the highest value of the conditions and actions, since they
 			// are laid out horizontally with each other
 			var newRelationHeight = Mathf.Max(conditionsHeight, actionsHeight);
-			height = Mathf.Max(height, newRelationHeight);
+			// The extra 64 makes room for the toggle button row below the lists; the default
+			// already holds it.
+			height = Mathf.Max(height, newRelationHeight + 64); // toggle-button layout element height
 
-			// The extra 64 makes room for the toggle button row below the lists. For example, rows
-			// of 80 and 80 conditions against one 120 action give max(160, 120) = 160, then 160 +
-			// 64 = 224, if that is above the default.
-			_layoutElement.minHeight = height + 64; // toggle-button layout element height
+			// For example, rows of 80 and 80 conditions against one 120 action give max(160, 120) =
+			// 160, then 160 + 64 = 224, if that is above the default.
+			_layoutElement.minHeight = height;
 		}
 
 		// -- EVENT METHODS -- // 
@@ -571,6 +572,9 @@ namespace Echo.Create.UI
 			// depend on.
 			condition.transform.SetSiblingIndex(_conditionsList.childCount - 2);
 			condition.gameObject.SetActive(false);
+			// A reused row subscribes again, so the pooled row keeps no handlers.
+			condition.ContentChanged -= OnConditionContentChanged;
+			condition.OperatorChanged -= OnConditionOperatorChanged;
 			_conditionPool.Add(condition);
 		}
 
@@ -600,6 +604,7 @@ namespace Echo.Create.UI
 			// keeps matching _actions and the builder indices.
 			action.transform.SetSiblingIndex(_actionsList.childCount - 2);
 			action.gameObject.SetActive(false);
+			action.DataChanged -= OnActionDataChanged;
 			_actionPool.Add(action);
 		}
 
