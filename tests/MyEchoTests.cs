@@ -235,10 +235,12 @@ namespace Echo.Tests
             StartMyEcho();
             _wizard.OpenForEditing(MyEcho.scenarios.GetLoadedScenarios()[0]);
             GameObject page = EnvironmentPage();
-            OpenEnvironmentPage(page);
+            Toggle[] tiles = OpenEnvironmentPage(page);
             page.SetActive(false);
             page.SetActive(true);
+            tiles[1].isOn = true; // a toggle fired before the page is set up
             EngineLoop.Step();
+            Assert.Equal("warehouse", _wizard.ScenarioData.modelIdentifier);
             _versionDropdown.value = 0;
             Assert.Equal("warehouse-2d", _wizard.ScenarioData.modelIdentifier);
         }
@@ -305,12 +307,15 @@ namespace Echo.Tests
             EngineLoop.Step();
             Assert.Equal(("notes.txt", true, "notes.txt"), (_activeFileName.text, _activeFile.activeSelf, MyEcho.ai.GetReferenceFileName(character)));
             Assert.True(EngineLoop.RunUntil(() => (string)Backend.Data["aiAssistantFiles"][character] == "notes.txt", 5f));
+            _settings.UploadFile();
+            FileDialog.Choose(null, null);
+            Assert.True(_activeFile.activeSelf);
 
             _settings.DeleteFile();
             Assert.Equal("_deleteFileMessage", PopupText(_popup, "Body"));
             Click(_popup, "Confirm");
             Assert.True(EngineLoop.RunUntil(() => PopupText(_popup, "Body") == "_deletedFileMessage", 5f));
-            Assert.Equal((false, true, null), (_activeFile.activeSelf, _save.interactable, MyEcho.ai.GetReferenceFileName(character)));
+            Assert.Equal((false, false, null), (_activeFile.activeSelf, _save.interactable, MyEcho.ai.GetReferenceFileName(character)));
         }
 
         [Fact]
@@ -342,6 +347,7 @@ namespace Echo.Tests
             _avatarToggles[2].isOn = true;
             page.SetActive(false);
             page.SetActive(true);
+            _avatarToggles[1].isOn = true; // a toggle fired before the page is set up
             EngineLoop.Step();
             Assert.Equal((AICharacterType.Female_Business_0211, true), (_wizard.CharacterContent.type, _avatars[2].activeSelf));
         }

@@ -148,9 +148,10 @@ namespace Echo
         private void OnFileUploaded(string fileName, byte[] fileBytes)
         {
             // A cancelled or empty selection arrives as null or zero bytes and is ignored without
-            // a popup; the upload panel stays as it was, with the active-file row hidden.
+            // a popup; as with a rejected file, the file kept so far is shown again.
             if (fileBytes is null || fileBytes.Length == 0)
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 return;
             }
 
@@ -159,6 +160,7 @@ namespace Echo
             // extension is rejected.
             if (!_allowedFileExtensions.Contains(fileExtension))
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 _menuManager.defaultPopup.OpenWithLocalizedText(_fileUploadErrorTitle, _incorrectFileTypeMessage, false);
                 return;
             }
@@ -168,6 +170,7 @@ namespace Echo
             int fileSizeMB = fileBytes.Length / (1024 * 1024);
             if (fileSizeMB > MAX_IMAGE_SIZE_MB)
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 _menuManager.defaultPopup.OpenWithLocalizedText(_fileUploadErrorTitle, _fileSizeExceededMessage, false);
                 return;
             }
@@ -187,8 +190,8 @@ namespace Echo
             void RemoveFile()
             {
                 _activeFileName.text = string.Empty;
-                // Saving stays blocked while the delete routine runs and is re-enabled on
-                // completion without rechecking the name, backstory and description.
+                // Saving stays blocked while the delete routine runs and on completion is
+                // enabled again only when the name, backstory and description are valid.
                 _saveButton.interactable = false;
                 SetFileDisplayState(false);
 
@@ -198,7 +201,7 @@ namespace Echo
                 void OnCompletedCallback(Popup popup)
                 {
                     popup.OpenWithLocalizedText(_deleteFileTitle, _deletedFileMessage, false);
-                    _saveButton.interactable = true;
+                    ValidateSavingAvailability();
                 }
             }
         }

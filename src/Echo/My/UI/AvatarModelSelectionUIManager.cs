@@ -45,12 +45,13 @@ namespace Echo.My.UI
             _avatarPreview.SetCameraFovMode(global::AvatarPreview.CameraFovModes.avatar);
             _avatarPreview.ResetAvatarPreview();
             _environmentPreview.ShowDefaultEnvironment();
+            _canSelectAvatar = false;
             StartCoroutine(InitializeFromWizardModeRoutine());
         }
 
         /// <summary>
-        /// Calls are ignored until the initialization routine has run, so toggle callbacks fired
-        /// during setup do not overwrite the wizard's character type.
+        /// Calls are ignored until the initialization routine of this visit has run, so toggle
+        /// callbacks fired during setup do not overwrite the wizard's character type.
         /// </summary>
         public void UpdateAvatarPreview(AvatarTile tile)
         {

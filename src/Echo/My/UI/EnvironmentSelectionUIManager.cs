@@ -49,6 +49,7 @@ namespace Echo.My.UI
             _avatarPreview.SetCameraFovMode(global::AvatarPreview.CameraFovModes.environment);
             _avatarPreview.ResetAvatarPreview();
             _environmentPreview.RestoreSelectedEnvironment();
+            _canSelectEnvironment = false;
             StartCoroutine(InitializeFromWizardModeRoutine());
         }
 
@@ -61,8 +62,8 @@ namespace Echo.My.UI
 
         public void SelectEnvironment(EnvironmentTile tile)
         {
-            // Calls are ignored until the initialization routine has run, so setup-time toggle
-            // callbacks are not applied.
+            // Calls are ignored until the initialization routine of this visit has run, so
+            // setup-time toggle callbacks are not applied.
             if (!_canSelectEnvironment)
             {
                 return;
