@@ -156,9 +156,9 @@ namespace Echo
             }
 
             string fileExtension = Path.GetExtension(fileName);
-            // The extension check is exact and case-sensitive, so "notes.TXT" or a file with no
-            // extension is rejected.
-            if (!_allowedFileExtensions.Contains(fileExtension))
+            // The extension check ignores case, so "notes.TXT" passes; a file with no extension
+            // is rejected.
+            if (!_allowedFileExtensions.Contains(fileExtension.ToLowerInvariant()))
             {
                 SetFileDisplayState(_wizard.FileToDisplay != null);
                 _menuManager.defaultPopup.OpenWithLocalizedText(_fileUploadErrorTitle, _incorrectFileTypeMessage, false);
@@ -455,6 +455,9 @@ namespace Echo
             }
             else
             {
+                // The wizard keeps the custom personality under a preset, so a later switch to
+                // CUSTOM restores this character's, not one left by an earlier scenario.
+                _customPersonality = character.personality;
                 // Passing CUSTOM as the previous preset forces the preset-locked interface to be
                 // applied on entry.
                 UpdateSelectableInterfaceFromPreset(preset, AICharacterPreset.CUSTOM);
@@ -468,9 +471,9 @@ namespace Echo
             if (index == -1)
             {
                 Debug.LogWarning($"Voice with identifier '{character.voiceIdentifier}' not found. Defaulting to first voice.");
+                _wizard.UpdateCharacterVoice(loadedVoices[0]);
             }
-            // An unknown stored voice falls back to the first entry in the dropdown only; the
-            // wizard keeps the old identifier.
+            // An unknown stored voice falls back to the first entry, in the dropdown and the wizard.
             InitializeVoiceDropdown(loadedVoices, index == -1 ? 0 : index);
 
             InitializeFileActiveStateForEditMode();

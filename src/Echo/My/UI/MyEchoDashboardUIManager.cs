@@ -146,8 +146,12 @@ namespace Echo.My.UI
 
                 Sprite GetCharacterIconForScenario(ScenarioData info)
                 {
-                    // The icon is taken from the first AI character only, so a scenario with no
-                    // characters throws.
+                    // The icon is taken from the first AI character only; a scenario with no
+                    // characters gets the default icon.
+                    if (info.scenarioContent.aiCharacters.Count == 0)
+                    {
+                        return _defaultCharacterIcon;
+                    }
                     AICharacterType type = info.scenarioContent.aiCharacters[0].characterContent.type;
                     for (int i = 0; i < _characterIcons.Length; i++)
                     {
