@@ -148,17 +148,19 @@ namespace Echo
         private void OnFileUploaded(string fileName, byte[] fileBytes)
         {
             // A cancelled or empty selection arrives as null or zero bytes and is ignored without
-            // a popup; the upload panel stays as it was, with the active-file row hidden.
+            // a popup; as with a rejected file, the file kept so far is shown again.
             if (fileBytes is null || fileBytes.Length == 0)
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 return;
             }
 
             string fileExtension = Path.GetExtension(fileName);
-            // The extension check is exact and case-sensitive, so "notes.TXT" or a file with no
-            // extension is rejected.
-            if (!_allowedFileExtensions.Contains(fileExtension))
+            // The extension check ignores case, so "notes.TXT" passes; a file with no extension
+            // is rejected.
+            if (!_allowedFileExtensions.Contains(fileExtension.ToLowerInvariant()))
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 _menuManager.defaultPopup.OpenWithLocalizedText(_fileUploadErrorTitle, _incorrectFileTypeMessage, false);
                 return;
             }
@@ -168,6 +170,7 @@ namespace Echo
             int fileSizeMB = fileBytes.Length / (1024 * 1024);
             if (fileSizeMB > MAX_IMAGE_SIZE_MB)
             {
+                SetFileDisplayState(_wizard.FileToDisplay != null);
                 _menuManager.defaultPopup.OpenWithLocalizedText(_fileUploadErrorTitle, _fileSizeExceededMessage, false);
                 return;
             }
@@ -187,8 +190,8 @@ namespace Echo
             void RemoveFile()
             {
                 _activeFileName.text = string.Empty;
-                // Saving stays blocked while the delete routine runs and is re-enabled on
-                // completion without rechecking the name, backstory and description.
+                // Saving stays blocked while the delete routine runs and on completion is
+                // enabled again only when the name, backstory and description are valid.
                 _saveButton.interactable = false;
                 SetFileDisplayState(false);
 
@@ -198,7 +201,7 @@ namespace Echo
                 void OnCompletedCallback(Popup popup)
                 {
                     popup.OpenWithLocalizedText(_deleteFileTitle, _deletedFileMessage, false);
-                    _saveButton.interactable = true;
+                    ValidateSavingAvailability();
                 }
             }
         }
@@ -452,6 +455,9 @@ namespace Echo
             }
             else
             {
+                // The wizard keeps the custom personality under a preset, so a later switch to
+                // CUSTOM restores this character's, not one left by an earlier scenario.
+                _customPersonality = character.personality;
                 // Passing CUSTOM as the previous preset forces the preset-locked interface to be
                 // applied on entry.
                 UpdateSelectableInterfaceFromPreset(preset, AICharacterPreset.CUSTOM);
@@ -465,9 +471,9 @@ namespace Echo
             if (index == -1)
             {
                 Debug.LogWarning($"Voice with identifier '{character.voiceIdentifier}' not found. Defaulting to first voice.");
+                _wizard.UpdateCharacterVoice(loadedVoices[0]);
             }
-            // An unknown stored voice falls back to the first entry in the dropdown only; the
-            // wizard keeps the old identifier.
+            // An unknown stored voice falls back to the first entry, in the dropdown and the wizard.
             InitializeVoiceDropdown(loadedVoices, index == -1 ? 0 : index);
 
             InitializeFileActiveStateForEditMode();
