@@ -161,6 +161,18 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void M8_SecondHighlightBeforeTheFirstEndsLeavesNoOutline()
+        {
+            PlayTogether();
+            EchoNetwork.RaiseAIAction(SamView.ViewID, Highlight);
+            EngineLoop.RunFor(1f);
+
+            EchoNetwork.RaiseAIAction(SamView.ViewID, Highlight);
+
+            Assert.True(EngineLoop.RunUntil(() => _valve.GetComponent<Outline>() == null && !_sam.IsBusy, 10f));
+        }
+
+        [Fact]
         public void M8_TheSpokenReplyIsRecordedForTheOthersWhoseCopySpeaksIt()
         {
             PlayTogether();

@@ -85,8 +85,7 @@ namespace Echo.AI
 
         public void OnStopBehaviour()
         {
-            // Only the first active action is stopped per call. If pointing is running, an active
-            // highlight or explanation keeps going.
+            // Every active action is stopped: pointing, highlighting and explaining.
             if (IsPointing)
             {
                 MonoBehaviourUtility.CleanupCoroutine(this, ref _pointingRoutine);
@@ -94,8 +93,6 @@ namespace Echo.AI
                 // Halts any approach walk that pointing started, so the agent does not keep
                 // walking after the routine is gone.
                 _navMeshAgent.isStopped = true;
-                
-                return;
             }
             
             if (IsHighlighting)
@@ -103,15 +100,11 @@ namespace Echo.AI
                 MonoBehaviourUtility.CleanupCoroutine(this, ref _highlightActionRoutine);
 
                 // The outline may already have been removed by the routine itself.
-                if (_highlightOutline is null)
+                if (_highlightOutline is not null)
                 {
-                    return;
+                    // Remove the outline
+                    MonoBehaviourUtility.Destroy(_highlightOutline);
                 }
-
-                // Remove the outline
-                MonoBehaviourUtility.Destroy(_highlightOutline);
-
-                return;
             }
             
             if (IsExplaining)
@@ -127,7 +120,7 @@ namespace Echo.AI
         {
             // Model output is lowercase, while enum names are uppercase, so it is normalised
             // before parsing.
-            string actionName = action.action.ToUpper();
+            string actionName = action.action.ToUpperInvariant();
             if (!Enum.TryParse(typeof(AICharacterActionType), actionName, out object actionDataType))
             {
                 Debug.LogError($"Failed to parse action {action.action}.");
@@ -223,6 +216,9 @@ namespace Echo.AI
                 return;
             }
             
+            // A newer explanation replaces one still running, which is stopped with its task.
+            MonoBehaviourUtility.CleanupCoroutine(this, ref _explainActionRoutine);
+            _cancellationTokenSource?.Cancel();
             _explainActionRoutine = StartCoroutine(ExplainActionRoutine(target, processor));
         }
 
@@ -233,16 +229,21 @@ namespace Echo.AI
 
         private IEnumerator HighlightActionRoutine(InteractableComponent target)
         {
-            // A fresh Outline is added on every highlight. A second highlight started before the
-            // first ends overwrites the reference, so only the last one is removed by this class.
-            _highlightOutline = target.gameObject.AddComponent<Outline>();
+            // A fresh Outline is added on every highlight, and each routine removes its own. A
+            // second highlight started before the first ends takes over the fields.
+            Outline outline = _highlightOutline = target.gameObject.AddComponent<Outline>();
             _highlightOutline.OutlineColor = AIChatSystem.DefaultAITextColor;
             _highlightOutline.OutlineMode = Outline.Mode.OutlineAll;
             _highlightOutline.OutlineWidth = _highlightOutlineWidth;
             
             yield return WaitFor.Seconds(_highlightDuration);
             
-            Destroy(_highlightOutline);
+            Destroy(outline);
+            if (_highlightOutline != outline)
+            {
+                yield break;
+            }
+
             _highlightOutline = null;
             // Clearing the field is what makes IsHighlighting and IsBusy false again.
             _highlightActionRoutine = null;
@@ -257,6 +258,7 @@ namespace Echo.AI
             }
             
             // Run the conversation processor until it's finished
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             AssistantResponse assistantData = _characterComponent.AssistantData;
             ExplanationRunner runner = processor.GetInteractableExplainer(assistantData, target, _characterComponent);

@@ -48,7 +48,7 @@ namespace Echo.AI
         {
             // Action names match enum members case-insensitively by upper-casing first; unknown
             // names are logged and dropped.
-            string actionString = action.action.ToUpper();
+            string actionString = action.action.ToUpperInvariant();
 
             if (!Enum.TryParse(typeof(AICharacterActionType), actionString, out var typeObject))
             {
@@ -76,7 +76,7 @@ namespace Echo.AI
 
         private void OnMultiplayerAIActionEventReceived(AICharacterAction action)
         {
-            string actionString = action.action.ToUpper();
+            string actionString = action.action.ToUpperInvariant();
 
             if (!Enum.TryParse(typeof(AICharacterActionType), actionString, out var typeObject))
             {
