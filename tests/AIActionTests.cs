@@ -58,6 +58,19 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void B2_ActionOnlyReplyAfterTheLateReactionEndsItsMessage()
+        {
+            (ExploreScene scene, InteractableComponent valve, _) = PlayWithInteractables();
+            OpenAI.OpenAIService.ResponseDelay = System.TimeSpan.FromSeconds(6);
+
+            scene.Type("|{\"action\":\"highlight\",\"objectName\":\"Valve\"}|");
+
+            Assert.True(EngineLoop.RunUntil(() => valve.GetComponent<Outline>() != null, 20f, realTime: true));
+            ChatUser sam = EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI)[0];
+            Assert.True(EngineLoop.RunUntil(() => EchoExplore.aiChat.MessageBoard.GetAIMessages(sam).Count == 3 && Done(scene), 20f, realTime: true));
+        }
+
+        [Fact]
         public void B2_InteractablesClosedToAIAreLeftAlone()
         {
             (ExploreScene scene, _, InteractableComponent lamp) = PlayWithInteractables();

@@ -145,6 +145,17 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void A11_ReplyEndIsKeptWithoutAPanel()
+        {
+            var board = ScriptableObject.CreateInstance<AIChatMessageBoard>();
+            ChatUser sam = ChatUser.AI("Sam");
+
+            board.PostPartialMessageEndAsAI(sam, "It is next to the door.");
+
+            Assert.Equal("It is next to the door.", Assert.Single(board.GetAIMessages(sam)).text);
+        }
+
+        [Fact]
         public void A16_LipSyncFollowsTheVoiceWithItsSettings()
         {
             var settings = ScriptableObject.CreateInstance<AICharacterVoiceSettings>();

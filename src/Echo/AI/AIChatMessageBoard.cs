@@ -274,13 +274,13 @@ namespace Echo.AI
         }
         
         /// <summary>
-        /// The end of the stream is stored and synced even when the viewer cannot show it.
-        /// Viewer.InputUser is read before the null check, so a missing viewer throws here.
+        /// The end of the stream is stored and synced even when the viewer cannot show it, or
+        /// when no viewer is set.
         /// </summary>
         public void PostPartialMessageEndAsAI(ChatUser ai, string message)
         {
             // Save the incomplete portion to messages.
-            AddMessage(ai, Viewer.InputUser, message, true);
+            AddMessage(ai, Viewer?.InputUser, message, true);
             
             if (Viewer == null || !Viewer.IsOpened || !Viewer.CanPost(ai))
                 return;

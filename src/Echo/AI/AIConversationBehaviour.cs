@@ -503,10 +503,15 @@ namespace Echo.AI
             {
                 // Once a late reaction or delayed drain is active, the final text must go through
                 // the queue as well. This keeps it behind the queued partials so the board order
-                // is preserved.
+                // is preserved; with no partial text before it, it starts the drain itself.
                 if (IsGivingLateReaction || IsGivingDelayedPartialTextResponse)
                 {
                     _delayedPartialTextQueue.Enqueue(text);
+                    if (!IsGivingDelayedPartialTextResponse)
+                    {
+                        _delayedPartialTextTokenSource = new CancellationTokenSource();
+                        _delayedPartialTextTask = PostPartialTextWithDelayAsync(_delayedPartialTextTokenSource.Token);
+                    }
                 }
                 else
                 {

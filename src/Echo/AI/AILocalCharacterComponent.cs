@@ -90,13 +90,14 @@ namespace Echo.AI
         }
         public override void EndConversation()
         {
-            // Repeated end requests while one is pending are ignored.
-            if (IsEndingConversation)
+            // Repeated end requests while one is pending are ignored, unless a start cancelled it.
+            if (IsEndingConversation && !_endConversationTokenSource.IsCancellationRequested)
                 return;
 
             _state = AICharacterState.ENDING_CONVERSATION;
             
             // Linked to the destroy token so the wait loop stops if the object is destroyed.
+            _endConversationTokenSource?.Dispose();
             _endConversationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             _endConversationTask = EndConversationAsync(_endConversationTokenSource.Token);
         }
@@ -133,8 +134,8 @@ namespace Echo.AI
             }
             
             // A StartConversation that landed after cancellation was checked still wins; state is
-            // left as in conversation.
-            if (_state == AICharacterState.IN_CONVERSATION)
+            // left as in conversation, or to the end request that followed it.
+            if (_state == AICharacterState.IN_CONVERSATION || cancellationToken.IsCancellationRequested)
                 return;
             
             foreach (IAICharacterBehaviour behaviour in _behaviours)

@@ -140,11 +140,11 @@ namespace Echo.AI
                 }
             }
 
-            // Two-second pause after a generic response. Cancellation during it is swallowed, so
-            // the method then returns normally.
+            // GENERIC_POST_RESPONSE_DELAY pause after a generic response. Cancellation during it is
+            // swallowed, so the method then returns normally.
             try
             {
-                await Task.Delay(Mathf.RoundToInt(2000f), cancellationToken);
+                await Task.Delay(Mathf.RoundToInt(GENERIC_POST_RESPONSE_DELAY * 1000f), cancellationToken);
             }
             catch (TaskCanceledException)
             {
