@@ -105,5 +105,16 @@ namespace Echo.Tests
                 string.Join("\n", scene.ChatLines));
             Assert.True(EngineLoop.RunUntil(() => Done(scene), 30f));
         }
+
+        [Fact]
+        public void B3_ExplanationCutShortByTheServiceStillEnds()
+        {
+            (ExploreScene scene, _, _) = PlayWithInteractables();
+            OpenAI.OpenAIService.FinishReason = "length";
+
+            scene.Type("Let me explain. |{\"action\":\"explain\",\"objectName\":\"Valve\"}|");
+
+            Assert.True(EngineLoop.RunUntil(() => scene.ChatLines.Length == 3 && Done(scene), 60f), string.Join("\n", scene.ChatLines));
+        }
     }
 }

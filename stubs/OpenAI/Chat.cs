@@ -33,7 +33,7 @@ namespace OpenAI.Chat
         public string Model { get; }
     }
 
-    /// <summary>One choice of a response: while streaming, Delta holds the new text; the last one has FinishReason "stop" and the whole Message.</summary>
+    /// <summary>One choice of a response: while streaming, Delta holds the new text; the last one has the FinishReason and the whole Message.</summary>
     public sealed class Choice
     {
         public Message Message { get; internal set; }
@@ -64,7 +64,7 @@ namespace OpenAI.Chat
     public sealed class ChatEndpoint
     {
         /// <summary>
-        /// Streams the reply (the last user message) to the handler as deltas in order, then a chunk with FinishReason "stop"
+        /// Streams the reply (the last user message) to the handler as deltas in order, then a chunk with the service's FinishReason
         /// (and an empty Delta), which is also returned.
         /// </summary>
         public async Task<ChatResponse> StreamCompletionAsync(ChatRequest request, Func<ChatResponse, Task> resultHandler, bool streamUsage = false, CancellationToken cancellationToken = default)
@@ -76,7 +76,7 @@ namespace OpenAI.Chat
             {
                 Delta = new Message(Role.Assistant, null),
                 Message = new Message(Role.Assistant, reply),
-                FinishReason = "stop"
+                FinishReason = OpenAIService.FinishReason
             });
             await resultHandler(last);
             return last;

@@ -90,6 +90,7 @@ namespace OpenAI
             Threads.Clear();
             Files.Clear();
             ResponseDelay = System.TimeSpan.Zero;
+            FinishReason = "stop";
         };
 
         internal static string NewId(string prefix) => prefix + Interlocked.Increment(ref s_NextId);
@@ -100,6 +101,9 @@ namespace OpenAI
 
         /// <summary>Host side: how long (real time) the service takes before it starts answering.</summary>
         public static System.TimeSpan ResponseDelay { get; set; }
+
+        /// <summary>Host side: why a chat completion ends, "stop" unless a token limit or content filter cuts it short.</summary>
+        public static string FinishReason { get; set; } = "stop";
 
         /// <summary>Hands the text on in pieces of three words (with their spaces), each after a yield, then yields once more.</summary>
         internal static async Task StreamAsync(string text, System.Func<string, Task> onPiece, CancellationToken cancellationToken)

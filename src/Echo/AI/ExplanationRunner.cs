@@ -89,8 +89,8 @@ namespace Echo.AI
                 OnTextStreamEvent,
                 cancellationToken: cancellationToken);
 
-            // If the stream ends without a "stop" finish reason, this loop only exits when the
-            // token is cancelled.
+            // If the stream ends without any finish reason, this loop only exits when the token
+            // is cancelled.
             while (_lastUpdate != ChatCompletionStreamUpdate.COMPLETED)
                 await Task.Delay(TaskDelayMilliseconds, cancellationToken);
             
@@ -111,9 +111,9 @@ namespace Echo.AI
             Choice choice = response.FirstChoice;
             
             string content = choice.Delta.Content;
-            // The final "stop" chunk's content is not appended, so the full text is the sum of the
-            // earlier deltas.
-            bool completed = choice.FinishReason == "stop";
+            // Any finish reason ("stop", "length", "content_filter") ends the stream. The final
+            // chunk's content is not appended, so the full text is the sum of the earlier deltas.
+            bool completed = !string.IsNullOrEmpty(choice.FinishReason);
 
             if (!completed)
                 _responseBuilder.Append(content);
