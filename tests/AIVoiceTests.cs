@@ -235,12 +235,12 @@ namespace Echo.Tests
         }
 
         /// <summary>The lobby's debug character, its conversation set up.</summary>
-        private ExploreScene StartDebugCharacter()
+        private ExploreScene StartDebugCharacter(string key = "demo-chat-feature-key")
         {
             StartApp(EchoAppType.EXPLORE);
             var scene = new ExploreScene(EchoExplore.aiChat);
             GameObject debug = NewObject("Debug");
-            var character = Add<DebugAICharacter>(debug, "_aiChatKey", "demo-chat-feature-key", "_messageBoard", EchoExplore.aiChat.MessageBoard);
+            var character = Add<DebugAICharacter>(debug, "_aiChatKey", key, "_messageBoard", EchoExplore.aiChat.MessageBoard);
             debug.SetActive(true);
             EngineLoop.Step(2);
 
@@ -258,6 +258,14 @@ namespace Echo.Tests
             Assert.True(EngineLoop.RunUntil(() => Lines(scene).LastOrDefault() == "Debuggy: Performed action: point on Echo Logo", 60f));
             Assert.Contains("Debuggy: Look here.", Lines(scene));
             Assert.Contains("Explorer: Created thread", Lines(scene));
+        }
+
+        [Fact]
+        public void A17_DebugCharacterWithARejectedKeyCanBeStartedAgain()
+        {
+            StartDebugCharacter("rejected-key");
+
+            Assert.False(UnityEngine.Object.FindObjectsByType<DebugAICharacter>(FindObjectsSortMode.None)[0].IsInConversation);
         }
 
         [Fact]

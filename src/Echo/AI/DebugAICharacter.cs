@@ -161,14 +161,22 @@ namespace Echo.AI
             if (!_aiSystem.InitializedOpenAI)
             {
                 // The coroutine polls the task each frame rather than awaiting it, keeping the
-                // work on Unity's main loop. A failed result is not checked.
+                // work on Unity's main loop.
                 Task<RequestResult> initializationTask = _aiSystem.InitializeOpenAIAsync(_aiChatKey);
                 
                 while (!initializationTask.IsCompleted)
                     yield return Task.Yield();
+
+                if (!initializationTask.IsCompletedSuccessfully || !initializationTask.Result.success)
+                {
+                    OnStartFailed(initializationTask.Exception?.GetBaseException().Message ?? initializationTask.Result.error);
+                    yield break;
+                }
             }
             
             yield return DebugConversationInitializationRoutine();
+            if (!IsInConversation)
+                yield break;
             
             // Finished loading the conversation, inform the system that the conversation has started for any listeners.
             StartingConversation = false;
@@ -204,7 +212,12 @@ namespace Echo.AI
             while (!assistantTask.IsCompleted)
                 yield return Task.Yield();
 
-            // Reading Result rethrows if the task faulted, which stops the coroutine there.
+            if (!assistantTask.IsCompletedSuccessfully)
+            {
+                OnStartFailed(assistantTask.Exception?.GetBaseException().Message);
+                yield break;
+            }
+
             _debugAssistant = assistantTask.Result;
             // The id is kept in player prefs so assistants left over from earlier sessions can
             // still be found by their ids.
@@ -243,6 +256,16 @@ namespace Echo.AI
             
         }
         
+        /// <summary>
+        /// A failed setup leaves the conversation closed, so StartConversation can try again.
+        /// </summary>
+        private void OnStartFailed(string error)
+        {
+            Debug.LogError($"[DebugAICharacter] Failed to set up the debug conversation: {error}");
+            StartingConversation = false;
+            IsInConversation = false;
+        }
+
         [ContextMenu("Delete Thread")]
         public void DeleteThread()
         {
@@ -301,11 +324,11 @@ namespace Echo.AI
 
         /// <summary>
         /// Setup is rebuilt only after StopDebugConversation has cleared the assistant or thread. A
-        /// still-live pair is kept, and the board is not wiped.
+        /// still-live pair is kept, and the board is not wiped; a first setup still running goes on.
         /// </summary>
         private void ResetDebugConversation()
         {
-            if (!IsInConversation)
+            if (!IsInConversation || StartingConversation)
                 return;
             
             if (_debugAssistant != null && _debugThread != null)
@@ -337,6 +360,13 @@ namespace Echo.AI
             
             while (!processingTask.IsCompleted)
                 yield return Task.Yield();
+
+            // A failed exchange is reported and its loading indicator removed.
+            if (processingTask.IsFaulted)
+            {
+                Debug.LogError($"[DebugAICharacter] Text exchange failed: {processingTask.Exception.GetBaseException().Message}");
+                _messageBoard.CancelMessageLoad(_debugAiUser);
+            }
         }
         
         /// <summary>
