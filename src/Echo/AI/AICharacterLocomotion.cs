@@ -60,8 +60,10 @@ namespace Echo.AI
             float dy = Vector3.Dot(transform.forward, worldDeltaPosition);
             Vector2 deltaPosition2D = new Vector2(dx, dy);
 
-            // Evaluate current movement according to agent
-            _velocity = deltaPosition2D / Time.deltaTime;
+            // Evaluate current movement according to agent; a paused frame (no time passed) keeps
+            // the last velocity.
+            if (Time.deltaTime > 0f)
+                _velocity = deltaPosition2D / Time.deltaTime;
             
             // Smooth the velocity to avoid jittery movement
             _filteredVelocity = Vector2.SmoothDamp(_filteredVelocity, _velocity, ref _velocitySmoothingVelocity,
@@ -126,6 +128,12 @@ namespace Echo.AI
             _salsaEyes.lookTarget = _lookTargetObject.transform;
             // Stored so the same destination is not processed again every frame.
             _previousDestination = _agent.destination;
+        }
+
+        private void OnDestroy()
+        {
+            // The look target is not parented to the character, so it goes with it here.
+            Destroy(_lookTargetObject);
         }
 
         private void OnAnimatorMove()

@@ -185,7 +185,7 @@ namespace Echo.AI
             {
                 // The prefix is added only once, at the end of the list as it stands at that
                 // moment. Setters that append later place their text after it.
-                string actionPrefix = string.Join(". ", ActionInstructionPrefixes);
+                string actionPrefix = string.Join(" ", ActionInstructionPrefixes);
                 _actionTypePrefixNode = new LinkedListNode<string>(actionPrefix);
 
                 _instructions.AddLast(_actionTypePrefixNode);
@@ -440,7 +440,7 @@ namespace Echo.AI
                     continue;
                 }
                 
-                aiAssistantActions.Add(type.ToString().ToLower());
+                aiAssistantActions.Add(type.ToString().ToLowerInvariant());
             }
 
             if (aiAssistantActions.Count == 0)

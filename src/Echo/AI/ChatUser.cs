@@ -134,9 +134,9 @@ namespace Echo.AI
                 }
 
                 var jobj = JObject.Load(reader);
-                // All keys must be present. A missing userName or textColor throws instead of
-                // falling back to a default.
-                var userName = jobj["userName"].ToString();
+                // A null or missing userName reads back as null. A missing textColor throws instead
+                // of falling back to a default.
+                var userName = (string)jobj["userName"];
                 var colorJObject = (JObject)jobj["textColor"];
                 var r = colorJObject["r"].FloatValue();
                 var g = colorJObject["g"].FloatValue();
