@@ -241,6 +241,12 @@ namespace Echo.AI
             while (!threadTask.IsCompleted)
                 yield return Task.Yield();
             
+            if (!threadTask.IsCompletedSuccessfully)
+            {
+                OnStartFailed(threadTask.Exception?.GetBaseException().Message);
+                yield break;
+            }
+
             _debugThread = threadTask.Result;
 
             _messageBoard.PostMessage(_debugPlayerUser, null, "Created thread");
