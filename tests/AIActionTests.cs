@@ -58,6 +58,19 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void B2_ActionOnlyReplyAfterTheLateReactionEndsItsMessage()
+        {
+            (ExploreScene scene, InteractableComponent valve, _) = PlayWithInteractables();
+            OpenAI.OpenAIService.ResponseDelay = System.TimeSpan.FromSeconds(6);
+
+            scene.Type("|{\"action\":\"highlight\",\"objectName\":\"Valve\"}|");
+
+            Assert.True(EngineLoop.RunUntil(() => valve.GetComponent<Outline>() != null, 20f, realTime: true));
+            ChatUser sam = EchoExplore.aiChat.MessageBoard.GetUsers(ChatUserType.AI)[0];
+            Assert.True(EngineLoop.RunUntil(() => EchoExplore.aiChat.MessageBoard.GetAIMessages(sam).Count == 3 && Done(scene), 20f, realTime: true));
+        }
+
+        [Fact]
         public void B2_InteractablesClosedToAIAreLeftAlone()
         {
             (ExploreScene scene, _, InteractableComponent lamp) = PlayWithInteractables();
@@ -91,6 +104,17 @@ namespace Echo.Tests
             Assert.True(EngineLoop.RunUntil(() => scene.ChatLines.Any(line => Regex.Replace(line, "<[^>]+>", "") == explanation), 60f),
                 string.Join("\n", scene.ChatLines));
             Assert.True(EngineLoop.RunUntil(() => Done(scene), 30f));
+        }
+
+        [Fact]
+        public void B3_ExplanationCutShortByTheServiceStillEnds()
+        {
+            (ExploreScene scene, _, _) = PlayWithInteractables();
+            OpenAI.OpenAIService.FinishReason = "length";
+
+            scene.Type("Let me explain. |{\"action\":\"explain\",\"objectName\":\"Valve\"}|");
+
+            Assert.True(EngineLoop.RunUntil(() => scene.ChatLines.Length == 3 && Done(scene), 60f), string.Join("\n", scene.ChatLines));
         }
     }
 }
