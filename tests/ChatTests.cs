@@ -37,6 +37,8 @@ namespace Echo.Tests
             var group = _scene.Viewer.GetComponent<CanvasGroup>();
 
             _scene.Viewer.Open();
+            EngineLoop.RunFor(0.1f);
+            _scene.Viewer.Open();
             EngineLoop.RunFor(0.3f);
             Assert.Equal((true, 1f), (_scene.Viewer.IsOpened, group.alpha));
 
@@ -86,6 +88,42 @@ namespace Echo.Tests
             Assert.Null(EventSystem.current.currentSelectedGameObject);
         }
 
+        [Fact]
+        public void A3_WalkingAwayFromAPendingReplyFreesTheInputWithoutAFault()
+        {
+            ExploreScene scene = Play();
+            OpenAI.OpenAIService.ResponseDelay = System.TimeSpan.FromSeconds(60);
+            scene.Type("Are you there?");
+            System.IO.TextWriter console = System.Console.Out;
+            var log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+
+            try
+            {
+                scene.PlayerObject.transform.position = new Vector3(0, 0, -10);
+                Assert.True(EngineLoop.RunUntil(() => scene.Character.State == AICharacterState.IDLE && scene.Input.interactable, 20f));
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.DoesNotContain("Exception occurred", log.ToString());
+        }
+
+        [Fact]
+        public void A8_CancelledExchangeFreesTheInputWhenTheCharacterStaysBusy()
+        {
+            ExploreScene scene = Play();
+            EventSystem.current.SetSelectedGameObject(null);
+            Microphone.SpokenText = "123";
+            scene.RecordAction.Press();
+            EngineLoop.Step(3);
+            EchoExplore.aiChat.MessageBoard.PostPartialMessageAsAI(scene.Viewer.AIUser, "Well");
+            scene.RecordAction.Release();
+
+            Assert.True(EngineLoop.RunUntil(() => scene.Input.interactable, 20f));
+        }
+
         private sealed class RecordingSynchronizer : IChatSynchronizer
         {
             public readonly List<string> Sent = new();
@@ -106,11 +144,14 @@ namespace Echo.Tests
             var sync = new RecordingSynchronizer();
             _board.EnableSynchronization(sync);
             ChatUser player = EchoExplore.aiChat.PlayerChatUser;
+            _scene.Viewer.SetInputUser(player);
 
             _scene.Type("Hello Sam");
             _board.PostMessageAsPlayer(player, "Hello Sam");
             _board.PostMessage(_sam, player, "Hi there", synchronize: false);
             _board.PostMessage(_sam, null, "Only shown");
+            _board.PostMessage(player, ChatUser.AI("Alex"), "Hi Alex", synchronize: false);
+            Assert.DoesNotContain(_scene.ChatLines, line => line.EndsWith("Hi Alex"));
             _board.LoadMessage(_sam);
 
             Assert.Equal(new[] { "Hello Sam" }, typed);

@@ -165,7 +165,7 @@ namespace Echo
 
             return type switch
             {
-                ChatUserType.PLAYER => from == InputUser || to == AIUser,
+                ChatUserType.PLAYER => to == AIUser || (to == null && from == InputUser),
                 ChatUserType.AI => from == AIUser,
                 _ => false
             };
@@ -252,14 +252,14 @@ namespace Echo
         /// </summary>
         public void Open()
         {
-            // Cancels any running fade, including a close, so a reopen during close does not get
-            // disabled when that fade finishes.
-            LeanTween.cancel(this.gameObject);
-
             if (IsOpened)
             {
                 return;
             }
+
+            // Cancels any running fade, including a close, so a reopen during close does not get
+            // disabled when that fade finishes.
+            LeanTween.cancel(this.gameObject);
 
             // Starting from alpha 0 only when it was hidden lets a reopen mid-fade continue from
             // the current alpha.

@@ -554,7 +554,7 @@ namespace Echo
                     // The timeout fires only while the character is not already processing
                     // incoming data; once a reply is streaming in, the exchange may run past 11
                     // seconds without being cancelled.
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -607,7 +607,7 @@ namespace Echo
                     await Task.Yield();
 
                     float timeAfter = Time.time - lastTime;
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -674,7 +674,7 @@ namespace Echo
 
                     float timeAfter = Time.time - lastTime;
 
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -683,7 +683,7 @@ namespace Echo
 
                 await Awaiters.UnityMainThread;
 
-                while (_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                while (_aiConversingWith != null && _aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
                 {
                     await Task.Yield();
 
@@ -758,13 +758,13 @@ namespace Echo
                     Debug.Log("Character not busy, sending timeout response...");
                     await _aiConversingWith.RequestGenericResponseAsync(GenericAIResponseType.TIMEOUT);
                 }
-
-                await EndExchange();
             }
             catch (Exception ex)
             {
                 Debug.LogError($"Exception occurred during voice exchange cancellation: {ex.Message}.");
             }
+
+            await EndExchange();
         }
 
         /// <summary>
