@@ -76,7 +76,7 @@ namespace Echo.Tests
             _scene.Viewer.SetInputHint(AIChatInputHint.RECORDING);
             Assert.Equal(("Listening...", FontStyles.Italic), (Hint, _scene.Input.placeholder.GetComponent<TMP_Text>().fontStyle));
             _scene.Viewer.SetInputHint(AIChatInputHint.EMPTY);
-            Assert.Equal("Listening...", Hint);
+            Assert.Equal("", Hint);
 
             Keyboard.current.tabKey.Press();
             EngineLoop.Step(3);

@@ -192,8 +192,10 @@ namespace Echo
         {
             switch (hint)
             {
+                case AIChatInputHint.EMPTY:
+                    _placeholderText.text = string.Empty;
+                    break;
                 case AIChatInputHint.USAGE:
-                    // EMPTY and other values fall through unchanged, keeping the previous hint.
                     _placeholderText.fontStyle = FontStyles.Normal;
                     _placeholderText.SetLocalizedString(_chatInputHint);
                     break;
@@ -601,8 +603,8 @@ namespace Echo
                 {
                     lastMessage = _promisedMessages.Dequeue();
                 }
-                // The text is used as is, without the speaker name formatting the routine adds.
-                ReplaceLastMessageText(lastMessage);
+                // Formatted as the routine does, with the promising AI user's name and colour.
+                ReplaceLastMessageText(FormatDialogueText(_lastAIUser.userName, lastMessage, _lastAIUser.textColor));
             }
             
             MonoBehaviourUtility.CleanupCoroutine(this, ref _promisedMessageRoutine);

@@ -430,7 +430,9 @@ namespace Echo
 
             // A new source is created for each exchange and linked to the destroy token, so
             // destroying this component cancels a running exchange. Processor receives the same
-            // token so that both sides observe the same cancellation.
+            // token so that both sides observe the same cancellation. The previous source is
+            // disposed, so its registration on the destroy token is released.
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             Processor.CancellationToken = _cancellationTokenSource.Token;
             AICharacterSessionData sessionData = _aiConversingWith.SessionData;
@@ -489,6 +491,7 @@ namespace Echo
             _messageBoard.EnableUserInput(false);
             _messageBoard.SetInputHint(AIChatInputHint.RECORDING);
 
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             Processor.CancellationToken = _cancellationTokenSource.Token;
 
