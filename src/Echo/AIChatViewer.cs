@@ -165,7 +165,7 @@ namespace Echo
 
             return type switch
             {
-                ChatUserType.PLAYER => from == InputUser || to == AIUser,
+                ChatUserType.PLAYER => to == AIUser || (to == null && from == InputUser),
                 ChatUserType.AI => from == AIUser,
                 _ => false
             };
@@ -192,8 +192,10 @@ namespace Echo
         {
             switch (hint)
             {
+                case AIChatInputHint.EMPTY:
+                    _placeholderText.text = string.Empty;
+                    break;
                 case AIChatInputHint.USAGE:
-                    // EMPTY and other values fall through unchanged, keeping the previous hint.
                     _placeholderText.fontStyle = FontStyles.Normal;
                     _placeholderText.SetLocalizedString(_chatInputHint);
                     break;
@@ -252,14 +254,14 @@ namespace Echo
         /// </summary>
         public void Open()
         {
-            // Cancels any running fade, including a close, so a reopen during close does not get
-            // disabled when that fade finishes.
-            LeanTween.cancel(this.gameObject);
-
             if (IsOpened)
             {
                 return;
             }
+
+            // Cancels any running fade, including a close, so a reopen during close does not get
+            // disabled when that fade finishes.
+            LeanTween.cancel(this.gameObject);
 
             // Starting from alpha 0 only when it was hidden lets a reopen mid-fade continue from
             // the current alpha.
@@ -601,8 +603,8 @@ namespace Echo
                 {
                     lastMessage = _promisedMessages.Dequeue();
                 }
-                // The text is used as is, without the speaker name formatting the routine adds.
-                ReplaceLastMessageText(lastMessage);
+                // Formatted as the routine does, with the promising AI user's name and colour.
+                ReplaceLastMessageText(FormatDialogueText(_lastAIUser.userName, lastMessage, _lastAIUser.textColor));
             }
             
             MonoBehaviourUtility.CleanupCoroutine(this, ref _promisedMessageRoutine);

@@ -430,7 +430,9 @@ namespace Echo
 
             // A new source is created for each exchange and linked to the destroy token, so
             // destroying this component cancels a running exchange. Processor receives the same
-            // token so that both sides observe the same cancellation.
+            // token so that both sides observe the same cancellation. The previous source is
+            // disposed, so its registration on the destroy token is released.
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             Processor.CancellationToken = _cancellationTokenSource.Token;
             AICharacterSessionData sessionData = _aiConversingWith.SessionData;
@@ -489,6 +491,7 @@ namespace Echo
             _messageBoard.EnableUserInput(false);
             _messageBoard.SetInputHint(AIChatInputHint.RECORDING);
 
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(destroyCancellationToken);
             Processor.CancellationToken = _cancellationTokenSource.Token;
 
@@ -554,7 +557,7 @@ namespace Echo
                     // The timeout fires only while the character is not already processing
                     // incoming data; once a reply is streaming in, the exchange may run past 11
                     // seconds without being cancelled.
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -607,7 +610,7 @@ namespace Echo
                     await Task.Yield();
 
                     float timeAfter = Time.time - lastTime;
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -674,7 +677,7 @@ namespace Echo
 
                     float timeAfter = Time.time - lastTime;
 
-                    if (timeAfter > TIMEOUT_TIME && !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                    if (timeAfter > TIMEOUT_TIME && (_aiConversingWith == null || !_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData))
                         _cancellationTokenSource.Cancel();
                 }
 
@@ -683,7 +686,7 @@ namespace Echo
 
                 await Awaiters.UnityMainThread;
 
-                while (_aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
+                while (_aiConversingWith != null && _aiConversingWith.ConversationBehaviour.IsProcessingIncomingConversationData)
                 {
                     await Task.Yield();
 
@@ -758,13 +761,13 @@ namespace Echo
                     Debug.Log("Character not busy, sending timeout response...");
                     await _aiConversingWith.RequestGenericResponseAsync(GenericAIResponseType.TIMEOUT);
                 }
-
-                await EndExchange();
             }
             catch (Exception ex)
             {
                 Debug.LogError($"Exception occurred during voice exchange cancellation: {ex.Message}.");
             }
+
+            await EndExchange();
         }
 
         /// <summary>
